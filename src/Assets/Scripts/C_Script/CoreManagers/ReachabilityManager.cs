@@ -1,0 +1,47 @@
+using UnityEngine;
+using System.Collections;
+using BaseClasses;
+using Managers;
+using SPConstants;
+
+namespace CoreManagers
+{
+	public class ReachabilityManager : Singleton<ReachabilityManager> {
+		private bool _isReachable;
+
+		private bool _shouldPushNotification = true;
+
+		private ReachabilityManager ()
+		{
+
+		}
+
+		public bool isReachable {
+			get {
+				this._isReachable = !Application.internetReachability.Equals(NetworkReachability.NotReachable);
+				return this._isReachable;
+			}
+			set {
+				if ((value != this._isReachable) && this._shouldPushNotification) {
+					Singleton<NotificationCenter>.instance.PostNotification (this, NotificationType.ReachibilityChanged, value);
+				}
+				this._isReachable = value;
+			}
+		}
+
+		public void WakeUp()
+		{
+			this.isReachable = !Application.internetReachability.Equals(NetworkReachability.NotReachable);
+			StartCoroutine(CheckConnection());
+		}
+
+		IEnumerator CheckConnection()
+		{
+			while (true)
+			{
+				this.isReachable = !Application.internetReachability.Equals(NetworkReachability.NotReachable);
+				yield return new WaitForSeconds(1.0f);
+			}
+		}
+	}
+}

@@ -1,0 +1,28 @@
+using System;
+using Managers;
+using UnityEngine;
+
+public class MessageManager : MonoBehaviour
+{
+    public static MessageManager instance;
+
+    static MessageManager()
+    {
+        if (instance == null)
+        {
+            instance = new MessageManager();
+        }
+
+    }
+
+    public MessageManager()
+    {
+    }
+
+  public void ShowMessage(SPConstants.InfoMessageTypes messageType, string content, Action onClick = null)
+  {
+    InfoMessagePanel infoMessageResource = Resources.Load <InfoMessagePanel>("InfoMessagePanel");
+    InfoMessagePanel _infoMessage = Instantiate(infoMessageResource, GameObject.Find("Canvas").transform);
+    _infoMessage.GetComponent <InfoMessagePanel>().SetData(messageType, content, onClick);
+  }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+using BaseClasses;
+
+public class NickNamePanel : MonoBehaviour
+{
+	public static NickNamePanel instance;
+
+	public Text NickNameText;
+
+	NickNamePanel()
+	{
+		instance = this;
+	}
+
+	public System.Object GetData()
+	{
+		return NickNameText.text;
+	}
+}

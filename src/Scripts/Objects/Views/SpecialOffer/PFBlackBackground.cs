@@ -1,0 +1,8 @@
+using UnityEngine;
+using Managers;
+using BaseClasses;
+
+public class PFBlackBackground : MonoBehaviour
+{
+    public CanvasGroup CG;
+}

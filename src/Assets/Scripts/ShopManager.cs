@@ -6,7 +6,6 @@ using Managers;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using SPConstants = SpadesPlusPlus.SPConstants;
 
 public class ShopManager : Singleton<ShopManager>, IStoreListener
 {

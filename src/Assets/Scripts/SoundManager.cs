@@ -1,7 +1,6 @@
 using BaseClasses;
 using Managers;
 using UnityEngine;
-using SPConstants = SpadesPlusPlus.SPConstants;
 
 public class SoundManager : Singleton<SoundManager>
 {

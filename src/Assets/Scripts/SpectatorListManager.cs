@@ -3,7 +3,6 @@ using BaseClasses;
 using Managers;
 using UnityEngine;
 using UnityEngine.Events;
-using SPConstants = SpadesPlusPlus.SPConstants;
 
 public class SpectatorListManager : BaseScriptableObject
 {

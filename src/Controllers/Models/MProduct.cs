@@ -1,4 +1,4 @@
-using SPConstants;
+using static SPConstants;
 using BaseClasses;
 using Newtonsoft.Json.Linq;
 

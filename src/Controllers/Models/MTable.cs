@@ -1,4 +1,4 @@
-using SPConstants;
+using static SPConstants;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;

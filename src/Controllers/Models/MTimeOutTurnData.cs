@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SPConstants;
+using static SPConstants;
 
 public class MTimeOutTurnData : BaseModel
 {

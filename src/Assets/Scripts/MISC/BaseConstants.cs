@@ -283,3 +283,9 @@ public class SPConstants
 		Info,Negative,Positive
 	}
 }
+
+namespace SpadesPlusPlus
+{
+    // the name ShopManager gives the constants
+    public class SPConstants : global::SPConstants { }
+}

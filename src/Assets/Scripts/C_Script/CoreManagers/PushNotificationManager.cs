@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using BaseClasses;
 using UnityEngine;
 using APIs;
-using SPConstants;
+using static SPConstants;
 using Managers;
 using UTNotifications;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using BaseClasses;
 using Managers;
-using SPConstants;
+using static SPConstants;
 
 namespace CoreManagers
 {

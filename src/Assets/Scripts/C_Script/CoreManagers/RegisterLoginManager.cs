@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Managers;
-using SPConstants;
+using static SPConstants;
 using BaseClasses;
 using Facebook.Unity;
 using UnityThreading;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SPConstants;
+using static SPConstants;
 using BaseClasses;
 using Newtonsoft.Json.Linq;
 using APIs;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using BaseClasses;
-using SPConstants;
+using static SPConstants;
 using APIs;
 using UnityEngine.SceneManagement;
 

@@ -1,7 +1,7 @@
 using System;
 using Managers;
 using APIs;
-using SPConstants;
+using static SPConstants;
 using UnityEngine;
 using UnityEngine.Events;
 using System.Collections.Generic;

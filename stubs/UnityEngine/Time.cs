@@ -1,0 +1,20 @@
+// Stand-in for UnityEngine.Time (Unity engine): the frame loop's clock, advanced by Engine.Tick.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public static float time { get; private set; }
+        public static float deltaTime { get; private set; }
+        public static float unscaledDeltaTime { get { return deltaTime; } }
+        public static float realtimeSinceStartup { get { return time; } }
+        public static float timeSinceLevelLoad { get { return time; } }
+        public static float timeScale { get; set; } = 1f;
+        public static int frameCount { get; internal set; }
+
+        internal static void Advance(float dt)
+        {
+            deltaTime = dt;
+            time += dt;
+        }
+    }
+}

@@ -165,6 +165,7 @@ namespace UnityEngine
             }
             else if (obj is Transform t) DestroyNow(t.gameObject);
             else if (obj is Component c) DestroyComponent(c);
+            else if (obj is ScriptableObject so) so.Destroyed();
             else obj.destroyed = true;
         }
 

@@ -60,6 +60,7 @@ namespace UnityEngine
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void Translate(Vector3 translation) { localPosition += translation; }
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
+        public void Rotate(Vector3 eulers) { eulerAngles += eulers; }
         public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Newtonsoft.Json.Linq;
-using BaseClasses.Interfaces;
 
 [System.Serializable]
 public class BaseModel

@@ -26,6 +26,18 @@ public class SPConstants
     public enum TableState{
         NotStarted,Bidding,SetTrump,InPlay,Ended
     }
+    // the status numbers SharedTransformers.TransformStatus gives a table (same order as TableState)
+    public enum WellaLinResult{
+        NotStarted,Bidding,SetTrump,InPlay,Finished
+    }
+    // MTable.Status values as the game scene compares them
+    public static class TABLE_STATUS_TYPE{
+        public const int TABLE_STATUS_EMPTY = (int)WellaLinResult.NotStarted;
+        public const int TABLE_STATUS_READY = (int)WellaLinResult.Bidding;
+        public const int TABLE_STATUS_WAIT_TRUMP = (int)WellaLinResult.SetTrump;
+        public const int TABLE_STATUS_STARTED = (int)WellaLinResult.InPlay;
+        public const int TABLE_STATUS_FINISHED = (int)WellaLinResult.Finished;
+    }
     public enum TurnState{
         None,CardDraw,CardThrow
     }
@@ -66,19 +78,19 @@ public class SPConstants
         UserMessage,SystemMessage,UserJoin,UserLeft, Emoji, Gift
     }
     public enum SectionType{
-        Coin,Gem,Vip,Pot,Campaign, Item
+        Coin,Gem,Vip,Pot,Campaign, Item, None
     }
     public enum CommunityCriteriaSortType{
         Default=-1, Login, Coin, Level, TotalMatch, Win
     }
     public enum Currency{
-        IAP, Gem, Coin, None
+        IAP, Gem, Coin, None, Money = IAP
     }
     public enum VIPAmountType{
         Daily,Weekly,Monthly
     }
     public enum MessageType{
-        Message, QuickMessage, Emoji
+        Message, QuickMessage, Emoji, Text = Message, Normal = Message
     }
     public enum GameChatPanelState{
         TableChat,PrivateChatSessions, Spectators, PrivateChatMessages
@@ -280,7 +292,7 @@ public class SPConstants
 		Cheat
 	}
 	public enum FeedbackType{
-		Info,Negative,Positive
+		Info,Negative,Positive,None
 	}
 }
 

@@ -194,7 +194,7 @@ namespace Popups
 
         public void GetData(string id)
 		{
-			Singleton<HTTPAPI>.instance.GetProfile(id, SetData);
+			Singleton<HTTPAPI>.instance.GetProfile(id, SetData, s => { if (this == null || gameObject == null) return; activityIndicator.SetActive(false); });
 		}
 
 		private void ProfileChanged(Notification n)
@@ -247,7 +247,7 @@ namespace Popups
                 countryFlag.transform.localScale = new Vector3(0.6f, 0.6f, 1);
             }
                 
-			avatar.SetProfile(_data);
+			avatar.SetProfile(_data, true);
 			
 			if(_data.Id == Singleton<ProfileViewModel>.instance.myProfile.Id) {
 				GoToTableButton.SetActive(false);

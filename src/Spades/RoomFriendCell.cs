@@ -21,7 +21,7 @@ public class RoomFriendCell: TableViewCell {
 		BTNInvite.gameObject.SetActive(!isOnline);
 	    
 	    if(isOnline) {
-		    avatarLoader.SetProfile(friendProfile);
+		    avatarLoader.SetProfile(friendProfile, true);
 			friendName.text = friendProfile.Name;
 			coin.text = friendProfile.Coin.FormatTR();
 			betValue.text = friendProfile.GameState.Bet.FormatTR();

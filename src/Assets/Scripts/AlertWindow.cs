@@ -63,7 +63,7 @@ public class AlertWindow : BaseMonoBehaviour
     }
 
     #region ShowAlertPanel
-    public void ShowAlertYesNo(string headerStr, string descriptionStr, UnityAction yesAction, UnityAction noAction)
+    public void ShowAlertYesNo(string headerStr, string descriptionStr, UnityAction yesAction, UnityAction noAction = null)
     {
         if (this == null || gameObject == null) return;
         NotificationCenter.instance.PostNotification(this, SPConstants.NotificationType.ShowBlackBackground);
@@ -95,7 +95,7 @@ public class AlertWindow : BaseMonoBehaviour
         fbButton.gameObject.SetActive(false);
     }
 
-    public void ShowAlertOk(string headerStr, string descriptionStr, UnityAction okAction)
+    public void ShowAlertOk(string headerStr, string descriptionStr, UnityAction okAction = null)
     {
         if (this == null || gameObject == null) return;
         NotificationCenter.instance.PostNotification(this, SPConstants.NotificationType.ShowBlackBackground);

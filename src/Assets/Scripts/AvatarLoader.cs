@@ -6,6 +6,7 @@ using Managers;
 using BaseClasses;
 using System;
 using System.IO;
+using Popups;
 
 public class AvatarLoader : BaseMonoBehaviour
 {

@@ -14,7 +14,7 @@ namespace BaseClasses
         List<SPConstants.NotificationType> _notifications = new List<SPConstants.NotificationType>();
 
 
-        public void Start ()
+        protected virtual void Start ()
         {
 			var textObjects = UnityEngine.Object.FindObjectsOfType<Text> ();
 			foreach (Text textObject in textObjects) {
@@ -23,7 +23,7 @@ namespace BaseClasses
 			
         }
 
-        public void Awake()
+        protected virtual void Awake()
         {
         }
 
@@ -34,7 +34,7 @@ namespace BaseClasses
             return SceneManager.instance.IsOnTop (gameObject.name);
         }
 
-        public void Update(){
+        protected virtual void Update(){
             if (Input.GetMouseButtonDown (0)) {
 			if (UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject != null) {
 				if (UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponent<Toggle> () != null || UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponent<Button> () != null) {
@@ -44,7 +44,7 @@ namespace BaseClasses
             }
         }
 
-        public void OnDestroy ()
+        protected virtual void OnDestroy ()
         {
             RemoveObservers();
         }

@@ -230,7 +230,7 @@ public class MenuSceneController : BaseSceneController
         if (calledFor == GameTypePopUp.GameTypeCalledFor.QuickPlay)
         {
             this.showOverlay();
-            int gameTypeId = SharedTransformers.ReverseTransformGameType(gameType);
+            string gameTypeId = SharedTransformers.ReverseTransformGameType(gameType);
             WSAPI.instance.QuickPlay(gameTypeId);
         }
         else
@@ -242,7 +242,7 @@ public class MenuSceneController : BaseSceneController
     private void RoomSelectionHander(SPConstants.GameType gameType, int roomId)
     {
         this.showOverlay();
-        int gameTypeId = SharedTransformers.ReverseTransformGameType(gameType);
+        string gameTypeId = SharedTransformers.ReverseTransformGameType(gameType);
         WSAPI.instance.QuickPlay(gameTypeId, roomId);
     }
 

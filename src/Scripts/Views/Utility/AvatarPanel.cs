@@ -11,6 +11,7 @@ using UnityEngine.UI;
 using ImageAndVideoPicker;
 using System.Linq;
 using System.IO;
+using Popups;
 
 public class AvatarPanel : BaseMonoBehaviour
 {

@@ -14,6 +14,7 @@ namespace Managers
         public bool IsVibrateEnabled;
         public bool IsSoundEnabled;
         public bool IsInviteEnabled;
+        public bool isDebugMode;
         private bool shouldUseCacheImage = false;
         private const string VibrationKey = "Vibration";
         private const string SoundKey = "Sound";

@@ -1,7 +1,7 @@
 using System;
 using BaseClasses;
 using Managers;
-using Profile;
+using Popups;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using BaseClasses;
 using System;
-using Profile;
+using Popups;
 
 public class Dialog : BaseDialogWindow
 {

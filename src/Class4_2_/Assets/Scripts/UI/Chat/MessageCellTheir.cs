@@ -1,0 +1,49 @@
+using Tacticsoft;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MessageCellTheir : TableViewCell
+{
+    public Text messageText;
+    public Text infoText;
+    public AvatarLoader avatarLoader;
+
+    public override void SetData(MChatMsg message)
+    {
+        if (message.type == SPConstants.MessageType.QuickMessage)
+        {
+            messageText.text = GetQuickMessageById(message.msgId);
+        }
+        else
+        {
+            messageText.text = message.body;
+        }
+
+        string userName = string.Empty;
+        if (message.profile != null)
+        {
+            userName = message.profile.Name;
+            avatarLoader.SetProfile(message.profile, true);
+        }
+
+        infoText.text = "<size=48>" + userName + "</size> <size=46>" + message.createdAt.ElapsedTime() + "</size>";
+    }
+
+    string GetQuickMessageById(int messageId)
+    {
+        string[] QuickMessages = new string[6] {
+            "kCongrats",
+            "kHi",
+            "kThanks",
+            "kQuickPlease",
+            "kGoodLuck",
+            "kWellPlayed" };
+
+        if (messageId < 0 || messageId >= QuickMessages.Length)
+        {
+            return string.Empty;
+        }
+
+        return LocalizationManager.instance.GetLocalizedValue(QuickMessages[messageId]);
+    }
+}

@@ -1,0 +1,7 @@
+public enum ChangeType
+{
+	NICK_NAME,
+	AVATAR_FROM_GALLERY,
+	AVATAR_FROM_PRESET,
+	PRIVACY
+}

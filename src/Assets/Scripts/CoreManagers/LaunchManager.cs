@@ -31,6 +31,9 @@ namespace CoreManagers
 		public string port = string.Empty;
 		public string host = string.Empty;
 		public bool sslEnabled = true;
+		// SPADES_SERVER=host:port points the first call, made before the config reply gives host, port and ssl, at that server without TLS
+		private static readonly string[] defaultServer = (Environment.GetEnvironmentVariable("SPADES_SERVER") ?? "sp-api.dalmevex.com:7979").Split(':');
+		private bool IsSecure() { return sslEnabled && (host != string.Empty || Environment.GetEnvironmentVariable("SPADES_SERVER") == null); }
 
 		private LaunchManager() {}
 		public void WakeUp() 
@@ -291,17 +294,17 @@ namespace CoreManagers
 			string url = string.Empty;
 			if (host == string.Empty)
 			{
-				url = "sp-api.dalmevex.com";
+				url = defaultServer[0];
 			}
 			else
 			{
 				url = host;
 			}
 			
-			string port1 = port == string.Empty ? "7979" : port;
+			string port1 = port == string.Empty ? defaultServer[1] : port;
 
 			string secure;
-			if (sslEnabled)
+			if (IsSecure())
 			{
 				secure = "s";
 			}
@@ -318,7 +321,7 @@ namespace CoreManagers
 			string url;
 			if (host == string.Empty)
 			{
-				url = "sp-api.dalmevex.com";
+				url = defaultServer[0];
 			}
 			else
 			{
@@ -326,11 +329,11 @@ namespace CoreManagers
 			}
 			
 			
-			string port1 = port == string.Empty ? "7979" : port;
+			string port1 = port == string.Empty ? defaultServer[1] : port;
 			
 
 			string secure;
-			if (sslEnabled)
+			if (IsSecure())
 			{
 				secure = "s";
 			}

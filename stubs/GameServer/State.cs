@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-    public class Player
+    public partial class Player
     {
         public string Id;                   // user id (MLoginInfo.user_id, MProfile.id)
         public string Name;
@@ -94,7 +94,7 @@ namespace GameServer
         }
     }
 
-    public static class ServerState
+    public static partial class ServerState
     {
         public const int StartCoin = 10000;
         public const int StartGem = 20;

@@ -1,12 +1,17 @@
 // The host's part: what Unity does when it starts the first scene (a Canvas, an EventSystem and the
 // MainSceneController with its mainSceneTransform), then the frame loop, and typed commands that act on the
 // screens as a person would:
-//   show                         what the screen holds now: active objects, their texts, and the public methods
-//                                of each active component (as a prefab's buttons would call them)
+//   show                         what the screen holds now: active objects, their texts, the art the code put on
+//                                their images (e.g. a card's face: image 4_12), and the public methods of each
+//                                active component (as a prefab's buttons would call them)
 //   call <object> <Type.Method> [args...]   call a public method of an active component, as a button's click does
+//                                <object> is a name, or name#N for the N-th active object of that name; with no active
+//                                one, a hidden object of that name (a scene's button may act on it, e.g. ChatPanelGame.Show)
 //   type <object> <text...>      type text into the input field on that object
 //   wait <seconds>               let the frames run
 //   pause | resume               the application goes to the background / comes back
+//   offline | online             the device loses / gets back its network (Application.internetReachability)
+//   click <object>               tap the Button on that object (e.g. an alert's yesButton): runs its click listeners
 //   quit
 using System;
 using System.Collections.Concurrent;
@@ -78,6 +83,9 @@ public static class Program
                 case "wait": return double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
                 case "pause": Engine.ApplicationPause(true); return 0;
                 case "resume": Engine.ApplicationPause(false); return 0;
+                case "offline": Application.internetReachability = NetworkReachability.NotReachable; return 0;
+                case "online": Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; return 0;
+                case "click": (FindObject(words[1]).GetComponents<Button>().FirstOrDefault() ?? throw new ArgumentException("no button on " + words[1])).onClick.Invoke(); return 0;
                 case "quit": return -1;
                 case "type":
                     var field = FindObject(words[1]).GetComponentInChildren<InputField>();
@@ -85,7 +93,7 @@ public static class Program
                     field.onEndEdit.Invoke(field.text);
                     return 0;
                 case "call": Call(words[1], words[2], words.Skip(3).ToArray()); return 0;
-                default: Console.WriteLine("commands: show | call <object> <Type.Method> [args] | type <object> <text> | wait <s> | pause | resume | quit"); return 0;
+                default: Console.WriteLine("commands: show | call <object> <Type.Method> [args] | type <object> <text> | wait <s> | pause | resume | offline | online | click <object> | quit"); return 0;
             }
         }
         catch (Exception e)
@@ -97,8 +105,13 @@ public static class Program
 
     static GameObject FindObject(string name)
     {
-        return Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject)
-            .FirstOrDefault(g => g.name == name) ?? throw new ArgumentException("no active object " + name);
+        var nth = System.Text.RegularExpressions.Regex.Match(name, @"^(.+)#([1-9][0-9]*)$");
+        string plain = nth.Success ? nth.Groups[1].Value : name;
+        return Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject).Where(g => g.name == plain)
+            .Skip(nth.Success ? int.Parse(nth.Groups[2].Value) - 1 : 0).FirstOrDefault()
+            // a hidden object, as a button of the scene can act on it (e.g. the game's chat panel: ChatPanelGame.Show)
+            ?? Engine.Roots().SelectMany(r => r.GetComponentsInChildren<Transform>(true)).Select(t => t.gameObject).FirstOrDefault(g => g.name == name)
+            ?? throw new ArgumentException("no object " + name);
     }
 
     static void Call(string objectName, string target, string[] args)
@@ -135,6 +148,7 @@ public static class Program
             if (c is Text text && !string.IsNullOrEmpty(text.text)) parts.Add("\"" + text.text + "\"");
             if (c is InputField input) parts.Add("input[" + input.text + "]");
             if (c is Toggle toggle) parts.Add("toggle " + (toggle.isOn ? "on" : "off"));
+            if (c is Image image && image.enabled && image.overrideSprite != null && image.overrideSprite.name != "") parts.Add("image " + image.overrideSprite.name);
             if (c is MonoBehaviour b && c.GetType().Assembly == Game && b.enabled)
             {
                 var methods = c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)

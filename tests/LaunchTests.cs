@@ -1,19 +1,253 @@
+using System.IO;
+using System.Net;
+using System.Text.RegularExpressions;
 using Xunit;
 
+// The start (jobs A1-A9, B1-B3): launch, register and log in reach the menu; the launch alerts; the session's
+// reconnects. The server stand-in and the game run as processes, the game fed with the host's typed commands.
 public class LaunchTests
 {
-    [Fact]
+    const string Menu = "MenuSceneController";
+    const string Register = "RegisterSceneController";
+
+    [Fact] // B2 (and A1's first start)
     public void FirstStartReachesRegisterSceneAndGuestSignUpOpensTheMenu()
     {
         using (var server = new ServerProcess())
         using (var game = new GameProcess(server))
         {
-            game.WaitFor("RegisterSceneController");
+            game.WaitFor(Register);
             game.Do("call RegisterScene RegisterSceneController.GuestLogin");
+            game.WaitFor("guestInputPanel");
+            game.Do("type guestInputPanel  ");
+            var screen = game.Do("call guestInputPanel GuestInputPanel.didTapToContinue");
+            Assert.Contains(Register, screen);                 // an empty nickname is refused: nothing is sent
+            Assert.DoesNotContain("pre_guest_register", server.Log);
             game.Do("type guestInputPanel Alice");
             game.Do("call guestInputPanel GuestInputPanel.didTapToContinue");
-            game.WaitFor("MenuSceneController");
-            Assert.Contains("ws login guest", server.Log);
+            game.WaitFor(Menu);
+            Assert.Contains("guest_register Alice -> user 1", server.Log);
+            Assert.Contains("ws login guest (Alice) ok", server.Log);
         }
+    }
+
+    [Fact] // A1
+    public void SecondStartLogsInByItselfAndOpensTheMenu()
+    {
+        using (var server = new ServerProcess())
+        {
+            string dir = SignUp(server, "Alice");
+            using (var game = new GameProcess(server, dir))
+                game.WaitFor(Menu);
+            Assert.Equal(2, Count(server.Log, "ws login guest (Alice) ok"));
+            Assert.Equal(1, Count(server.Log, "check_device"));
+        }
+    }
+
+    [Fact] // B1
+    public void GuestLoginOnAKnownDeviceLogsItsPlayerIn()
+    {
+        using (var server = new ServerProcess())
+        {
+            string dir = SignUp(server, "Alice");
+            File.Delete(Path.Combine(dir, "PlayerPrefs.json"));   // the saved player is gone, the device id stays
+            using (var game = new GameProcess(server, dir))
+            {
+                game.WaitFor(Register);
+                game.Do("call RegisterScene RegisterSceneController.GuestLogin");
+                game.WaitFor(Menu);
+            }
+            Assert.Contains("check_device existing_device user 1 (Alice)", server.Log);
+            Assert.Equal(1, Count(server.Log, "POST guest_register"));
+        }
+    }
+
+    [Fact] // B3
+    public void FacebookSignUpOpensTheMenu()
+    {
+        using (var server = new ServerProcess())
+        using (var game = new GameProcess(server))
+        {
+            game.WaitFor(Register);
+            game.Do("call RegisterScene RegisterSceneController.FacebookLogin");
+            game.WaitFor(Menu);
+            Assert.Contains("fb_register fb-test-user", server.Log);
+            Assert.Contains("ws login fb (Test User fb-test-user) ok", server.Log);
+        }
+    }
+
+    [Fact] // A2
+    public void RequiredUpdateShowsItsAlertAndLeadsToTheStore()
+    {
+        using (var server = new ServerProcess("--update"))
+        using (var game = new GameProcess(server))
+        {
+            var screen = game.WaitFor("Update required");
+            Assert.Contains("A new version of the game is available", screen);
+            Assert.DoesNotContain(Register, screen);
+            Assert.Contains("OpenURL: http://127.0.0.1:" + server.Port + "/store", game.Do("click yesButton"));
+        }
+    }
+
+    [Fact] // A3
+    public void MaintenanceShowsItsAlertAndGoesNoFurther()
+    {
+        using (var server = new ServerProcess("--maintenance"))
+        using (var game = new GameProcess(server))
+        {
+            var screen = game.WaitFor("The game is under maintenance. Please try again later.");
+            Assert.Contains("\"Close\"", screen);
+            Assert.DoesNotContain("http GET parameters", server.Log);
+        }
+    }
+
+    [Fact] // A4
+    public void BannedPlayerSeesTheBanAlertWithItsEndAndTheContactAddress()
+    {
+        using (var server = new ServerProcess())
+        {
+            string dir = SignUp(server, "Alice");
+            server.Type("ban Alice");
+            using (var game = new GameProcess(server, dir))
+            {
+                var screen = game.WaitFor("Access denied");
+                Assert.Matches(new Regex(@"banned until \d\d \w+ \d{4}\. For help, write to support@gamestudio\.example"), screen);
+            }
+            Assert.Contains("ws login guest (Alice) error banned", server.Log);
+        }
+    }
+
+    [Fact] // A5
+    public void GoingOfflineShowsTheConnectionBannerUntilOnlineAgain()
+    {
+        using (var server = new ServerProcess())
+        {
+            string dir = SignUp(server, "Alice");
+            using (var game = new GameProcess(server, dir))
+            {
+                game.WaitFor(Menu);
+                game.Do("offline");
+                game.WaitFor("ConnectionAlertIndicator");
+                game.Do("online");
+                var screen = game.Do("wait 1.5");
+                Assert.DoesNotContain("ConnectionAlertIndicator", screen);
+                Assert.Contains(Menu, screen);
+            }
+        }
+    }
+
+    [Fact] // A6
+    public void BackgroundAndBackClosesTheSocketAndLogsInAgain()
+    {
+        using (var server = new ServerProcess())
+        {
+            string dir = SignUp(server, "Alice");
+            using (var game = new GameProcess(server, dir))
+            {
+                game.WaitFor(Menu);
+                game.Do("pause");
+                ServerProcess.Wait(() => Count(server.Log, "ws closed, user 1") == 2, 10);
+                game.Do("resume");
+                ServerProcess.Wait(() => Count(server.Log, "ws my_profile user 1 ok") == 3, 10);
+                Assert.Equal(3, Count(server.Log, "ws login guest (Alice) ok"));
+                Assert.Contains(Menu, game.Do("wait 0.5"));
+            }
+        }
+    }
+
+    [Fact] // A7
+    public void DroppedSocketReconnectsAndLogsInAgain()
+    {
+        using (var server = new ServerProcess())
+        {
+            string dir = SignUp(server, "Alice");
+            using (var game = new GameProcess(server, dir))
+            {
+                game.WaitFor(Menu);
+                Drop(server, "Alice");
+                ServerProcess.Wait(() => Count(server.Log, "ws my_profile user 1 ok") == 3, 15);
+                Assert.Contains(Menu, game.Do("wait 0.5"));
+            }
+            Assert.Equal(3, Count(server.Log, "ws login guest (Alice) ok"));
+        }
+    }
+
+    [Fact] // A4 during a session (menu -> launch scene) and A7's refusal: a dropped banned player gets the alert, and loses the saved player
+    public void BanFoundOnReconnectShowsTheAlertAndForgetsThePlayer()
+    {
+        using (var server = new ServerProcess())
+        {
+            string dir = SignUp(server, "Alice");
+            using (var game = new GameProcess(server, dir))
+            {
+                game.WaitFor(Menu);
+                server.Type("ban Alice");
+                Drop(server, "Alice");
+                var screen = game.WaitFor("Access denied");
+                Assert.DoesNotContain(Menu, screen);
+            }
+            server.Type("unban Alice");
+            using (var game = new GameProcess(server, dir))
+                game.WaitFor(Register);
+        }
+    }
+
+    [Fact] // login refused with not_found (a server that does not know the saved player): back to the register scene
+    public void UnknownSavedPlayerIsSentToTheRegisterScene()
+    {
+        string dir;
+        using (var first = new ServerProcess())
+            dir = SignUp(first, "Alice");
+        using (var server = new ServerProcess())
+        using (var game = new GameProcess(server, dir))
+        {
+            game.WaitFor(Register);
+            Assert.Contains("ws login guest error not_found", server.Log);
+        }
+    }
+
+    [Fact] // maintenance found on coming back from the background: the launch scene and the maintenance alert
+    public void MaintenanceFoundOnResumeShowsTheAlert()
+    {
+        using (var server = new ServerProcess())
+        {
+            string dir = SignUp(server, "Alice");
+            using (var game = new GameProcess(server, dir))
+            {
+                game.WaitFor(Menu);
+                game.Do("pause");
+                server.Type("maintenance on");
+                game.Do("resume");
+                var screen = game.WaitFor("Maintenance");
+                Assert.Contains("LaunchSceneController", screen);
+                Assert.DoesNotContain(Menu, screen);
+            }
+        }
+    }
+
+    /// A guest signs up with that nickname on a new device and reaches the menu; returns the device's data folder.
+    static string SignUp(ServerProcess server, string name)
+    {
+        using (var game = new GameProcess(server))
+        {
+            game.WaitFor(Register);
+            game.Do("call RegisterScene RegisterSceneController.GuestLogin");
+            game.WaitFor("guestInputPanel");
+            game.Do("type guestInputPanel " + name);
+            game.Do("call guestInputPanel GuestInputPanel.didTapToContinue");
+            game.WaitFor(Menu);
+            return game.DataDir;
+        }
+    }
+
+    static void Drop(ServerProcess server, string name)
+    {
+        using (var web = new WebClient())
+            web.DownloadString("http://127.0.0.1:" + server.Port + "/drop?user=" + name);
+    }
+
+    static int Count(string text, string part)
+    {
+        return Regex.Matches(text, Regex.Escape(part)).Count;
     }
 }

@@ -82,7 +82,7 @@ namespace Managers
              return;
            }
            // Notify all the observers
-           foreach (KeyValuePair<UnityEngine.Object, Action<Notification>> pair in actions)
+           foreach (KeyValuePair<UnityEngine.Object, Action<Notification>> pair in new List<KeyValuePair<UnityEngine.Object, Action<Notification>>>(actions))
            {
              Action<Notification> action = pair.Value;
              action(not);

@@ -10,7 +10,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfFlag = true;
-        // a placeholder stands for a prefab or scene object that is not written: GetComponent adds what is asked for,
+        // a placeholder stands for a prefab or scene object that is not written: GetComponent adds what is asked for (but a type that has its own prefab),
         // and empty serialized fields of its components get blank placeholders
         internal bool placeholder;
         // an asset (a loaded prefab) is not live: it is not found, gets no life-cycle calls
@@ -70,7 +70,7 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             var c = components.FirstOrDefault(x => type.IsInstanceOfType(x) && !x.destroyed);
-            if (c == null && placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            if (c == null && placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !Placeholders.IsPrefabRoot(type))
                 c = AddComponent(type);
             return c;
         }

@@ -142,7 +142,7 @@ public class RoomSelectionPopUp : BaseMonoBehaviour, ITableViewDataSource
 	private void SetSelectedRoomData()
 	{
 		Debug.Log("RoomSelectionPopUp-SetSelectedRoomData");
-		if (_roomSelectionViewModel.isLoaded)
+		if (_roomSelectionViewModel.isLoaded && _selectedRoomIndex >= 0)
 		{
 			MRoomData roomData = _roomSelectionViewModel.lobby.roomList[_selectedRoomIndex];
 			bet.text = "" + roomData.maxBet;

@@ -50,6 +50,7 @@ public class ShopManager : Singleton<ShopManager>, IStoreListener
         SubscribeToNotificationWithSelector(SpadesPlusPlus.SPConstants.NotificationType.IAPurchase, IAPPurchasedSuccessfully);
         SubscribeToNotificationWithSelector(SpadesPlusPlus.SPConstants.NotificationType.IAPExistingPurchase, ExistingPurchase);
         SubscribeToNotificationWithSelector(SpadesPlusPlus.SPConstants.NotificationType.IAPurchaseFailed, IAPPurchaseFailed);
+        SubscribeToNotificationWithSelector(SpadesPlusPlus.SPConstants.NotificationType.StorePurchaseFailed, IAPPurchaseFailed);
     }
 
     public void WakeUp()
@@ -307,6 +308,7 @@ public class ShopManager : Singleton<ShopManager>, IStoreListener
             {
                 latestPurchasedCampaignId = null;
             }
+            if (Singleton<APIs.WSAPI>.instance.IsConnected) CheckForPurchaseComplete(null);
         }
 
         return PurchaseProcessingResult.Pending;

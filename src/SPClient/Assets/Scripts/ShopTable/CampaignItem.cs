@@ -78,7 +78,7 @@ public class CampaignItem : BaseMonoBehaviour
 		_campaignData = campaign;
 		DidTapToBuyCampaign = buy;
 		discount.text = "%" + _campaignData.Discount;
-		if (_campaignData.Currency == SPConstants.Currency.None) {
+		if (_campaignData.Currency == SPConstants.Currency.IAP) {
 			canBuy = true;
 			currencyImage.gameObject.SetActive (false);
             campaignCost.text = _campaignData.LocalizedPrize;

@@ -141,6 +141,8 @@ namespace Popups
 			SubscribeToNotificationWithSelector (SPConstants.NotificationType.GoToTableError, GoToTableErrorReceived);
 			SubscribeToNotificationWithSelector (SPConstants.NotificationType.FriendRequestSent, FriendRequestSent);
 			SubscribeToNotificationWithSelector (SPConstants.NotificationType.FriendRemoved, FriendRemoved);
+			SubscribeToNotificationWithSelector (SPConstants.NotificationType.UserReported, UserReported);
+			SubscribeToNotificationWithSelector (SPConstants.NotificationType.UserReportErr, UserReportError);
 
             Singleton<SceneManager>.instance.AddToOpenViews(gameObject.name);
 		}

@@ -21,11 +21,13 @@ namespace UnityEngine
         byte[] data = new byte[0];
         string failure;
         Texture2D image;
+        readonly string url;
 
         public WWW(string url) : this(url, null) { }
 
         public WWW(string url, WWWForm form)
         {
+            this.url = url;
             Task.Run(() => Fetch(url, form));
         }
 
@@ -73,7 +75,10 @@ namespace UnityEngine
             {
                 if (image == null && done)
                 {
-                    image = new Texture2D(2, 2);
+                    // named after the file it came from (http://host/avatar/4/avatar_2.png: avatar_2), so a screen shows which
+                    string file = (url ?? "").Split('?')[0];
+                    file = file.Substring(file.LastIndexOf('/') + 1);
+                    image = new Texture2D(2, 2) { name = file.Contains(".") ? file.Substring(0, file.LastIndexOf('.')) : file };
                     image.LoadImage(bytes);
                 }
                 return image ?? new Texture2D(2, 2);

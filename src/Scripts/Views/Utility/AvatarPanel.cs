@@ -147,7 +147,8 @@ public class AvatarPanel : BaseMonoBehaviour
 		if (result.error) {
 			InfoMessageManager.instance.DisplayNegativeMessage (LocalizationManager.instance.GetLocalizedValue ("kNickCannotBeChangedNow"),SPConstants.InfoMessageType.ChangeNickNameError);
 		} else {
-			NotificationCenter.instance.PostNotification (this, SPConstants.NotificationType.ProfileChanged);
+			ProfileViewModel.instance.myProfile.Name = result.nickname;
+			NotificationCenter.instance.PostNotification (this, SPConstants.NotificationType.ProfileChanged, ProfileViewModel.instance.myProfile);
 		}
 		changeIndicatorStatus ();
 	}
@@ -375,7 +376,7 @@ public class AvatarPanel : BaseMonoBehaviour
 		SaveIndicator.SetActive (false);
 		string error = (string)jObject ["error"];
 
-		if (!string.IsNullOrEmpty (error)) {
+		if (string.IsNullOrEmpty (error)) {
 			var when = DateTime.Now - new DateTime (1970, 1, 1);
 			var bytes = selectedImage.EncodeToJPG ();
 			var path = Application.persistentDataPath + "/" + ProfileViewModel.instance.myProfile.Id + ".jpg";
@@ -384,7 +385,7 @@ public class AvatarPanel : BaseMonoBehaviour
 			PlayerPrefs.SetInt ("avatar_upload_time", Convert.ToInt32 (when.TotalSeconds));
 			SettingsManager.instance.ShouldUseCacheImage = true;
 			InfoMessageManager.instance.DisplayPositiveMessage (LocalizationManager.instance.GetLocalizedValue ("kProfileUpdated"),SPConstants.InfoMessageType.AvatarUploadSuccess);
-			NotificationCenter.instance.PostNotification (this, SPConstants.NotificationType.ProfileChanged);
+			NotificationCenter.instance.PostNotification (this, SPConstants.NotificationType.ProfileChanged, ProfileViewModel.instance.myProfile);
 		} else {
 			InfoMessageManager.instance.DisplayNegativeMessage (LocalizationManager.instance.GetLocalizedValue ("kAvatarCannotBeChangedNow"),SPConstants.InfoMessageType.AvatarUploadSuccess);
 		}

@@ -58,7 +58,7 @@ public class FriendManager : BaseClasses.Singleton<FriendManager>
     void friendRemoved(Managers.Notification obj)
     {
         var friend = (MProfile)obj.Data;
-        this.Friends.Remove(friend);
+        this.Friends.RemoveAll(f => f.Id == friend.Id);
     }
 
     void handleAccept(Managers.Notification notification)

@@ -268,7 +268,7 @@ public class PrivateChatPanel : BaseMonoBehaviour, ITableViewDataSource
 	{
 		blockUserToggle.gameObject.SetActive(false);
 
-		if(!_privateChatManager.isParticipantBlocked)
+		if(!ProfileViewModel.instance.blockedUsers.Contains(_participant.Id))
 		{
 			WSAPI.instance.BlockUser(_participant.Id);
 		}
@@ -569,6 +569,7 @@ public class PrivateChatPanel : BaseMonoBehaviour, ITableViewDataSource
 
 	private void GetPrivateMessagesHandler(Managers.Notification n)
 	{
+		if(!((Component)n.Sender).transform.IsChildOf(transform)) return; // a cell of another chat panel
 		var cs = (MChatSession)n.Data;
 		var participant = cs.participant;
 		

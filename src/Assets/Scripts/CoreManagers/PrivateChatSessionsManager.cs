@@ -203,6 +203,7 @@ public class PrivateChatSessionsManager : BaseScriptableObject
 
     private void ChatMessageReceived(Notification n)
     {
+        NotificationCenter.instance.PostNotification(this, SPConstants.NotificationType.ShowNewMessageIndicator);
         if (participant == null)
             return;
 
@@ -216,8 +217,6 @@ public class PrivateChatSessionsManager : BaseScriptableObject
             messages.Add(message);
             OnPrivateChatMessagesUpdatedHandler(messages);
         }
-        
-        NotificationCenter.instance.PostNotification(this, SPConstants.NotificationType.ShowNewMessageIndicator);
     }    
     
     private void ChatMesssageSent(Notification n)

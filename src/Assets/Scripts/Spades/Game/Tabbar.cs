@@ -59,7 +59,7 @@ public class Tabbar : BaseMonoBehaviour
             }
         }
         
-        if (_labels[selectedIndex] != null)
+        if (selectedIndex < _labels.Count && _labels[selectedIndex] != null)
         {
             _labels[selectedIndex].color = _selectedColor;
         }

@@ -327,7 +327,7 @@ public bool GetCanTableChat()
     {
         blockUserToggle.gameObject.SetActive(false);
 
-        if (!_privateChatManager.isParticipantBlocked)
+        if (!ProfileViewModel.instance.blockedUsers.Contains(_participant.Id))
         { 
             WSAPI.instance.BlockUser(_participant.Id);
         }
@@ -660,6 +660,7 @@ public bool GetCanTableChat()
 
     private void GetPrivateMessagesHandler(Managers.Notification n)
     {
+        if (!((Component)n.Sender).transform.IsChildOf(transform)) return; // a cell of another chat panel
         MChatSession session = (MChatSession)n.Data;
         MProfile participant = session.participant;
         if (participant == null) {

@@ -164,7 +164,11 @@ namespace GameServer
             p.LastSeenAt = ServerState.Now();
             _result = " user " + p.Id;
             Reply(new JObject { ["user_id"] = p.Id, ["sk"] = ServerState.NewToken(), ["timestamp"] = ServerState.Now() });
+            LoggedIn(p);
         }
+
+        /// What follows a login (Endpoint.Menu.cs: friends online hear of it).
+        partial void LoggedIn(Player p);
 
         // -> {profile: MProfile, settings: MProfileSettings, extra: MProfileExtra, blocked: [user ids]}
         void MyProfile(JObject d)
@@ -181,7 +185,7 @@ namespace GameServer
         // -> {table: MTable, available_cards: [MCard]}; no last seat: error "not_found" (the client goes to the menu)
         void GoLastSeat(JObject d)
         {
-            throw new Refusal("not_found");
+            Reply(ServerState.LastSeatReply(Me) ?? throw new Refusal("not_found"));
         }
 
         // -> SevenDayData {can_claim, claimed_at, dlb_state, states_data{max_day, state_rewards[SevenDayReward]}}

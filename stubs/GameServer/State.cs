@@ -48,7 +48,7 @@ namespace GameServer
             {
                 ["id"] = Id,
                 ["name"] = Name,
-                ["avatar_url"] = "http://127.0.0.1:" + ServerState.Port + "/avatar/4/" + Id + ".png",
+                ["avatar_url"] = AvatarUrl ?? "http://127.0.0.1:" + ServerState.Port + "/avatar/4/" + Id + ".png",
                 ["fb_id"] = FbId,
                 ["country"] = Country,
                 ["coin"] = Coin,
@@ -66,9 +66,9 @@ namespace GameServer
                 ["last_banner_seen_at"] = LastBannerSeenAt,
                 ["last_seat"] = LastSeat,
                 ["game_state"] = GameState,
-                ["card"] = Card,
+                ["card"] = Card ?? ServerState.DefaultCard(),
                 ["selected_item"] = SelectedItem,
-                ["leaderboard_reward"] = null,
+                ["leaderboard_reward"] = LeaderboardReward,
             };
             foreach (var stat in Stats)
                 profile[stat.Key] = stat.Value.DeepClone();

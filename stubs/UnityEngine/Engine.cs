@@ -43,7 +43,7 @@ namespace UnityEngine
             lock (gate) ts = tickers.ToArray();
             foreach (var t in ts) Guard(() => t(deltaTime));
             foreach (var b in behaviours.ToArray())
-                if (!b.started && b.awoken && b.isActiveAndEnabled && b.gameObject.IsLive)
+                if (!b.started && b.awoken && b.isActiveAndEnabled && b.gameObject.IsLive && !DueToDestroy(b.gameObject))
                 {
                     b.started = true;
                     Call(b, "Start");
@@ -59,6 +59,15 @@ namespace UnityEngine
                     DestroyNow(p.Value);
                 }
             Time.frameCount++;
+        }
+
+        /// <summary>Destroyed (with its parents) at the end of this frame: as in Unity, an object made and destroyed in the
+        /// same frame gets no Start.</summary>
+        static bool DueToDestroy(GameObject go)
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+                if (pendingDestroys.Any(p => p.Key <= Time.time && p.Value == t.gameObject)) return true;
+            return false;
         }
 
         /// <summary>Tells every active behaviour that the application was paused or resumed.</summary>

@@ -1,7 +1,8 @@
 // Part of the Unity engine stand-in: scenes and prefabs are not written, so objects that a prefab or scene would
 // hold are blank placeholders. A component added to a placeholder gets, for each serialized field left empty
-// (public or [SerializeField], of a UnityEngine.Object type), a blank object of that type; a field that names a
-// prefab or template gets a blank prefab (not live), the others a blank child. Instantiate of a placeholder
+// (public or [SerializeField], of a UnityEngine.Object type), a blank object of that type (an array, or a list of sprites: five); a field that names a
+// prefab or template gets a blank prefab (not live), the others a blank child (so does a container or an input panel
+// named like a prefab, which the code uses in place: AvatarPanel.avatarContainerPrefab, NickInputPrefab). Instantiate of a placeholder
 // makes a new one of the same make; of any other object, a copy of its components' fields.
 using System;
 using System.Collections;
@@ -15,7 +16,7 @@ namespace UnityEngine
     internal static class Placeholders
     {
         const int MaxDepth = 4;
-        static readonly Regex PrefabName = new Regex("prefab|template|^pf|pf$|resource|cell$|item$|page$", RegexOptions.IgnoreCase);
+        static readonly Regex PrefabName = new Regex("^(?!.*(container|input)).*(prefab|template|^pf|pf$|resource|cell$|item$|page$)", RegexOptions.IgnoreCase);
         [ThreadStatic] static Stack<Component> building;
 
         /// <summary>Adds a component; Awake/OnEnable follow when the object is live and active.</summary>
@@ -29,12 +30,50 @@ namespace UnityEngine
             return c;
         }
 
+        /// <summary>Component types that are the root of their own prefab (Resources.Load by their name): only
+        /// instances of that prefab carry one, so GetComponent does not add them to other placeholders (the code
+        /// tests children with it, e.g. GetComponent&lt;PFBlackBackground&gt;() != null). The names the code passes
+        /// to Resources.Load count from the start, before their prefab is first loaded.</summary>
+        static readonly HashSet<Type> prefabRoots = new HashSet<Type>();
+
+        internal static bool IsPrefabRoot(Type type) { lock (prefabRoots) return prefabRoots.Contains(type) || LoadedNames(type.Assembly).Contains(type.Name); }
+
+        static readonly Dictionary<Assembly, HashSet<string>> loadedNames = new Dictionary<Assembly, HashSet<string>>();
+
+        /// <summary>The string constants an assembly's code passes straight to Resources.Load (ldstr, then call).</summary>
+        static HashSet<string> LoadedNames(Assembly assembly)
+        {
+            if (loadedNames.TryGetValue(assembly, out var names)) return names;
+            loadedNames[assembly] = names = new HashSet<string>();
+            if (assembly == typeof(Object).Assembly) return names;
+            const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.DeclaredOnly;
+            Type[] types;
+            try { types = assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            foreach (var method in types.SelectMany(t => t.GetMethods(all).Cast<MethodBase>().Concat(t.GetConstructors(all))))
+            {
+                byte[] il;
+                try { il = method.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { continue; }
+                for (int i = 0; il != null && i + 9 < il.Length; i++)
+                {
+                    if (il[i] != 0x72 || il[i + 4] != 0x70 || il[i + 5] != 0x28) continue; // ldstr "..."; call
+                    try
+                    {
+                        var called = method.Module.ResolveMethod(BitConverter.ToInt32(il, i + 6), method.DeclaringType?.GetGenericArguments(), method.IsGenericMethod ? method.GetGenericArguments() : null);
+                        if (called.DeclaringType == typeof(Resources) && called.Name == "Load") names.Add(method.Module.ResolveString(BitConverter.ToInt32(il, i + 1)));
+                    }
+                    catch (Exception) { }
+                }
+            }
+            return names;
+        }
+
         /// <summary>A placeholder prefab: a GameObject named after the path carrying the component type.</summary>
         internal static GameObject Prefab(string name, Type component, string tag)
         {
             var go = new GameObject(name, true, true);
             if (tag != null) go.tag = tag;
             if (component != null) Add(go, component, false);
+            if (component != null && component.Name == name) lock (prefabRoots) prefabRoots.Add(component);
             return go;
         }
 
@@ -67,7 +106,7 @@ namespace UnityEngine
                     var et = ElementType(ft);
                     if (et != null && typeof(Object).IsAssignableFrom(et))
                     {
-                        if (value == null) f.SetValue(c, ft.IsArray ? (object)Array.CreateInstance(et, 0) : Activator.CreateInstance(ft));
+                        if (value == null) f.SetValue(c, ft.IsArray ? (object)Blanks(c, et, f.Name) : et == typeof(Sprite) ? Activator.CreateInstance(ft, Blanks(c, et, f.Name)) : Activator.CreateInstance(ft));
                         continue;
                     }
                     if (!typeof(Object).IsAssignableFrom(ft) || (value is Object o && !Object.IsNull(o))) continue;
@@ -76,6 +115,14 @@ namespace UnityEngine
                 }
             }
             finally { building.Pop(); }
+        }
+
+        /// <summary>A prefab's array of references holds some (a tab bar's texts, a row's cells): five blanks.</summary>
+        static Array Blanks(Component owner, Type type, string fieldName)
+        {
+            var array = Array.CreateInstance(type, 5);
+            for (int i = 0; i < array.Length; i++) array.SetValue(Blank(owner, type, fieldName + i), i);
+            return array;
         }
 
         static Object Blank(Component owner, Type type, string fieldName)

@@ -418,7 +418,7 @@ namespace APIs
 
 
                     case "set_nickname":
-                        Singleton<Managers.NotificationCenter>.instance.PostNotification(this, SPConstants.NotificationType.SetNickNameRecieved, new SetNickNameResult(msg.HasError() ? msg.Data : null, msg.HasError()));
+                        Singleton<Managers.NotificationCenter>.instance.PostNotification(this, SPConstants.NotificationType.SetNickNameRecieved, new SetNickNameResult(msg.Data, msg.HasError()));
 
                         break;
 
@@ -625,7 +625,7 @@ namespace APIs
                     case "remove_friend":
                         if(msg.HasError() == false)
                         {
-                            Singleton<Managers.NotificationCenter>.instance.PostNotification(this, SPConstants.NotificationType.FriendRemoved);
+                            Singleton<Managers.NotificationCenter>.instance.PostNotification(this, SPConstants.NotificationType.FriendRemoved, new MProfile(msg.Data));
                         }
                         break;
 

@@ -34,6 +34,7 @@ public class GameManager : BaseScriptableObject
     private MTable _table;
     private bool _isDisconnected;
     private bool _isWaitingForLogin;
+    private bool _isWaitingForLastSeat;
 
     private new void OnDestroy () {
         base.OnDestroy ();
@@ -86,6 +87,8 @@ public class GameManager : BaseScriptableObject
         SubscribeToNotificationWithSelector (SPConstants.NotificationType.SocketDisconnected, SocketDisconnected);
         SubscribeToNotificationWithSelector (SPConstants.NotificationType.SocketConnected, SocketConnected);
         SubscribeToNotificationWithSelector (SPConstants.NotificationType.ProfileReceived, ProfileReceived);
+        SubscribeToNotificationWithSelector (SPConstants.NotificationType.GoLastSeat, GoLastSeat);
+        SubscribeToNotificationWithSelector (SPConstants.NotificationType.GoLastSeatError, GoLastSeatError);
     }
 
     #region Queries
@@ -563,12 +566,37 @@ public class GameManager : BaseScriptableObject
         }
         _isWaitingForLogin = false;
         var profile = (MProfile) n.Data;
+        _isWaitingForLastSeat = profile.LastSeat != null;
         if (SocketStateChanged != null) {
             SocketStateChanged (true, profile);
         }
         if (Reconnected != null) {
             Reconnected ();
         }
+    }
+
+    // the reply to the go_last_seat that GameSceneController sends after a reconnection: the table is entered anew
+    // as LaunchManager enters it at a start (LaunchManager observes it too once it has done so, and clears the last seat)
+    private void GoLastSeat (Notification n) {
+        if (!_isWaitingForLastSeat || ProfileViewModel.instance.myProfile.LastSeat == null) {
+            return;
+        }
+        _isWaitingForLastSeat = false;
+        ProfileViewModel.instance.myProfile.LastSeat = null;
+        var lastSeat = (MGoLastSeatData) n.Data;
+        SceneManager.instance.SetParam (typeof (GameSceneController), "tableData", lastSeat.Table);
+        SceneManager.instance.SetParam (typeof (GameSceneController), "goLastSeat", true);
+        SceneManager.instance.SetParam (typeof (GameSceneController), "availableCards", lastSeat.AvailableCards);
+        SceneManager.instance.GotoGameScene ();
+    }
+
+    // my seat is gone meanwhile
+    private void GoLastSeatError (Notification n) {
+        if (!_isWaitingForLastSeat) {
+            return;
+        }
+        _isWaitingForLastSeat = false;
+        SceneManager.instance.GotoMenuScene ();
     }
 
     #endregion

@@ -623,6 +623,7 @@ public class GameSceneController : BaseSceneController
     }
 
     private void StartCountDownHandler (int totalTime) {
+        countdownPanel.SetData (totalTime);
     }
 
     private void PlayerSitHandler (MPlayer player) {

@@ -241,7 +241,7 @@ public class ProfileViewModel : Singleton<ProfileViewModel>
 	public void Purchased(Notification not){
 		var pd = (MPurchaseData)not.Data;
 
-		if (pd.Type == SPConstants.SectionType.None) {
+		if (pd.Type == SPConstants.SectionType.Coin) {
 			var diffG = this.myProfile.Gem - pd.Gem;
 			var diffC = pd.Coin - this.myProfile.Coin;
 
@@ -277,11 +277,11 @@ public class ProfileViewModel : Singleton<ProfileViewModel>
 			}
 		} else if (pd.Type == SPConstants.SectionType.Campaign) {
 			var diffG = this.myProfile.Gem - pd.Gem;
-			if (diffG > 0)
+			if (diffG != 0)
 				this.myProfile.Gem = pd.Gem;
 			
 			var diffC = pd.Coin - this.myProfile.Coin;
-			if (diffC > 0)
+			if (diffC != 0)
 				this.myProfile.Coin = pd.Coin;
 
 			var campaign = pd.Campaign;
@@ -293,6 +293,7 @@ public class ProfileViewModel : Singleton<ProfileViewModel>
 						} else {
 						
 							this.profileExtra.VIPEndsAt = (long)(System.DateTime.Now - new System.DateTime (1970, 1, 1)).TotalSeconds + content.Amount;
+							this.myProfile.isVip = true;
 						}
 					}
 				}

@@ -1,0 +1,159 @@
+// One panel per area, made as the program makes it (Resources.Load + Instantiate under the scene), calling back what
+// its job needs when its buttons are pressed (the public methods the buttons call).
+using System.Collections.Generic;
+using CoreManagers;
+using Managers;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+public class PanelTests : System.IDisposable
+{
+    readonly GameObject scene = new GameObject("h2-panel-scene");
+
+    public void Dispose()
+    {
+        Object.Destroy(scene);
+        Engine.Tick(0.02f);
+    }
+
+    T Open<T>(string prefab) where T : Component
+    {
+        var panel = Object.Instantiate(Resources.Load<T>(prefab), scene.transform, false);
+        Engine.Tick(0.02f);
+        return panel;
+    }
+
+    static void Seconds(int n) { for (int i = 0; i < n; i++) Engine.Tick(1f); }
+
+    [Fact]
+    public void AuctionBidMustTopTheHighestBidAndRunningOutOfTimePasses()
+    {
+        int saved = ConfigManager.instance.bidTime;
+        ConfigManager.instance.bidTime = 3;
+        try
+        {
+            var panel = Open<AuctionBiddingPanel>("AuctionBiddingPanel");
+            var bids = new List<int>();
+            panel.BidHandler = bids.Add;
+            Assert.False(panel.gameObject.activeSelf);
+
+            panel.Show(5);
+            panel.Bid(5);    // not above the highest bid
+            panel.Bid(14);   // more tricks than a hand has
+            panel.Bid(6);
+            panel.Bid(7);    // one bid a turn
+            Assert.Equal(new[] { 6 }, bids);
+            Seconds(1);
+            Assert.False(panel.gameObject.activeSelf);
+
+            panel.Show(6);
+            Assert.Equal("3", panel.remainingText.text);
+            Seconds(5);
+            Assert.Equal(new[] { 6, -1 }, bids);
+        }
+        finally { ConfigManager.instance.bidTime = saved; }
+    }
+
+    [Fact]
+    public void TrumpIsASuitAndRunningOutOfTimeChoosesSpades()
+    {
+        int saved = ConfigManager.instance.setTrumpTime;
+        ConfigManager.instance.setTrumpTime = 2;
+        try
+        {
+            var panel = Open<SelectTrumpPanel>("SelectTrumpPanel");
+            var trumps = new List<int>();
+            panel.SetTrumpHandler = trumps.Add;
+
+            panel.Show();
+            panel.SelectTrump(0);
+            panel.SelectTrump(5);
+            panel.SelectTrump((int)SPConstants.CardType.Hearts);
+            Assert.Equal(new[] { 3 }, trumps);
+            Seconds(1);
+
+            panel.Show();
+            Seconds(4);
+            Assert.Equal(new[] { 3, (int)SPConstants.CardType.Spades }, trumps);
+        }
+        finally { ConfigManager.instance.setTrumpTime = saved; }
+    }
+
+    [Fact]
+    public void LeaveGamePopupShowsThePenaltyAndYesTellsWhetherToStandOrLeave()
+    {
+        var popup = Open<LeaveGamePopup>("LeaveGamePopup");
+        var answers = new List<bool>();
+        popup.LeaveGameYesHandler = answers.Add;
+
+        popup.Show(1500, true);
+        Assert.Equal(LocalizationManager.instance.GetLocalizedValue("kXCoins", "1,500"), popup.penaltyText.text);
+        Assert.Equal(LocalizationManager.instance.GetLocalizedValue("kStand"), popup.headerText.text);
+        popup.Yes();
+        popup.Show(1500, false);
+        popup.No();
+        Seconds(1);
+        Assert.Equal(new[] { true }, answers);
+        Assert.False(popup.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void CommunityFilterAppliesTheChosenFiltersAndLeavesTheOthersUnset()
+    {
+        var panel = Open<FilterPanel>("FilterPanel");
+        var criteria = ScriptableObject.CreateInstance<CommunityListCriteria>();
+        CommunityListCriteria applied = null;
+        panel.CommunityFilterHandler = c => applied = c;
+
+        panel.SetCriteria(criteria);
+        panel.Show();
+        panel.SetOnlineFilter(0);
+        panel.SetGenderFilter(0);
+        panel.Apply();
+        Assert.Same(criteria, applied);
+        Assert.Equal("true", applied.Parameters["online"]);
+        Assert.Equal("female", applied.Parameters["gender"]);
+        Assert.Null(applied.Parameters["vip"]);
+        Seconds(1);
+        Assert.False(panel.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void SettingsSwitchesChangeTheSettingsAndFacebookClosesThePanel()
+    {
+        var settings = SettingsManager.instance;
+        bool sound = settings.IsSoundEnabled, vibration = settings.IsVibrateEnabled;
+        var panel = Open<SettingsPanel>("SettingsPanel");
+        try
+        {
+            Assert.Equal(sound, panel.soundToggle.isOn);
+            panel.soundToggle.onClick();
+            panel.vibrationToggle.onClick();
+            Assert.Equal(!sound, settings.IsSoundEnabled);
+            Assert.Equal(!vibration, settings.IsVibrateEnabled);
+
+            bool facebook = false;
+            panel.FBClicked = () => facebook = true;
+            panel.LoginWithFacebook();
+            Assert.True(facebook);
+            Seconds(1);
+            Assert.True(panel == null);
+        }
+        finally
+        {
+            settings.IsSoundEnabled = sound;
+            settings.IsVibrateEnabled = vibration;
+        }
+    }
+
+    [Fact]
+    public void ChatCellShowsTheMessageOrTheQuickMessageText()
+    {
+        var cell = Open<MessageCellMe>("MessageCellMe");
+        cell.SetData(new MChatMsg(JToken.Parse("{'id':'m1','body':'good game','type':'message','created_at':1700000000}")));
+        Assert.Equal("good game", cell.messageText.text);
+        cell.SetData(new MChatMsg(JToken.Parse("{'id':'m2','msg_id':1,'type':'quick_message','created_at':1700000000}")));
+        Assert.Equal(LocalizationManager.instance.GetLocalizedValue("kHi"), cell.messageText.text);
+    }
+}

@@ -669,6 +669,7 @@ namespace GameServer
                 if (w)
                     p.Coin += Vault / (team ? 2 : 1);
                 p.XP += w ? 50 : 10;
+                p.Level = 1 + p.XP / 100;   // a level a hundred XP (the level-up popup follows a rise)
                 if (w) p.TotalWon++; else p.TotalLost++;
                 foreach (string key in new[] { "general_stats", stats })
                 {

@@ -21,7 +21,8 @@ public class MessageCellMe : TableViewCell
         infoText.text = message.createdAt.ElapsedTime();
     }
 
-    string GetQuickMessageById(int messageId)
+    // the quick message's text; MessageCellTheir shows the same
+    internal static string GetQuickMessageById(int messageId)
     {
         string[] QuickMessages = new string[6] {
             "kCongrats",

@@ -12,7 +12,7 @@ public class MessageCellTheir : TableViewCell
     {
         if (message.type == SPConstants.MessageType.QuickMessage)
         {
-            messageText.text = GetQuickMessageById(message.msgId);
+            messageText.text = MessageCellMe.GetQuickMessageById(message.msgId);
         }
         else
         {
@@ -27,23 +27,5 @@ public class MessageCellTheir : TableViewCell
         }
 
         infoText.text = "<size=48>" + userName + "</size> <size=46>" + message.createdAt.ElapsedTime() + "</size>";
-    }
-
-    string GetQuickMessageById(int messageId)
-    {
-        string[] QuickMessages = new string[6] {
-            "kCongrats",
-            "kHi",
-            "kThanks",
-            "kQuickPlease",
-            "kGoodLuck",
-            "kWellPlayed" };
-
-        if (messageId < 0 || messageId >= QuickMessages.Length)
-        {
-            return string.Empty;
-        }
-
-        return LocalizationManager.instance.GetLocalizedValue(QuickMessages[messageId]);
     }
 }

@@ -1,6 +1,6 @@
 // GameManager's rules: it is made and initialized as GameSceneController does, with recording handlers in place of
 // the scene's, and fed the table notifications as WSAPI posts them (the same data types, built from the JSON of
-// the server's events); the frame loop delivers them.
+// the server's events); the frame loop delivers them. ProfileViewModel takes the game over the same way (level up).
 using System.Collections.Generic;
 using System.Linq;
 using Managers;
@@ -202,5 +202,43 @@ public class GameManagerTests : System.IDisposable
         Post(NotificationType.SitTable, new MPlayer(J("{'id':'h2-me','seat':0,'coin':1000}")));
         Assert.Equal(0, gm.GetMySeat());
         Assert.Equal(new[] { "stand h2-other", "stand h2-bot1", "sit h2-p5 1", "I stood", "I sat" }, calls);
+    }
+
+    [Fact]
+    public void OnlyAWonSoloGameThatRaisesMyLevelShowsTheLevelUpPanelAtTheNextMenu()
+    {
+        var pvm = ProfileViewModel.instance;
+        pvm.myProfile.Level = 1;
+        var table = H2Table.Table("auction", "inplay");
+        bool ownCanvas = GameObject.Find("Canvas") == null;
+        var canvas = ownCanvas ? new GameObject("Canvas") : null;
+        NotificationCenter.instance.AddObserver(pvm, NotificationType.GameOver, pvm.GameEnded);   // as its WakeUp joins it
+        try
+        {
+            foreach (int level in new[] { 1, 2 })
+            {
+                table["seats"]["0"]["profile_info"]["level"] = level;
+                Post(NotificationType.GameOver, new MGameOverData(new JObject
+                {
+                    ["seat"] = 2, ["card"] = J("{'type':1,'value':9}"), ["trick_winner_side"] = 0, ["vault"] = 2000,
+                    ["status"] = "finished", ["winner_side"] = 0, ["game_type"] = "auction", ["table"] = table,
+                }));
+                Assert.Equal(level == 2, pvm.showLevelUp);
+            }
+            Assert.Equal(2, pvm.myProfile.Level);
+
+            SceneManager.instance.GotoMenuScene();
+            Engine.Tick(0.02f);
+            Engine.Tick(0.02f);
+            Assert.NotNull(GameObject.FindGameObjectsWithTag("Scene").Single().GetComponentInChildren<LevelUpPanel>());
+            Assert.False(pvm.showLevelUp);
+        }
+        finally
+        {
+            NotificationCenter.instance.RemoveObserver(pvm, NotificationType.GameOver);
+            foreach (var s in GameObject.FindGameObjectsWithTag("Scene")) Object.Destroy(s);
+            if (ownCanvas) Object.Destroy(canvas);
+            Engine.Tick(0.02f);
+        }
     }
 }

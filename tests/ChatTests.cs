@@ -262,13 +262,7 @@ public class ChatTests
 
     static GameProcess SignUp(ServerProcess server, string name)
     {
-        var game = new GameProcess(server);
-        game.WaitFor("RegisterSceneController");
-        game.Do("call RegisterScene RegisterSceneController.GuestLogin");
-        game.WaitFor("guestInputPanel");
-        game.Do("type guestInputPanel " + name);
-        game.Do("call guestInputPanel GuestInputPanel.didTapToContinue");
-        game.WaitFor("MenuSceneController");
+        var game = new GameProcess(server).SignUp(name);
         WaitLog(server, "ws login guest (" + name + ") ok");
         return game;
     }

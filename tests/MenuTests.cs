@@ -1,27 +1,13 @@
 // Menu and lobby jobs (C1-C18 but C4 and C10) through the program: the server stand-in and the games as processes,
 // a second game being the other player (friend, inviter); then the rules and error paths they rest on.
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 public class MenuTests
 {
-    /// A guest signed up with the nickname, at the menu with the 7-day bonus offered.
-    static GameProcess SignUp(ServerProcess server, string name)
-    {
-        var game = new GameProcess(server);
-        game.WaitFor("RegisterSceneController", 30);
-        game.Do("call RegisterScene RegisterSceneController.GuestLogin");
-        game.Do("type guestInputPanel " + name);
-        game.Do("call guestInputPanel GuestInputPanel.didTapToContinue");
-        game.WaitFor("SevenDayPopup(Clone)", 30);
-        return game;
-    }
-
     /// The same device started again: it logs in by itself.
     static GameProcess Restart(ServerProcess server, GameProcess game)
     {
@@ -29,17 +15,6 @@ public class MenuTests
         var again = new GameProcess(server, game.DataDir);
         again.WaitFor("MenuSceneController", 30);
         return again;
-    }
-
-    /// A player registered straight at the server (no game running).
-    static void Guest(ServerProcess server, string name)
-    {
-        using (var http = new WebClient())
-        {
-            string url = "http://127.0.0.1:" + server.Port + "/";
-            var id = (string)JObject.Parse(System.Text.Encoding.UTF8.GetString(http.UploadValues(url + "pre_guest_register", new NameValueCollection { ["register"] = "guest" })))["id"];
-            http.UploadValues(url + "guest_register", new NameValueCollection { ["id"] = id, ["name"] = name, ["token"] = id, ["locale"] = "en", ["device_id"] = name });
-        }
     }
 
     static int Count(string screen, string text)
@@ -71,7 +46,7 @@ public class MenuTests
     public void C1_QuickPlayOpensTheGameSceneAtATableOfTheChosenGame()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
         {
             alice.Do("call MenuScene MenuSceneController.QuickPlay");
             alice.WaitFor("GameTypePopUp");
@@ -86,7 +61,7 @@ public class MenuTests
     public void C2_TheRoomChosenInTheRoomPopupIsPlayed()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
         {
             alice.Do("call MenuScene MenuSceneController.SelectRoom");
             alice.Do("call gameTypePopUp GameTypePopUp.SelectGameType 0");
@@ -106,8 +81,8 @@ public class MenuTests
     public void C3_APlayingFriendsTableIsJoinedFromTheRoomPopup()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
-        using (var bob = SignUp(server, "Bob"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
+        using (var bob = new GameProcess(server).SignUp("Bob", "SevenDayPopup(Clone)"))
         {
             AskFriend(alice, "Bob");
             bob.Do("call MenuScene MenuSceneController.ShowFriendsCenter");
@@ -129,7 +104,7 @@ public class MenuTests
     public void C5_TheDailyBonusIsClaimed()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
         {
             string screen = alice.Do("show");
             Assert.Contains("1\n500 coins", screen);
@@ -145,7 +120,7 @@ public class MenuTests
     {
         using (var server = new ServerProcess())
         {
-            var alice = SignUp(server, "Alice");
+            var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)");
             try
             {
                 server.Type("dlb-day Alice 7");
@@ -168,7 +143,7 @@ public class MenuTests
     {
         using (var server = new ServerProcess())
         {
-            var alice = SignUp(server, "Alice");
+            var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)");
             try
             {
                 alice.Do("call SevenDayPopup(Clone) SevenDayPopup.Close");
@@ -188,10 +163,10 @@ public class MenuTests
     {
         using (var server = new ServerProcess())
         {
-            var alice = SignUp(server, "Alice");
+            var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)");
             try
             {
-                Guest(server, "Bob");
+                server.Register("Bob");
                 server.Type("league-end");
                 ServerProcess.Wait(() => server.Log.Contains("league reward: 1. user 1 (Alice) 50000 coin"), 20);
                 alice = Restart(server, alice);
@@ -210,7 +185,7 @@ public class MenuTests
     public void C9_TheMenuWelcomesThePlayerByName()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
             Assert.Contains("MessageText: \"WELCOME ALICE!\"", alice.Do("show"));
     }
 
@@ -218,9 +193,9 @@ public class MenuTests
     public void C11_TheLeaderboardListsTheLeagueFriendsAndTop100()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
         {
-            Guest(server, "Bob");
+            server.Register("Bob");
             alice.Do("call MenuScene MenuSceneController.ShowLeaderboard");
             string screen = alice.WaitFor("rowPrefab(Clone): \"2. BOB\"");
             Assert.Contains("rowPrefab(Clone): \"1. ALICE\"", screen);
@@ -239,8 +214,8 @@ public class MenuTests
     public void C12_AFriendRequestIsAcceptedInTheFriendsCentre()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
-        using (var bob = SignUp(server, "Bob"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
+        using (var bob = new GameProcess(server).SignUp("Bob", "SevenDayPopup(Clone)"))
         {
             AskFriend(bob, "Alice");
             alice.Do("call MenuScene MenuSceneController.ShowFriendsCenter");
@@ -258,10 +233,10 @@ public class MenuTests
     public void C13_TheCommunityIsPagedFilteredAndSearched()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
         {
             for (int i = 1; i <= 50; i++)
-                Guest(server, "P" + i.ToString("00"));
+                server.Register("P" + i.ToString("00"));
             alice.Do("call MenuScene MenuSceneController.ShowCommunity");
             ServerProcess.Wait(() => server.Log.Contains("http POST community page 0: 48"), 20);
             Assert.Equal(48, Count(alice.Do("wait 1"), "nameText:"));
@@ -296,7 +271,7 @@ public class MenuTests
     {
         using (var server = new ServerProcess())
         {
-            var alice = SignUp(server, "Alice");
+            var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)");
             try
             {
                 alice.Do("call MenuScene MenuSceneController.ShowSettings");
@@ -317,7 +292,7 @@ public class MenuTests
     public void C15_LogoutGoesBackToTheRegisterScene()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
         {
             alice.Do("call MenuScene MenuSceneController.ShowSettings");
             alice.WaitFor("SettingsPanel(Clone)");
@@ -340,7 +315,7 @@ public class MenuTests
     {
         using (var server = new ServerProcess())
         {
-            var alice = SignUp(server, "Alice");
+            var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)");
             try
             {
                 LinkToFacebook(alice);
@@ -357,8 +332,8 @@ public class MenuTests
     public void C17_ATableInvitationTakesThePlayerToTheSendersTable()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
-        using (var bob = SignUp(server, "Bob"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
+        using (var bob = new GameProcess(server).SignUp("Bob", "SevenDayPopup(Clone)"))
         {
             QuickPlay(alice, 0);
             alice.Do("call GameScene GameSceneController.ShowPlayerInvite");
@@ -377,10 +352,10 @@ public class MenuTests
     {
         using (var server = new ServerProcess())
         {
-            var alice = SignUp(server, "Alice");
+            var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)");
             try
             {
-                using (var bob = SignUp(server, "Bob"))
+                using (var bob = new GameProcess(server).SignUp("Bob", "SevenDayPopup(Clone)"))
                 {
                     AskFriend(alice, "Bob");
                     bob.WaitFor("MessageText: \"ALICE SENT YOU A FRIEND REQUEST.\"");
@@ -403,7 +378,7 @@ public class MenuTests
     public void QuickPlayInARoomBeyondThePlayersCoinsIsRefused()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
         {
             alice.Do("call MenuScene MenuSceneController.SelectRoom");
             alice.Do("call gameTypePopUp GameTypePopUp.SelectGameType 0");
@@ -420,7 +395,7 @@ public class MenuTests
     public void AnEmptyLobbyShowsTheRoomsOnceTheyOpen()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
         {
             server.Type("rooms off");
             ServerProcess.Wait(() => server.Log.Contains("rooms closed"), 20);
@@ -439,7 +414,7 @@ public class MenuTests
     {
         using (var server = new ServerProcess())
         {
-            var alice = SignUp(server, "Alice");
+            var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)");
             try
             {
                 alice.Do("call SevenDayPopup(Clone) SevenDayPopup.Claim");
@@ -456,9 +431,9 @@ public class MenuTests
     public void OfTwoFriendRequestsTheAcceptedOneBecomesAFriendTheRejectedOneIsGone()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
-        using (var bob = SignUp(server, "Bob"))
-        using (var carol = SignUp(server, "Carol"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
+        using (var bob = new GameProcess(server).SignUp("Bob", "SevenDayPopup(Clone)"))
+        using (var carol = new GameProcess(server).SignUp("Carol", "SevenDayPopup(Clone)"))
         {
             AskFriend(bob, "Alice");
             AskFriend(carol, "Alice");
@@ -478,8 +453,8 @@ public class MenuTests
     public void AnInvitationIsDroppedWhenInvitesAreSwitchedOff()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
-        using (var bob = SignUp(server, "Bob"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
+        using (var bob = new GameProcess(server).SignUp("Bob", "SevenDayPopup(Clone)"))
         {
             bob.Do("call MenuScene MenuSceneController.ShowSettings");
             bob.WaitFor("SettingsPanel(Clone)");
@@ -497,8 +472,8 @@ public class MenuTests
     public void LinkingToAFacebookAccountInUseOffersToSwitchToIt()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
-        using (var bob = SignUp(server, "Bob"))
+        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
+        using (var bob = new GameProcess(server).SignUp("Bob", "SevenDayPopup(Clone)"))
         {
             LinkToFacebook(alice);
             ServerProcess.Wait(() => server.Log.Contains("ws transform_guest_fb user 1 fb-test-user ok"), 20);

@@ -1,35 +1,12 @@
 // Profile and social jobs (F1-F9) through the program: the server stand-in and the games as processes, a player's
 // profile opened by tapping their avatar in the community list, the own profile's edit panel (AvatarPanel).
 using System;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Net;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 public class ProfileTests
 {
-    static void SignUp(GameProcess game, string name)
-    {
-        game.WaitFor("RegisterSceneController");
-        game.Do("call RegisterScene RegisterSceneController.GuestLogin");
-        game.Do("type guestInputPanel " + name);
-        game.Do("call guestInputPanel GuestInputPanel.didTapToContinue");
-        game.WaitFor("MenuSceneController");
-    }
-
-    /// A player registered straight at the server (no game running): offline, listed in the community.
-    static void Guest(ServerProcess server, string name)
-    {
-        using (var http = new WebClient())
-        {
-            string url = "http://127.0.0.1:" + server.Port + "/";
-            var id = (string)JObject.Parse(System.Text.Encoding.UTF8.GetString(http.UploadValues(url + "pre_guest_register", new NameValueCollection { ["register"] = "guest" })))["id"];
-            http.UploadValues(url + "guest_register", new NameValueCollection { ["id"] = id, ["name"] = name, ["token"] = id, ["locale"] = "en", ["device_id"] = name });
-        }
-    }
-
     /// Opens the community list, then the profile of the player shown there by tapping their avatar.
     static string OpenProfile(GameProcess game, string name)
     {
@@ -66,8 +43,8 @@ public class ProfileTests
         using (var alice = new GameProcess(server))
         using (var bob = new GameProcess(server))
         {
-            SignUp(alice, "Alice");
-            SignUp(bob, "Bob");
+            alice.SignUp("Alice");
+            bob.SignUp("Bob");
             string profile = OpenProfile(alice, "Bob");
             Assert.Contains("coin: \"10,000\"", profile);
             Assert.Contains("levelText: \"1\"", profile);
@@ -86,8 +63,8 @@ public class ProfileTests
         using (var alice = new GameProcess(server))
         using (var bob = new GameProcess(server))
         {
-            SignUp(alice, "Alice");
-            SignUp(bob, "Bob");
+            alice.SignUp("Alice");
+            bob.SignUp("Bob");
             OpenProfile(alice, "Bob");
             alice.Do("call Profile(Clone) Profile.AddRemoveFriend");
             bob.WaitFor("ALICE SENT YOU A FRIEND REQUEST.", 40);
@@ -115,8 +92,8 @@ public class ProfileTests
         using (var alice = new GameProcess(server))
         using (var bob = new GameProcess(server))
         {
-            SignUp(alice, "Alice");
-            SignUp(bob, "Bob");
+            alice.SignUp("Alice");
+            bob.SignUp("Bob");
             bob.Do("call MenuScene MenuSceneController.QuickPlay");
             bob.Do("call gameTypePopUp GameTypePopUp.SelectGameType 0");
             bob.WaitFor("GameSceneController");
@@ -133,8 +110,8 @@ public class ProfileTests
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server))
         {
-            SignUp(alice, "Alice");
-            Guest(server, "Bob");
+            alice.SignUp("Alice");
+            server.Register("Bob");
             OpenProfile(alice, "Bob");
             alice.Do("call Profile(Clone) Profile.ShowReportPopup");
             alice.Do("call Profile(Clone) Profile.ReportUser");
@@ -150,8 +127,8 @@ public class ProfileTests
         using (var alice = new GameProcess(server))
         using (var bob = new GameProcess(server))
         {
-            SignUp(alice, "Alice");
-            SignUp(bob, "Bob");
+            alice.SignUp("Alice");
+            bob.SignUp("Bob");
             OpenAvatarPanel(alice, "Alice");
             alice.WaitFor("itemImage: image avatar_2");
             alice.Do("call avatarItemPrefab(Clone)#4 AvatarItem.OnClick"); // two blank items lead the list
@@ -171,8 +148,8 @@ public class ProfileTests
         using (var alice = new GameProcess(server))
         using (var bob = new GameProcess(server))
         {
-            SignUp(alice, "Alice");
-            SignUp(bob, "Bob");
+            alice.SignUp("Alice");
+            bob.SignUp("Bob");
             OpenAvatarPanel(bob, "Bob");
             bob.Do("call AvatarPanel(Clone) AvatarPanel.ChoosePictureFromGallery");
             bob.WaitFor("AvatarImage: image picked-image");
@@ -193,8 +170,8 @@ public class ProfileTests
         using (var alice = new GameProcess(server))
         using (var bob = new GameProcess(server))
         {
-            SignUp(alice, "Alice");
-            SignUp(bob, "Bob");
+            alice.SignUp("Alice");
+            bob.SignUp("Bob");
             OpenAvatarPanel(alice, "Alice");
             alice.Do("call AvatarPanel(Clone) AvatarPanel.OnChangeNickNameButtonClick");
             alice.Do("type NickInputPrefab Alicia");
@@ -215,7 +192,7 @@ public class ProfileTests
             string dataDir;
             using (var alice = new GameProcess(server))
             {
-                SignUp(alice, "Alice");
+                alice.SignUp("Alice");
                 OpenAvatarPanel(alice, "Alice");
                 alice.Do("call PrivacyRow ToggleOnOff.onClick");
                 alice.Do("call AvatarPanel(Clone) AvatarPanel.SaveAvatar");
@@ -239,7 +216,7 @@ public class ProfileTests
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server))
         {
-            SignUp(alice, "Alice");
+            alice.SignUp("Alice");
             OpenAvatarPanel(alice, "Alice");
             alice.Do("call AvatarPanel(Clone) AvatarPanel.OnChangeNickNameButtonClick");
             alice.Do("type NickInputPrefab Alice-with-a-long-name");
@@ -269,7 +246,7 @@ public class ProfileTests
         using (var server = new ServerProcess())
         using (var first = new GameProcess(server))
         {
-            SignUp(first, "Bob");
+            first.SignUp("Bob");
             string copy = GameProcess.NewDataDir();
             foreach (string file in Directory.GetFiles(first.DataDir))
                 File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
@@ -300,9 +277,9 @@ public class ProfileTests
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server))
         {
-            SignUp(alice, "Alice");
+            alice.SignUp("Alice");
             foreach (string name in new[] { "Bob", "Cem", "Deniz", "Ece" })
-                Guest(server, name);
+                server.Register(name);
             Func<int> reports = () => server.Log.Split('\n').Count(l => l.Contains("ws report user 1"));
             foreach (string name in new[] { "Bob", "Bob", "Cem", "Deniz", "Ece" })
             {

@@ -13,17 +13,6 @@ public class ShopTests
 {
     static readonly System.Globalization.CultureInfo Invariant = System.Globalization.CultureInfo.InvariantCulture;
 
-    static GameProcess AtMenu(ServerProcess server, string name = "Alice", Dictionary<string, string> env = null)
-    {
-        var game = new GameProcess(server, null, env);
-        game.WaitFor("RegisterSceneController");
-        game.Do("call RegisterScene RegisterSceneController.GuestLogin");
-        game.Do("type guestInputPanel " + name);
-        game.Do("call guestInputPanel GuestInputPanel.didTapToContinue");
-        game.WaitFor("MenuSceneController");
-        return game;
-    }
-
     static string OpenShop(GameProcess game)
     {
         game.Do("call MenuScene MenuSceneController.ShowShop");
@@ -66,7 +55,7 @@ public class ShopTests
     public void ShopLoadsTheCatalogueWithItsSectionsVipTabAndImages()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server))
+        using (var game = new GameProcess(server).SignUp("Alice"))
         {
             string shop = Under(OpenShop(game), "Shop(Clone)");
             foreach (var text in new[] { "5,000 COINS", "20,000 COINS", "100,000 COINS", "COINS_500000", "GEMS_50", "GEMS_150", "\"$0.99\"", "\"Most popular\"", Balance(10000, 20) })
@@ -83,7 +72,7 @@ public class ShopTests
     public void RealMoneyPurchaseIsDeclinedByTheStoreAndNothingIsCredited()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server, env: new Dictionary<string, string> { ["SPADES_LOG"] = "1" }))
+        using (var game = new GameProcess(server, null, new Dictionary<string, string> { ["SPADES_LOG"] = "1" }).SignUp("Alice"))
         {
             OpenShop(game);
             game.Do("call productItemPrefab(Clone)#4 ShopProductItem.BuyItem");       // 500,000 coins at the app store
@@ -97,7 +86,7 @@ public class ShopTests
     public void CoinPacksBoughtWithGemsUpdateBothBalancesUntilTheServerRefuses()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server))
+        using (var game = new GameProcess(server).SignUp("Alice"))
         {
             OpenShop(game);
             Buy(game, "productItemPrefab(Clone)#2 ShopProductItem");
@@ -114,7 +103,7 @@ public class ShopTests
     public void VipBoughtWithCoinsShowsTheVipPanelEndTimeAndBonus()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server))
+        using (var game = new GameProcess(server).SignUp("Alice"))
         {
             OpenShop(game);
             game.Do("call Shop(Clone) Shop.TabChanged 1");
@@ -132,7 +121,7 @@ public class ShopTests
     public void ItemBoughtWithGems()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server))
+        using (var game = new GameProcess(server).SignUp("Alice"))
         {
             OpenShop(game);
             game.Do("call Shop(Clone) Shop.DidTapToBuyItemWithId 101 true");
@@ -147,7 +136,7 @@ public class ShopTests
     public void VipFeaturesShowAtTheFirstVisitOfTheVipTab()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server))
+        using (var game = new GameProcess(server).SignUp("Alice"))
         {
             OpenShop(game);
             Assert.Contains("PFBlackBackground(Clone)", Under(game.Do("call Shop(Clone) Shop.TabChanged 1"), "Shop(Clone)"));
@@ -164,7 +153,7 @@ public class ShopTests
     public void RefusedQuickPlayRedirectsToTheShop()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server))
+        using (var game = new GameProcess(server).SignUp("Alice"))
         {
             QuickPlayMasterRoom(game);
             string popup = Under(game.WaitFor("RedirectToShopPopup(Clone)"), "RedirectToShopPopup(Clone)");
@@ -179,7 +168,7 @@ public class ShopTests
     public void RefusedQuickPlayOffersGemsForCoinsAndThePlayCanBeRetried()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server))
+        using (var game = new GameProcess(server).SignUp("Alice"))
         {
             game.WaitFor("campaignCost: \"5,000\"");
             game.Do("call campaignItemPrefab(Clone)#2 CampaignItem.BuyCampaign");
@@ -198,7 +187,7 @@ public class ShopTests
     public void SpecialOfferListsTheCampaignsAndBuysOneWithGems()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server))
+        using (var game = new GameProcess(server).SignUp("Alice"))
         {
             string offer = Under(game.WaitFor("campaignCost: \"10\""), "offerPanel");
             foreach (var text in new[] { "discount: \"%80\"", "discount: \"%70\"", "discount: \"%50\"", "\"Ends in 29:", "\"Ends in 2 hours\"", "\"Ends in 1 days\"", "30,000</color> Coin camp desc" })
@@ -222,7 +211,7 @@ public class ShopTests
     public void VipCampaignPaidWithCoinsUpdatesBothBalancesAndTheVipState()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server))
+        using (var game = new GameProcess(server).SignUp("Alice"))
         {
             game.WaitFor("campaignCost: \"5,000\"");
             game.Do("call campaignItemPrefab(Clone)#2 CampaignItem.BuyCampaign");
@@ -238,7 +227,7 @@ public class ShopTests
     public void AppStoreCampaignShowsTheStorePriceAndIsDeclinedUnpaid()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server, env: new Dictionary<string, string> { ["SPADES_LOG"] = "1" }))
+        using (var game = new GameProcess(server, null, new Dictionary<string, string> { ["SPADES_LOG"] = "1" }).SignUp("Alice"))
         {
             string first = Under(game.WaitFor("campaignCost: \"$0.99\""), "campaignItemPrefab(Clone)");
             Assert.Contains("discount: \"%80\"", first);
@@ -254,7 +243,7 @@ public class ShopTests
     public void ShopChecksStopPurchasesTheyDoNotAllow()
     {
         using (var server = new ServerProcess())
-        using (var game = AtMenu(server))
+        using (var game = new GameProcess(server).SignUp("Alice"))
         {
             OpenShop(game);
             var taps = new[]

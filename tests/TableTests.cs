@@ -10,18 +10,6 @@ using Xunit;
 
 public class TableTests
 {
-    /// A guest signed up with the nickname, at the menu.
-    static GameProcess SignUp(ServerProcess server, string name)
-    {
-        var game = new GameProcess(server);
-        game.WaitFor("RegisterSceneController", 30);
-        game.Do("call RegisterScene RegisterSceneController.GuestLogin");
-        game.Do("type guestInputPanel " + name);
-        game.Do("call guestInputPanel GuestInputPanel.didTapToContinue");
-        game.WaitFor("MenuSceneController", 30);
-        return game;
-    }
-
     /// Quick play from the menu (0 Spades team, 1 Auction): the game scene at a table; returns the table's id.
     static int QuickPlay(ServerProcess server, GameProcess game, int gameType)
     {
@@ -166,7 +154,7 @@ public class TableTests
     public void D1_EnteringATableRendersItWithMeSouthAndTheBetPrizeAndEndingInTheHeader()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 0);
             string screen = alice.WaitFor("userNameText: \"ALICE\"");
@@ -190,7 +178,7 @@ public class TableTests
     public void D2_SittingDownAgainTakesTheSeatAndTurnsTheTableSoThatIAmSouth()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 0);
             int from = server.Log.Length;
@@ -213,7 +201,7 @@ public class TableTests
     public void D3_StandingUpDuringAGameAsksThenPaysThePenaltyAndABotTakesTheSeat()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 0);
             int from = server.Log.Length;
@@ -235,7 +223,7 @@ public class TableTests
     public void D4_LeavingTheTableGoesBackToTheMenu()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             QuickPlay(server, alice, 1);
             alice.Do("call GameScene GameSceneController.LeaveTable");
@@ -249,7 +237,7 @@ public class TableTests
     public void D5_PrebidBlindNilBidsMinusOneAndShowsTheCards()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 0);
             int from = 0;
@@ -268,7 +256,7 @@ public class TableTests
     public void D6_SeeingTheCardsThenBiddingShowsMyBidAtMySeat()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 0);
             int from = 0;
@@ -287,7 +275,7 @@ public class TableTests
     public void D7_TheAuctionsHighestBidderSetsTheTrump()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 1);
             int from = 0;
@@ -308,7 +296,7 @@ public class TableTests
     public void D8_PlayingACardSendsItAndTheTurnGoesOn()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 0);
             int from = 0;
@@ -330,7 +318,7 @@ public class TableTests
     public void D9_TheBotsCardsComeToTheScreenAndEachTrickGoesToItsWinnersSeat()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 0);
             int from = 0;
@@ -355,7 +343,7 @@ public class TableTests
     public void D10_TheInGameScoreDuringTheRoundAndTheScoreBoardAfterIt()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 0);
             int from = 0;
@@ -380,7 +368,7 @@ public class TableTests
     public void D11_PlayedCardsAreForVipsOnlyAndTheOthersAreSentToTheVipShop()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             QuickPlay(server, alice, 0);
             string alert = Under(alice.Do("call GameScene GameSceneController.ShowOrHideCardsPanel"), "AlertWindowPanel(Clone)");
@@ -395,7 +383,7 @@ public class TableTests
     public void D12_AWholeAuctionGameEndsInTheGameOverPopupThenTheTableIsSetForTheNextGame()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 1);
             int from = 0;
@@ -426,8 +414,8 @@ public class TableTests
     public void D13_AGiftSentToAPlayerAtTheTableCostsItsPriceAndShowsAtTheirSeat()
     {
         using (var server = new ServerProcess())
-        using (var bob = SignUp(server, "Bob"))
-        using (var carol = SignUp(server, "Carol"))
+        using (var bob = new GameProcess(server).SignUp("Bob"))
+        using (var carol = new GameProcess(server).SignUp("Carol"))
         {
             SameTable(server, bob, carol);
             string panel = Under(bob.Do("call westPlayer PlayerMonitor.ShowGiftPanel"), "giftPanel");
@@ -445,8 +433,8 @@ public class TableTests
     public void D14_InvitingAnOnlinePlayerBringsThemToWatchMyTable()
     {
         using (var server = new ServerProcess())
-        using (var bob = SignUp(server, "Bob"))
-        using (var carol = SignUp(server, "Carol"))
+        using (var bob = new GameProcess(server).SignUp("Bob"))
+        using (var carol = new GameProcess(server).SignUp("Carol"))
         {
             QuickPlay(server, bob, 0);
             bob.Do("call GameScene GameSceneController.ShowPlayerInvite");
@@ -465,7 +453,7 @@ public class TableTests
     public void D15_TheShopOpensFromTheTable()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             QuickPlay(server, alice, 0);
             alice.Do("call GameScene GameSceneController.OpenPShop");
@@ -480,7 +468,7 @@ public class TableTests
     {
         using (var server = new ServerProcess())
         {
-            var bob = SignUp(server, "Bob");
+            var bob = new GameProcess(server).SignUp("Bob");
             try
             {
                 int table = QuickPlay(server, bob, 0);
@@ -507,7 +495,7 @@ public class TableTests
     public void D17_TheCountdownBeforeTheGameOffersToStandUp()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 0);
             string panel = Under(alice.WaitFor("countdownPanel: CountDownPanel"), "countdownPanel");
@@ -526,7 +514,7 @@ public class TableTests
     public void D18_TheTurnClockRunsOutTheServerPlaysForMeAndTakesMeOffAfterTwoTurns()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 0);
             int from = 0;
@@ -550,7 +538,7 @@ public class TableTests
     public void ACardTappedOutOfTurnOrOffTheSuitLedIsNotSentAndStaysInTheHand()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 0);
             int from = 0;
@@ -583,7 +571,7 @@ public class TableTests
     public void AnAuctionBidNotOverTheHighestIsRefusedByThePanelAndAPassIsTold()
     {
         using (var server = new ServerProcess())
-        using (var alice = SignUp(server, "Alice"))
+        using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             int table = QuickPlay(server, alice, 1);
             int from = 0;
@@ -605,8 +593,8 @@ public class TableTests
     public void AVipGiftFromAPlayerWhoIsNotVipIsRefusedWithTheVipMessage()
     {
         using (var server = new ServerProcess())
-        using (var bob = SignUp(server, "Bob"))
-        using (var carol = SignUp(server, "Carol"))
+        using (var bob = new GameProcess(server).SignUp("Bob"))
+        using (var carol = new GameProcess(server).SignUp("Carol"))
         {
             SameTable(server, bob, carol);
             bob.Do("call westPlayer PlayerMonitor.ShowGiftPanel");

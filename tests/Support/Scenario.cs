@@ -35,6 +35,19 @@ public sealed class ServerProcess : IDisposable
     /// A line typed into the server's console (ban X, maintenance on, ...).
     public void Type(string line) { process.StandardInput.WriteLine(line); process.StandardInput.Flush(); Thread.Sleep(200); }
 
+    /// A player registered straight at the server (no game running): offline, listed in the community.
+    public void Register(string name)
+    {
+        using (var http = new WebClient())
+        {
+            string url = "http://127.0.0.1:" + Port + "/";
+            var id = (string)Newtonsoft.Json.Linq.JObject.Parse(Encoding.UTF8.GetString(http.UploadValues(url + "pre_guest_register",
+                new System.Collections.Specialized.NameValueCollection { ["register"] = "guest" })))["id"];
+            http.UploadValues(url + "guest_register", new System.Collections.Specialized.NameValueCollection
+                { ["id"] = id, ["name"] = name, ["token"] = id, ["locale"] = "en", ["device_id"] = name });
+        }
+    }
+
     public static void Wait(Func<bool> condition, int seconds)
     {
         var until = DateTime.Now.AddSeconds(seconds);
@@ -90,6 +103,18 @@ public sealed class GameProcess : IDisposable
         while (!(screen = Do("wait 0.5")).Contains(text))
             if (DateTime.Now > until) throw new TimeoutException("the screen did not show \"" + text + "\":\n" + screen);
         return screen;
+    }
+
+    /// A guest signs up with the nickname from the register scene; returns once the screen shows what follows.
+    public GameProcess SignUp(string name, string next = "MenuSceneController")
+    {
+        WaitFor("RegisterSceneController", 30);
+        Do("call RegisterScene RegisterSceneController.GuestLogin");
+        WaitFor("guestInputPanel");
+        Do("type guestInputPanel " + name);
+        Do("call guestInputPanel GuestInputPanel.didTapToContinue");
+        WaitFor(next, 30);
+        return this;
     }
 
     public void Dispose() { Mono.Stop(process); }

@@ -122,10 +122,12 @@ public class TableTests
     }
 
     /// The pre-bid panel's choice (15 see cards, 14 blind nil) once the dealt cards have come to my hand (the panel
-    /// shows while the last of them fly: only the cards in hand turn their faces).
+    /// shows while the last of them fly: only the cards in hand turn their faces): the others' cards gone, my 13 left,
+    /// then the last one's flight (0.8 s).
     static void SeeCards(GameProcess game, int choice)
     {
-        Thread.Sleep(1500);
+        ServerProcess.Wait(() => Cards(Under(Screen(game), "cardsContainer")).Length == 13, 20);
+        Thread.Sleep(1000);
         game.Do("call prebiddingPanel PrebiddingPanel.Bid " + choice);
     }
 

@@ -122,12 +122,10 @@ public class TableTests
     }
 
     /// The pre-bid panel's choice (15 see cards, 14 blind nil) once the dealt cards have come to my hand (the panel
-    /// shows while the last of them fly: only the cards in hand turn their faces): the others' cards gone, my 13 left,
-    /// then the last one's flight (0.8 s).
+    /// shows while the last of them fly: only the cards in hand turn their faces).
     static void SeeCards(GameProcess game, int choice)
     {
-        ServerProcess.Wait(() => Cards(Under(Screen(game), "cardsContainer")).Length == 13, 20);
-        Thread.Sleep(1000);
+        Thread.Sleep(1500);
         game.Do("call prebiddingPanel PrebiddingPanel.Bid " + choice);
     }
 
@@ -250,7 +248,10 @@ public class TableTests
             Assert.Equal(0, Cards(Under(Screen(alice), "cardsContainer")).Count(c => c.face != null));
             SeeCards(alice, 14);
             Next(server, ref from, "table " + table + @" bid seat \d \(Alice\): -1\n");
-            ServerProcess.Wait(() => Cards(Screen(alice)).Count(c => c.face != null) == 13, 10);
+            // my 13 cards face up (as the last bidder, the bots' first cards may be on the table too)
+            string[] hand = Regex.Match(server.Log, "table " + table + @" hand seat \d \(Alice\): ([\d_ ]+)").Groups[1].Value.Split(' ');
+            Assert.Equal(13, hand.Length);
+            ServerProcess.Wait(() => hand.Except(Cards(Screen(alice)).Select(c => c.face)).Count() == 0, 10);
         }
     }
 

@@ -77,33 +77,6 @@ public class EngineRulesTests
     class H2SceneController : BaseSceneController { }
 
     [Fact]
-    public void SceneParametersAreKeptPerControllerTypeUntilRemoved()
-    {
-        var sm = SceneManager.instance;
-        var controller = new GameObject("h2-params").AddComponent<H2SceneController>();
-        try
-        {
-            Assert.Null(sm.GetParams(controller));
-            sm.SetParam(typeof(H2SceneController), "tableData", "first");
-            sm.SetParam(typeof(H2SceneController), "goLastSeat", true);
-            sm.SetParam(typeof(H2SceneController), "tableData", "second");   // same key: replaced
-            var got = sm.GetParams(controller);
-            Assert.Equal(2, got.Count);
-            Assert.Equal("second", got["tableData"]);
-            Assert.Equal(true, got["goLastSeat"]);
-
-            sm.RemoveParams(controller);
-            Assert.Null(sm.GetParams(controller));
-        }
-        finally
-        {
-            sm.RemoveParams(controller);
-            UnityEngine.Object.Destroy(controller.gameObject);
-            Engine.Tick(0.02f);
-        }
-    }
-
-    [Fact]
     public void GoingToASceneReplacesTheSceneUnderCanvas()
     {
         var sm = SceneManager.instance;

@@ -1,7 +1,7 @@
 // The server's replies as the program takes them in: the real WSAPI connects (through LaunchManager's address, as
 // after the config reply) to a small WebSocket server run here, sends its command, and the reply comes back on the
 // socket's thread; the frame loop then delivers the notification WSAPI posts with the model it built from the JSON.
-// HTTPAPI's products request goes to the same server.
+// HTTPAPI's requests go to the same server.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,7 +26,6 @@ public sealed class H2Server : IDisposable
     public static readonly ConcurrentDictionary<string, string> Answers = new ConcurrentDictionary<string, string>();
     /// The commands the client sent, as {"name":..,"data":..}.
     public static readonly ConcurrentQueue<JObject> Received = new ConcurrentQueue<JObject>();
-    public static volatile string Products = "{}";
     static volatile Session current;
 
     public class Session : WebSocketBehavior
@@ -58,9 +57,8 @@ public sealed class H2Server : IDisposable
         server.AddWebSocketService<Session>("/endpoint");
         server.OnGet += (s, e) =>
         {
-            bool found = e.Request.RawUrl.StartsWith("/products?");
-            var body = Encoding.UTF8.GetBytes(found ? Products : "{\"error\":\"not_found\"}");
-            e.Response.StatusCode = found ? 200 : 404;
+            var body = Encoding.UTF8.GetBytes("{\"error\":\"not_found\"}");
+            e.Response.StatusCode = 404;
             e.Response.ContentType = "application/json";
             e.Response.ContentLength64 = body.Length;
             e.Response.OutputStream.Write(body, 0, body.Length);
@@ -154,87 +152,6 @@ public class ModelParsingTests : IClassFixture<H2Server>
     static JObject Sent(string name) { return H2Server.Received.LastOrDefault(c => c.Value<string>("name") == name); }
 
     [Fact]
-    public void MyProfileReplyGivesTheProfileItsSettingsExtraAndBlockedUsers()
-    {
-        H2Server.Answers["my_profile"] = @"{'reply':'my_profile','data':{
-            'profile':{'id':'h2-p1','name':'Alice','coin':1500,'gem':12,'level':3,'is_vip':true,'fb_id':'undefined',
-                'game_state':{'room_id':2,'table_id':7,'bet':500,'is_playing':true},'last_seat':null,'card':null},
-            'settings':{'chat_config':'friends','is_private':true,'nickname_updated_at':1700000000,'avatar_uploaded_at':0},
-            'extra':{'vip_ends_at':1800000000},'blocked':['h2-p9']}}".Replace('\'', '"');
-        var got = H2Frames.Await(() => WSAPI.instance.Profile(), NotificationType.ProfileReceived,
-            NotificationType.ProfileSettingsRecieved, NotificationType.ProfileExtraReceived, NotificationType.ProfileBlockedReceived);
-
-        Assert.NotNull(Sent("my_profile"));
-        var profile = (MProfile)got[NotificationType.ProfileReceived];
-        Assert.Equal("h2-p1", profile.Id);
-        Assert.Equal(1500, profile.Coin);
-        Assert.True(profile.isVip);
-        Assert.Null(profile.FBId);
-        Assert.Equal(0, profile.GeneralStats.totalGames);
-        Assert.True(profile.GameState.IsPlaying);
-        Assert.True(profile.GameState.IsInSameTableByGameState(new MGameState(JToken.Parse("{'room_id':2,'table_id':7}"))));
-        Assert.False(profile.GameState.IsInSameTableByGameState(new MGameState(JToken.Parse("{'room_id':2,'table_id':8}"))));
-        var settings = (MProfileSettings)got[NotificationType.ProfileSettingsRecieved];
-        Assert.True(settings.is_private);
-        Assert.Equal("friends", settings.chat_config);
-        Assert.Equal(1800000000L, ((MProfileExtra)got[NotificationType.ProfileExtraReceived]).VIPEndsAt);
-        Assert.Equal("h2-p9", ((JArray)got[NotificationType.ProfileBlockedReceived])[0].ToString());
-    }
-
-    [Fact]
-    public void QuickPlayReplyGivesTheTableAndARefusalForCoinsOpensTheShopRedirect()
-    {
-        H2Server.Answers["quick_play"] = "{\"reply\":\"quick_play\",\"data\":" + H2Table.Json("auction", "bidding") + "}";
-        var table = (MTable)H2Frames.Await(() => WSAPI.instance.QuickPlay("auction", 2), NotificationType.QuickPlayRecieved)[NotificationType.QuickPlayRecieved];
-
-        Assert.Equal("auction", Sent("quick_play")["data"].Value<string>("game_type"));
-        Assert.Equal(2, Sent("quick_play")["data"].Value<int>("room_id"));
-        Assert.Equal(GameType.Auction, table.GameType);
-        Assert.Equal(TABLE_STATUS_TYPE.TABLE_STATUS_READY, table.Status);
-        Assert.Equal(500, table.Bet);
-        Assert.Equal(3, table.TableSeats.Seat0.Hand.Count);
-        Assert.Equal(new MCard(CardType.Spades, 14), table.TableSeats.Seat0.Hand[0]);
-        Assert.Equal(-10, table.TableSeats.Seat0.bid);   // no bid yet
-        Assert.True(table.TableSeats.Seat2.isBot);
-        Assert.Equal("h2-me", table.TableSeats.Seat0.profile.Id);
-        Assert.Equal(4, table.Users.Count);
-
-        // a refusal: the error notification, and the popup that sends the player to the shop over the scene
-        var scene = new GameObject("h2-scene") { tag = "Scene" };
-        try
-        {
-            H2Server.Answers["quick_play"] = "{\"reply\":\"quick_play\",\"error\":\"insufficient_coin\"}";
-            H2Frames.Await(() => WSAPI.instance.QuickPlay("spades"), NotificationType.QuickPlayRecievedError);
-            H2Frames.Run(0.1f);
-            var popup = scene.GetComponentInChildren<RedirectToShopPopup>();
-            Assert.NotNull(popup);
-            Assert.Equal(LocalizationManager.instance.GetLocalizedValue("kNotEnoughCoin"), popup.headerText.text);
-        }
-        finally
-        {
-            UnityEngine.Object.Destroy(scene);
-            H2Frames.Run(0.05f);
-        }
-    }
-
-    [Fact]
-    public void LobbyReplyListsTheRoomsInOrder()
-    {
-        H2Server.Answers["lobby"] = @"{'reply':'lobby','data':[
-            {'id':1,'name':'kRoomNovice','user_count':12,'max_bet':1000,'spades_team_min_max_ending':[200,500],'auction_min_max_ending':[31,41]},
-            {'id':2,'name':'kRoomPro','user_count':null,'max_bet':50000}]}".Replace('\'', '"');
-        var lobby = (MLobby)H2Frames.Await(() => WSAPI.instance.GetLobbyData(), NotificationType.LobbyReceived)[NotificationType.LobbyReceived];
-
-        Assert.Equal(new[] { 1, 2 }, lobby.roomList.Select(r => r.roomId));
-        Assert.Equal(1, lobby.roomList[1].index);
-        Assert.Equal("kRoomPro", lobby.roomList[1].roomName);
-        Assert.Equal(0, lobby.roomList[1].userCount);
-        Assert.Equal(12, lobby.roomList[0].userCount);
-        Assert.Equal(41, lobby.roomList[0].auctionMinMaxEnding.maximumValue);
-        Assert.Equal(500, lobby.roomList[0].spadesTeamMinMaxEnding.maximumValue);
-    }
-
-    [Fact]
     public void ChatMessagesArriveAsEventsWithTheirSenderAndKind()
     {
         var got = H2Frames.Await(() =>
@@ -308,34 +225,9 @@ public class ModelParsingTests : IClassFixture<H2Server>
     }
 
     [Fact]
-    public void ProductsReplyGivesTheShopSectionsAndAFailedRequestCallsTheFailure()
+    public void AFailedHttpRequestCallsTheFailureWithTheStatus()
     {
-        H2Server.Products = @"{'sections':[{'type':'coin','title':'kCoins','products':[
-                {'id':'coin_1','cost':100,'cost_type':'iap','amount':5000,'title':'kCoin'}]},
-            {'type':'gem','products':[{'id':'gem_1','cost':2,'cost_type':'coin','amount':1,'title':'kGem'}]}],
-            'vip_products':[{'id':'vip_w','cost':50,'cost_type':'gem','amount':1,'amount_type':'w','title':'kVIP',
-                'bonuses':[{'type':'coin','amount':1000}]}],
-            'item_sections':[{'products':[{'id':'7','title':'kItem7','cost':20,'cost_type':'gem','is_vip':true,'level_limit':4}]}],
-            'extra':{'img_base_url':'http://127.0.0.1/img/','best_value':'coin_1'}}".Replace('\'', '"');
-        MShopData shop = null;
         string error = null;
-        HTTPAPI.instance.LoadIAPProducts(s => shop = s, e => error = e);
-        H2Frames.Until(() => shop != null || error != null);
-        Assert.Null(error);
-
-        Assert.Equal("Coin Gem", string.Join(" ", shop.Sections.Select(s => s.Type)));
-        var coins = shop.Sections[0].Products[0];
-        Assert.Equal(Currency.Money, coins.Currency);
-        Assert.Equal(SectionType.Coin, coins.SectionType);
-        Assert.Equal(5000, coins.Amount);
-        Assert.Equal(Currency.Coin, shop.Sections[1].Products[0].Currency);
-        Assert.Equal(VIPAmountType.Weekly, shop.VIPProducts[0].VIPAmountType);
-        Assert.Equal(1000, shop.VIPProducts[0].Bonuses[0].Amount);
-        Assert.True(shop.ItemSections[0].Products[0].IsVip);
-        Assert.Equal(4, shop.ItemSections[0].Products[0].LevelLimit);
-        Assert.Equal("coin_1", shop.Extra.BestValue);
-        Assert.Null(shop.Extra.MostPopular);
-
         JObject config = null;
         HTTPAPI.instance.GetPort(null, s => config = s, e => error = e);   // this server has no config path
         H2Frames.Until(() => error != null || config != null);

@@ -10,7 +10,6 @@ namespace ImageAndVideoPicker
 {
     public enum ImageOrientation
     {
-        Unknown,
         Normal
     }
 

@@ -5,6 +5,5 @@ namespace UnityEngine.EventSystems
 
     public interface IDragHandler : IEventSystemHandler
     {
-        void OnDrag(PointerEventData eventData);
     }
 }

@@ -21,7 +21,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get { return selected; } }
 
-        public void SetSelectedGameObject(GameObject selected) { this.selected = selected; }
 
         void OnEnable()
         {

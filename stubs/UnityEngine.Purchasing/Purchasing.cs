@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Purchasing (Unity IAP): the app store is not rebuilt and answers unpaid. Initialize
 // hands the listener a controller holding the added products; a purchase fails (PaymentDeclined) on the next
-// frame and nothing is bought. Only a test's own call to StandInStore.CompleteNextPurchaseForTest makes the next
-// purchase go through.
+// frame and nothing is bought.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,13 +10,11 @@ namespace UnityEngine.Purchasing
     public enum ProductType
     {
         Consumable,
-        NonConsumable,
         Subscription
     }
 
     public enum PurchaseProcessingResult
     {
-        Complete,
         Pending
     }
 
@@ -28,7 +25,6 @@ namespace UnityEngine.Purchasing
 
     public enum InitializationFailureReason
     {
-        PurchasingUnavailable
     }
 
     public interface IPurchasingModule
@@ -68,7 +64,6 @@ namespace UnityEngine.Purchasing
     public interface IStoreListener
     {
         void OnInitialized(IStoreController controller, IExtensionProvider extensions);
-        void OnInitializeFailed(InitializationFailureReason error);
         PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
         void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason);
     }
@@ -171,8 +166,6 @@ namespace UnityEngine.Purchasing
     {
         static readonly object gate = new object();
         static readonly List<Action> later = new List<Action>();
-        static string nextReceipt;
-        static int transactions;
         readonly IStoreListener listener;
 
         static StandInStore()
@@ -186,34 +179,12 @@ namespace UnityEngine.Purchasing
             this.products = new ProductCollection(products);
         }
 
-        /// <summary>For tests only: the next InitiatePurchase is paid and hands this receipt to ProcessPurchase.</summary>
-        public static void CompleteNextPurchaseForTest(string receipt)
-        {
-            lock (gate) nextReceipt = receipt ?? "";
-        }
-
         public ProductCollection products { get; }
 
-        /// <summary>Declined on the next frame, unless a test has paid for it.</summary>
+        /// <summary>Declined on the next frame.</summary>
         public void InitiatePurchase(Product product)
         {
-            string receipt;
-            lock (gate)
-            {
-                receipt = nextReceipt;
-                nextReceipt = null;
-            }
-            if (receipt == null)
-            {
-                Later(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
-                return;
-            }
-            Later(() =>
-            {
-                product.receipt = receipt;
-                product.transactionID = "test-transaction-" + (++transactions);
-                listener.ProcessPurchase(new PurchaseEventArgs(product));
-            });
+            Later(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
         }
 
         public void ConfirmPendingPurchase(Product product) { }

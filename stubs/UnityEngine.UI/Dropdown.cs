@@ -11,7 +11,6 @@ namespace UnityEngine.UI
         [Serializable]
         public class OptionData
         {
-            public OptionData() { }
 
             public OptionData(string text) { this.text = text; }
 

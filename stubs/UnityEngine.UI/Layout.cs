@@ -9,7 +9,6 @@ namespace UnityEngine.UI
         public float minWidth { get; set; } = -1f;
         public float minHeight { get; set; } = -1f;
         public float preferredWidth { get; set; } = -1f;
-        public float preferredHeight { get; set; } = -1f;
     }
 
     public class ContentSizeFitter : UIBehaviour { }

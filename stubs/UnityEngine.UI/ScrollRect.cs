@@ -8,7 +8,7 @@ namespace UnityEngine.UI
 {
     public class ScrollRect : UnityEngine.EventSystems.UIBehaviour
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum MovementType { Elastic, Clamped }
 
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -16,7 +16,6 @@ namespace UnityEngine.UI
         RectTransform contentTransform;
         Vector2 position = new Vector2(0f, 1f);
 
-        public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();

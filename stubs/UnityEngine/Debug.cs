@@ -9,13 +9,8 @@ namespace UnityEngine
         public static bool Verbose = Environment.GetEnvironmentVariable("SPADES_LOG") == "1";
 
         public static void Log(object message) { if (Verbose) Console.Error.WriteLine(message); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Log("Warning: " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
-        public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 
         public static void LogException(Exception exception)
         {
@@ -23,6 +18,5 @@ namespace UnityEngine
             Console.Error.WriteLine("Exception: " + exception);
         }
 
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
 
         public virtual string name { get { return objectName; } set { objectName = value; } }
 
-        public int GetInstanceID() { return id; }
 
         internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 
@@ -43,9 +42,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Engine.DestroyLater(obj, 0f); }
 
-        public static void Destroy(Object obj, float t) { Engine.DestroyLater(obj, t); }
 
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target) { }
 

@@ -2,5 +2,5 @@
 // only (its scenes are prefabs under one Canvas), so it holds one plain type.
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { }
 }

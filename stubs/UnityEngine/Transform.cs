@@ -16,11 +16,9 @@ namespace UnityEngine
         public Vector3 eulerAngles { get; set; }
         public Vector3 localEulerAngles { get { return eulerAngles; } set { eulerAngles = value; } }
         public Quaternion rotation { get; set; } = Quaternion.identity;
-        public Quaternion localRotation { get { return rotation; } set { rotation = value; } }
 
         public Transform parent { get { return parentTransform; } set { SetParent(value); } }
         public int childCount { get { return children.Count; } }
-        public Transform root { get { var t = this; while (t.parent != null) t = t.parent; return t; } }
 
         public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
@@ -35,19 +33,6 @@ namespace UnityEngine
             Engine.HierarchyChanged(gameObject, wasLive, before);
         }
 
-        public Transform GetChild(int index) { return children[index]; }
-
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (var part in n.Split('/'))
-            {
-                t = t.children.Find(c => c.gameObject.name == part);
-                if (t == null) return null;
-            }
-            return t;
-        }
-
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parent) if (t == p) return true; return false; }
         public int GetSiblingIndex() { return parent == null ? 0 : parent.children.IndexOf(this); }
         public void SetSiblingIndex(int index)
@@ -59,9 +44,7 @@ namespace UnityEngine
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void Translate(Vector3 translation) { localPosition += translation; }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
         public void Rotate(Vector3 eulers) { eulerAngles += eulers; }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
     }
@@ -70,10 +53,7 @@ namespace UnityEngine
     {
         public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-        public Vector2 anchorMin { get; set; }
-        public Vector2 anchorMax { get; set; }
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 offsetMin { get; set; }
         public Vector2 offsetMax { get; set; }
         public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
 
@@ -86,12 +66,5 @@ namespace UnityEngine
             fourCornersArray[2] = new Vector3(p.x + r.xMax, p.y + r.yMax);
             fourCornersArray[3] = new Vector3(p.x + r.xMax, p.y + r.yMin);
         }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-        }
-
-        public enum Axis { Horizontal, Vertical }
     }
 }

@@ -8,11 +8,6 @@ public class MGameState : BaseModel
     {
     }
 
-    public MGameState(JToken gameStateToken)
-    {
-        Map(gameStateToken);
-    }
-
     public int RoomId { get; set; }
     public int TableId { get; set; }
     public int Bet { get; set; }

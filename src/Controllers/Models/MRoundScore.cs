@@ -8,11 +8,6 @@ public class MRoundScore : BaseModel
     {
     }
 
-    public MRoundScore(JToken roundScoreToken)
-    {
-        Map(roundScoreToken);
-    }
-
     public int seat { get; set; }
     public int bid { get; set; }
     public int made { get; set; }

@@ -8,7 +8,6 @@ public class ShopSection
     {
         string type = SharedTransformers.TransformString(data.Value<string>("type"));
         Type = type == null ? SectionType.None : SharedTransformers.TransformSectionType(type);
-        Title = SharedTransformers.TransformString(data.Value<string>("title"));
         Products = new List<MProduct>();
         JArray array = data.Value<JArray>("products");
         if (array != null)
@@ -23,6 +22,5 @@ public class ShopSection
     }
 
     public SectionType Type { get; set; }
-    public string Title { get; set; }
     public List<MProduct> Products { get; set; }
 }

@@ -28,6 +28,9 @@ public class LaunchTests
             game.WaitFor(Menu);
             Assert.Contains("guest_register Alice -> user 1", server.Log);
             Assert.Contains("ws login guest (Alice) ok", server.Log);
+            // A8: the push service's token, made from the device id, registered once the profile came
+            string token = "fcm-" + File.ReadAllText(Path.Combine(game.DataDir, "device_id")).Trim();
+            ServerProcess.Wait(() => server.Log.Contains("ws register_gcm user 1 ok " + token), 10);
         }
     }
 
@@ -41,6 +44,7 @@ public class LaunchTests
                 game.WaitFor(Menu);
             Assert.Equal(2, Count(server.Log, "ws login guest (Alice) ok"));
             Assert.Equal(1, Count(server.Log, "check_device"));
+            Assert.Equal(1, Count(server.Log, "ws register_gcm"));   // A8: not again once initialized (isPMInitialized)
         }
     }
 

@@ -1,5 +1,7 @@
 // The game server stand-in (not the real server): dropping a player's WebSocket session, as a server that loses
 // or ends the connection would (job A7: the client reconnects and logs in again). Used by Http.Sessions.cs.
+// And the device's push token (job A8: register_gcm, register_apns), kept on the player.
+using Newtonsoft.Json.Linq;
 using WebSocketSharp;
 
 namespace GameServer
@@ -16,6 +18,20 @@ namespace GameServer
             Online.Remove(p.Id);
             session.Context.WebSocket.CloseAsync(CloseStatusCode.Away, "dropped");
             return true;
+        }
+
+        // {reg_id} (FCM) -> no reply (the game reads none)
+        void register_gcm(JObject d)
+        {
+            Me.PushToken = d.Value<string>("reg_id");
+            _note += " ok " + Me.PushToken;
+        }
+
+        // {device_token} (APNS) -> no reply
+        void register_apns(JObject d)
+        {
+            Me.PushToken = d.Value<string>("device_token");
+            _note += " ok " + Me.PushToken;
         }
     }
 }

@@ -15,6 +15,7 @@ namespace GameServer
         public string Credential1;          // guest: the pre_guest_register id; fb: the Facebook id
         public string Credential2;          // guest: the access code; fb: the last access token
         public string DeviceId;
+        public string PushToken;            // the device's push token (register_gcm / register_apns)
         public string FbId;
         public string Country;
         public int Coin = ServerState.StartCoin;

@@ -1,7 +1,9 @@
 // Stand-in for UTNotifications (push and local notification plug-in): push notifications are not rebuilt;
-// initializing succeeds, nothing is ever sent, scheduled or received.
+// initializing succeeds and hands out the device's token (made from its id, with the provider its platform implies:
+// FCM on Android, APNS on iOS), as the push service does once set up; nothing is ever sent, scheduled or received.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace UTNotifications
 {
@@ -15,7 +17,13 @@ namespace UTNotifications
         public event Action<ReceivedNotification> OnNotificationClicked;
         public event Action<IList<ReceivedNotification>> OnNotificationsReceived;
 
-        public bool Initialize(bool willHandleReceivedNotifications) { return true; }
+        public bool Initialize(bool willHandleReceivedNotifications)
+        {
+            string provider = Application.platform == RuntimePlatform.IPhonePlayer ? "APNS" : "FCM";
+            OnSendRegistrationId?.Invoke(provider, provider.ToLowerInvariant() + "-" + SystemInfo.deviceUniqueIdentifier);
+            return true;
+        }
+
         public void SetBadge(int badgeNumber) { }
         public void CancelAllNotifications() { }
         public void PostLocalNotification(string title, string text, int id) { }

@@ -12,6 +12,7 @@
 //   pause | resume               the application goes to the background / comes back
 //   offline | online             the device loses / gets back its network (Application.internetReachability)
 //   click <object>               tap the Button on that object (e.g. an alert's yesButton): runs its click listeners
+//   back                         the phone's back button: Escape is down for the next frame (Input.GetKeyDown)
 //   quit
 using System;
 using System.Collections.Concurrent;
@@ -85,6 +86,7 @@ public static class Program
                 case "resume": Engine.ApplicationPause(false); return 0;
                 case "offline": Application.internetReachability = NetworkReachability.NotReachable; return 0;
                 case "online": Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; return 0;
+                case "back": Input.Press(KeyCode.Escape); return 0;
                 case "click": (FindObject(words[1]).GetComponents<Button>().FirstOrDefault() ?? throw new ArgumentException("no button on " + words[1])).onClick.Invoke(); return 0;
                 case "quit": return -1;
                 case "type":
@@ -93,7 +95,7 @@ public static class Program
                     field.onEndEdit.Invoke(field.text);
                     return 0;
                 case "call": Call(words[1], words[2], words.Skip(3).ToArray()); return 0;
-                default: Console.WriteLine("commands: show | call <object> <Type.Method> [args] | type <object> <text> | wait <s> | pause | resume | offline | online | click <object> | quit"); return 0;
+                default: Console.WriteLine("commands: show | call <object> <Type.Method> [args] | type <object> <text> | wait <s> | pause | resume | offline | online | click <object> | back | quit"); return 0;
             }
         }
         catch (Exception e)

@@ -34,14 +34,28 @@ public class LaunchTests
         }
     }
 
-    [Fact] // A1
+    [Fact] // A1, and A9 on its menu: the back button closes the popups, then asks to quit; no keeps the game, yes ends it
     public void SecondStartLogsInByItselfAndOpensTheMenu()
     {
         using (var server = new ServerProcess())
         {
             string dir = SignUp(server, "Alice");
             using (var game = new GameProcess(server, dir))
+            {
                 game.WaitFor(Menu);
+                game.WaitFor("SevenDayPopup(Clone)");
+                game.Do("back");
+                game.WaitFor("CommunityRulesPopup(Clone)");
+                game.Do("back");
+                Assert.Contains("header: \"Quit game\"", game.Do("back"));
+                game.Do("click noButton");
+                var screen = game.Do("wait 0.5");
+                Assert.Contains(Menu, screen);
+                Assert.DoesNotContain("Quit game", screen);
+                Assert.Contains("Quit game", game.Do("back"));
+                game.Do("click yesButton");
+                Assert.True(game.Exited);
+            }
             Assert.Equal(2, Count(server.Log, "ws login guest (Alice) ok"));
             Assert.Equal(1, Count(server.Log, "check_device"));
             Assert.Equal(1, Count(server.Log, "ws register_gcm"));   // A8: not again once initialized (isPMInitialized)

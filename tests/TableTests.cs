@@ -226,7 +226,7 @@ public class TableTests
         using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             QuickPlay(server, alice, 1);
-            alice.Do("call GameScene GameSceneController.LeaveTable");
+            alice.Do("back");   // the phone's back button (A9): GameSceneController.LeaveTable, as its button
             alice.WaitFor("MenuSceneController");
             Assert.Matches(@"ws leave_table user 1 table \d+ ok\n", server.Log);
             Assert.DoesNotContain("penalty", server.Log);

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Input, KeyCode and TouchScreenKeyboard (Unity engine): there is no keyboard, mouse or
-// touch screen, so nothing is ever pressed; the host acts through the components' methods instead.
+// touch screen; the host acts through the components' methods instead, and may press a key (the phone's back
+// button, Escape) for one frame.
 namespace UnityEngine
 {
     public enum KeyCode { None, Escape = 27 }
@@ -8,7 +9,17 @@ namespace UnityEngine
     {
         public static Vector3 mousePosition { get { return Vector3.zero; } }
 
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        static KeyCode pressed;
+        static int pressedFrame = -1;
+
+        /// <summary>The host presses a key: GetKeyDown answers true for it during the next frame.</summary>
+        public static void Press(KeyCode key)
+        {
+            pressed = key;
+            pressedFrame = Time.frameCount;
+        }
+
+        public static bool GetKeyDown(KeyCode key) { return key == pressed && Time.frameCount == pressedFrame; }
 
         public static bool GetMouseButtonDown(int button) { return false; }
 

@@ -85,13 +85,16 @@ public sealed class GameProcess : IDisposable
 
     public string Output { get { lock (output) return output.ToString(); } }
 
-    /// Types a command, then "show"; returns what the game printed for both.
+    /// The program has ended (Application.Quit).
+    public bool Exited { get { return process.HasExited; } }
+
+    /// Types a command, then "show"; returns what the game printed for both (or up to its end).
     public string Do(string command, int seconds = 20)
     {
         int start = Output.Length;
         foreach (var line in new[] { command, "show", "wait 0" }) process.StandardInput.WriteLine(line);
         process.StandardInput.Flush();
-        ServerProcess.Wait(() => Output.IndexOf("> wait 0\n", start, StringComparison.Ordinal) >= 0, seconds);
+        ServerProcess.Wait(() => Output.IndexOf("> wait 0\n", start, StringComparison.Ordinal) >= 0 || process.HasExited, seconds);
         return Output.Substring(start);
     }
 

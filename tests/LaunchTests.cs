@@ -28,19 +28,37 @@ public class LaunchTests
             game.WaitFor(Menu);
             Assert.Contains("guest_register Alice -> user 1", server.Log);
             Assert.Contains("ws login guest (Alice) ok", server.Log);
+            // A8: the push service's token, made from the device id, registered once the profile came
+            string token = "fcm-" + File.ReadAllText(Path.Combine(game.DataDir, "device_id")).Trim();
+            ServerProcess.Wait(() => server.Log.Contains("ws register_gcm user 1 ok " + token), 10);
         }
     }
 
-    [Fact] // A1
+    [Fact] // A1, and A9 on its menu: the back button closes the popups, then asks to quit; no keeps the game, yes ends it
     public void SecondStartLogsInByItselfAndOpensTheMenu()
     {
         using (var server = new ServerProcess())
         {
             string dir = SignUp(server, "Alice");
             using (var game = new GameProcess(server, dir))
+            {
                 game.WaitFor(Menu);
+                game.WaitFor("SevenDayPopup(Clone)");
+                game.Do("back");
+                game.WaitFor("CommunityRulesPopup(Clone)");
+                game.Do("back");
+                Assert.Contains("header: \"Quit game\"", game.Do("back"));
+                game.Do("click noButton");
+                var screen = game.Do("wait 0.5");
+                Assert.Contains(Menu, screen);
+                Assert.DoesNotContain("Quit game", screen);
+                Assert.Contains("Quit game", game.Do("back"));
+                game.Do("click yesButton");
+                Assert.True(game.Exited);
+            }
             Assert.Equal(2, Count(server.Log, "ws login guest (Alice) ok"));
             Assert.Equal(1, Count(server.Log, "check_device"));
+            Assert.Equal(1, Count(server.Log, "ws register_gcm"));   // A8: not again once initialized (isPMInitialized)
         }
     }
 

@@ -392,7 +392,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void AnEmptyLobbyShowsTheRoomsOnceTheyOpen()
+    public void PlayInAnEmptyLobbyDoesNothingAndTheRoomsShowOnceTheyOpen()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -403,9 +403,11 @@ public class MenuTests
             alice.Do("call gameTypePopUp GameTypePopUp.SelectGameType 0");
             ServerProcess.Wait(() => server.Log.Contains("ws lobby user 1 ok"), 20);
             Assert.DoesNotContain("roomName", alice.Do("wait 1"));
+            alice.Do("call roomSelectionPopUp RoomSelectionPopUp.QuickPlay"); // no room listed: nothing happens
             server.Type("rooms on");
             Assert.Contains("bet: \"100\"", alice.WaitFor("roomName: \"Novice\""));
-            Assert.DoesNotContain("ArgumentOutOfRange", alice.Output);
+            Assert.DoesNotContain("out of range", alice.Output);
+            Assert.DoesNotContain("ws quick_play", server.Log);
         }
     }
 

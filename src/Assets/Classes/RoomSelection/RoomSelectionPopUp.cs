@@ -186,6 +186,10 @@ public class RoomSelectionPopUp : BaseMonoBehaviour, ITableViewDataSource
 
 	public void QuickPlay()
 	{
+		if (_selectedRoomIndex < 0)
+		{
+			return;
+		}
 		FriendManager.instance.StopPolling();
 		_roomSelectionViewModel.StopFetching();
 		RoomSelectionHandler(_selectedGameType, _roomSelectionViewModel.lobby.roomList[_selectedRoomIndex].roomId);

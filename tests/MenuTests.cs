@@ -211,7 +211,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C12_AFriendRequestIsAcceptedInTheFriendsCentre()
+    public void C12_AFriendRequestIsAcceptedInTheFriendsCentreWhichListsOnlyTheSignedInPlayersFriends()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -226,6 +226,15 @@ public class MenuTests
             Assert.Contains("ws accept_friend_request user 1 ok", server.Log);
             alice.Do("call Friends(Clone) Friends.Close");
             Assert.DoesNotContain("Friends(Clone)", alice.Do("wait 1"));
+            // Alice logs out, another player signs in on her device: the menu loads that player's friends, Bob is not one
+            alice.Do("call MenuScene MenuSceneController.ShowSettings");
+            alice.WaitFor("SettingsPanel(Clone)");
+            alice.Do("call SettingsPanel(Clone) SettingsPanel.Logout");
+            alice.WaitFor("RegisterSceneController");
+            alice.Do("call RegisterScene RegisterSceneController.FacebookLogin");
+            ServerProcess.Wait(() => server.Log.Contains("ws get_invited_friends user 3 ok"), 20);
+            alice.Do("call MenuScene MenuSceneController.ShowFriendsCenter");
+            Assert.DoesNotContain("friendItemPrefab(Clone): \"BOB\"", alice.WaitFor("Friends(Clone)"));
         }
     }
 

@@ -17,15 +17,10 @@ public class FriendManager : BaseClasses.Singleton<FriendManager>
     {
     }
 
-    public void WakeUp()
-    {
-    }
-
     private void Awake()
     {
         base.Awake();
 
-        SubscribeToNotificationWithSelector(SPConstants.NotificationType.FriendsDataReceived, this.setFriendsData);
         SubscribeToNotificationWithSelector(SPConstants.NotificationType.FriendRequestsReceived, this.handleFriendRequests);
         SubscribeToNotificationWithSelector(SPConstants.NotificationType.FriendRequestReceived, this.handleFriendRequest);
         SubscribeToNotificationWithSelector(SPConstants.NotificationType.FriendRequestSent, this.friendRequestSent);
@@ -34,6 +29,12 @@ public class FriendManager : BaseClasses.Singleton<FriendManager>
         SubscribeToNotificationWithSelector(SPConstants.NotificationType.FriendRemoved, this.friendRemoved);
 
         SubscribeToNotificationWithSelector(SPConstants.NotificationType.InvitedFriendsReceived, this.handleInvitedFriends);
+    }
+
+    public void WakeUp()
+    {
+        UnSubscribe(SPConstants.NotificationType.FriendsDataReceived);
+        SubscribeToNotificationWithSelector(SPConstants.NotificationType.FriendsDataReceived, this.setFriendsData);
 
 
         if (CoreManagers.UserManager.instance.Credentials.LoginType == SPConstants.LoginType.Facebook)

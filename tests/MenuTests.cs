@@ -276,7 +276,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C14_SettingsSwitchesAreKeptAcrossStarts()
+    public void C14_SettingsSwitchesAreKeptAcrossStartsAndContactSupportMailsTheSubject()
     {
         using (var server = new ServerProcess())
         {
@@ -290,6 +290,15 @@ public class MenuTests
                 alice.Do("pause"); // saved when the game goes to the background
                 Assert.Equal("0 0 0", Switches(alice));
                 alice = Restart(server, alice);
+                alice.Do("call MenuScene MenuSceneController.ShowSettings"); // contact support: a subject is needed
+                alice.WaitFor("SettingsPanel(Clone)");
+                alice.Do("call SettingsPanel(Clone) SettingsPanel.Contact");
+                alice.WaitFor("ContactPanel(Clone)");
+                alice.Do("call ContactPanel(Clone) ContactPanel.Send");
+                alice.WaitFor("MessageText: \"SUBJECT CAN NOT BE EMPTY!\"");
+                alice.Do("call SubjectText Text.set_text Coins");
+                alice.Do("call ContactPanel(Clone) ContactPanel.Send");
+                Assert.Equal(1, Count(alice.Output, "OpenURL: mailto:support@gamestudio.example?subject="));
                 alice.Do("pause");
                 Assert.Equal("0 0 0", Switches(alice));
             }

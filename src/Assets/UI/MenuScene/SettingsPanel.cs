@@ -65,6 +65,13 @@ public class SettingsPanel : BaseMonoBehaviour
         }
     }
 
+    public void Contact()
+    {
+        Close();
+
+        Instantiate(Resources.Load<ContactPanel>("ContactPanel"), transform.parent);
+    }
+
     public void Close()
     {
         SceneManager.instance.RemoveFromOpenViews(gameObject.name);

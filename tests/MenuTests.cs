@@ -1,5 +1,6 @@
 // Menu and lobby jobs (C1-C18 but C4 and C10) through the program: the server stand-in and the games as processes,
 // a second game being the other player (friend, inviter); then the rules and error paths they rest on.
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -211,10 +212,12 @@ public class MenuTests
     }
 
     [Fact]
-    public void C12_AFriendRequestIsAcceptedInTheFriendsCentreWhichListsOnlyTheSignedInPlayersFriends()
+    public void C12_TheFriendsCentreAcceptsARequestListsOnlyTheSignedInPlayersFriendsAndInvitesFacebookFriends()
     {
+        // Carol, a Facebook friend of the device's Facebook user, doesn't play the game
+        var facebook = new Dictionary<string, string> { ["SPADES_FB_INVITABLE"] = "fb-carol:Carol" };
         using (var server = new ServerProcess())
-        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
+        using (var alice = new GameProcess(server, null, facebook).SignUp("Alice", "SevenDayPopup(Clone)"))
         using (var bob = new GameProcess(server).SignUp("Bob", "SevenDayPopup(Clone)"))
         {
             AskFriend(bob, "Alice");
@@ -234,7 +237,15 @@ public class MenuTests
             alice.Do("call RegisterScene RegisterSceneController.FacebookLogin");
             ServerProcess.Wait(() => server.Log.Contains("ws get_invited_friends user 3 ok"), 20);
             alice.Do("call MenuScene MenuSceneController.ShowFriendsCenter");
-            Assert.DoesNotContain("friendItemPrefab(Clone): \"BOB\"", alice.WaitFor("Friends(Clone)"));
+            Assert.DoesNotContain("friendItemPrefab(Clone): \"BOB\"", alice.WaitFor("invitableItemPrefab(Clone): \"CAROL\""));
+            // Carol is invited: the reward is paid, she leaves the list, the coins show it
+            alice.Do("call Friends(Clone) Friends.SelectFriendToInvite 0");
+            alice.Do("call Friends(Clone) Friends.InviteFriends");
+            ServerProcess.Wait(() => server.Log.Contains("ws invite_friends user 3 ok 1 new: 1000 coin"), 20);
+            Assert.DoesNotContain("CAROL", alice.WaitFor("inviteCountText: \"0 / 0\""));
+            alice.Do("call Friends(Clone) Friends.Close");
+            alice.Do("call MenuScene MenuSceneController.ShowShop");
+            alice.WaitFor("coinText: \"11,000\"");
         }
     }
 

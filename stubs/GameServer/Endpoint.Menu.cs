@@ -1,5 +1,6 @@
 // The game server stand-in (not the real server): the WebSocket commands of the menu and lobby — rooms, quick play,
-// going to a table, table invitations, friends and friend requests, the leaderboards, and linking a guest to Facebook.
+// going to a table, table invitations, friends and friend requests, Facebook friend invites, the leaderboards, and
+// linking a guest to Facebook.
 // Events another player causes (friend_request_received, friend_logged_in, invite_table_received) go to that
 // player's session when it is online.
 using System.Collections.Generic;
@@ -100,6 +101,18 @@ namespace GameServer
         void get_invited_friends(JObject d)
         {
             Reply(new JObject { ["invited_friends"] = new JArray(Me.InvitedFriends) });
+        }
+
+        // {friends: [{id, token}]} -> MInviteFriendsResult {coin, reward, invited_friends: all my invited fb ids}; each newly
+        // invited one is kept (get_invited_friends) and pays ServerState.InviteReward
+        void invite_friends(JObject d)
+        {
+            var ids = (d["friends"] as JArray ?? new JArray()).Select(f => f.Value<string>("id")).Where(id => !string.IsNullOrEmpty(id) && !Me.InvitedFriends.Contains(id)).Distinct().ToList();
+            Me.InvitedFriends.AddRange(ids);
+            int reward = ids.Count * ServerState.InviteReward;
+            Me.Coin += reward;
+            _result = " " + ids.Count + " new: " + reward + " coin";
+            Reply(new JObject { ["coin"] = Me.Coin, ["reward"] = reward, ["invited_friends"] = new JArray(Me.InvitedFriends) });
         }
 
         // -> [MProfile] of the players whose requests wait for me

@@ -40,6 +40,8 @@ namespace GameServer
         public const int CommunityPageSize = 48;
         /// Rewards of the weekly league's first three places (coin).
         public static readonly int[] LeagueRewards = { 50000, 25000, 10000 };
+        /// Coin for each Facebook friend newly invited to the game (invite_friends).
+        public const int InviteReward = 1000;
 
         public static void MakeFriends(Player a, Player b)
         {

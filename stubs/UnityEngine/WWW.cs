@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.WWW, WWWForm and ThreadPriority (Unity engine): real HTTP through HttpClient. The request
 // starts in the constructor and finishes on another thread; a coroutine that yields the WWW resumes once isDone.
 // A form is posted as multipart/form-data when it holds binary data, else as application/x-www-form-urlencoded.
+// The Facebook Graph API (https://graph.facebook.com/...) is the Facebook stand-in's: it answers, not the network.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -28,6 +29,15 @@ namespace UnityEngine
         public WWW(string url, WWWForm form)
         {
             this.url = url;
+            const string graph = "https://graph.facebook.com/";
+            if (url != null && url.StartsWith(graph))
+            {
+                var answer = Facebook.Unity.FB.Graph(url.Substring(graph.Length));
+                if (answer == null) failure = "400 Bad Request";
+                else data = Encoding.UTF8.GetBytes(answer.ToString(Newtonsoft.Json.Formatting.None));
+                done = true;
+                return;
+            }
             Task.Run(() => Fetch(url, form));
         }
 

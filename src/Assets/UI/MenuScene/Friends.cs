@@ -16,9 +16,13 @@ public class Friends : BaseMonoBehaviour
     public GameObject noFriendsText;
     public GameObject facebookButton;
     public GameObject activityIndicator;
+    public Text invitableItemPrefab;
+    public Transform invitableContent;
+    public Text inviteCountText;
 
     private List<MProfile> _friends = new List<MProfile>();
     private List<MProfile> _requests = new List<MProfile>();
+    private FriendsInviteViewModel _inviteViewModel;
 
     void Start()
     {
@@ -29,6 +33,15 @@ public class Friends : BaseMonoBehaviour
 
         Credentials credentials = UserManager.instance.Credentials;
         facebookButton.SetActive(credentials != null && credentials.LoginType == SPConstants.LoginType.Guest);
+
+        // Facebook friends who don't play yet, to invite
+        if (credentials != null && credentials.LoginType == SPConstants.LoginType.Facebook)
+        {
+            _inviteViewModel = ScriptableObject.CreateInstance<FriendsInviteViewModel>();
+            _inviteViewModel.ViewModelUpdated = (isSearchActive) => ShowInvitableFriends();
+            _inviteViewModel.ViewModelUpdatedAfterInvite = ShowInvitableFriends;
+            _inviteViewModel.SelectedIndexesCountChanged = (selectedCount, count) => inviteCountText.text = selectedCount + " / " + count;
+        }
 
         transform.localPosition = new Vector3(Screen.width * 2, 0);
         LeanTween.moveLocalX(gameObject, 0, 0.5f).setEaseOutBack();
@@ -50,6 +63,15 @@ public class Friends : BaseMonoBehaviour
         {
             Close();
         }
+    }
+
+    void OnDestroy()
+    {
+        if (_inviteViewModel != null)
+        {
+            Destroy(_inviteViewModel);
+        }
+        base.OnDestroy();
     }
 
     public void AcceptFriendRequest(int index)
@@ -87,6 +109,36 @@ public class Friends : BaseMonoBehaviour
         }
 
         ShowRequests();
+    }
+
+    public void SelectFriendToInvite(int index)
+    {
+        if (_inviteViewModel == null || !_inviteViewModel.isLoaded || index < 0 || index >= _inviteViewModel.PresentedData.Length) return;
+
+        _inviteViewModel.SelectFriendAtIndex(!_inviteViewModel.PresentedData[index].isSelected, index);
+        ShowInvitableFriends();
+    }
+
+    public void SelectAllToInvite(bool isSelectAll)
+    {
+        if (_inviteViewModel == null) return;
+
+        _inviteViewModel.SelectAll(isSelectAll);
+    }
+
+    // the Facebook invite dialog, then the server is told whom it was sent to
+    public void InviteFriends()
+    {
+        if (_inviteViewModel == null || !_inviteViewModel.isLoaded) return;
+
+        FacebookManager.instance.InviteFriends((isSent, invitedFriends) =>
+        {
+            if (isSent)
+            {
+                WSAPI.instance.InviteFriends(invitedFriends);
+                _inviteViewModel.InviteSuccessful();
+            }
+        });
     }
 
     public void ConnectWithFacebook()
@@ -152,6 +204,22 @@ public class Friends : BaseMonoBehaviour
         }
 
         noFriendsText.SetActive(_friends.Count == 0);
+    }
+
+    void ShowInvitableFriends()
+    {
+        foreach (Transform child in invitableContent)
+        {
+            Destroy(child.gameObject);
+        }
+
+        MFacebookInvitableFriend[] invitable = _inviteViewModel.PresentedData;
+        for (int i = 0; i < invitable.Length; i++)
+        {
+            Text row = Instantiate(invitableItemPrefab, invitableContent, false);
+            row.text = invitable[i].Name.ToUpperTR();
+            row.color = invitable[i].isSelected ? Color.white : new Color(1f, 1f, 1f, 0.5f);
+        }
     }
 
     void ShowRequests()

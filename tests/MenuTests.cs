@@ -1,5 +1,6 @@
 // Menu and lobby jobs (C1-C18 but C4 and C10) through the program: the server stand-in and the games as processes,
 // a second game being the other player (friend, inviter); then the rules and error paths they rest on.
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -211,10 +212,12 @@ public class MenuTests
     }
 
     [Fact]
-    public void C12_AFriendRequestIsAcceptedInTheFriendsCentre()
+    public void C12_TheFriendsCentreAcceptsARequestListsOnlyTheSignedInPlayersFriendsAndInvitesFacebookFriends()
     {
+        // Carol, a Facebook friend of the device's Facebook user, doesn't play the game
+        var facebook = new Dictionary<string, string> { ["SPADES_FB_INVITABLE"] = "fb-carol:Carol" };
         using (var server = new ServerProcess())
-        using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
+        using (var alice = new GameProcess(server, null, facebook).SignUp("Alice", "SevenDayPopup(Clone)"))
         using (var bob = new GameProcess(server).SignUp("Bob", "SevenDayPopup(Clone)"))
         {
             AskFriend(bob, "Alice");
@@ -226,6 +229,23 @@ public class MenuTests
             Assert.Contains("ws accept_friend_request user 1 ok", server.Log);
             alice.Do("call Friends(Clone) Friends.Close");
             Assert.DoesNotContain("Friends(Clone)", alice.Do("wait 1"));
+            // Alice logs out, another player signs in on her device: the menu loads that player's friends, Bob is not one
+            alice.Do("call MenuScene MenuSceneController.ShowSettings");
+            alice.WaitFor("SettingsPanel(Clone)");
+            alice.Do("call SettingsPanel(Clone) SettingsPanel.Logout");
+            alice.WaitFor("RegisterSceneController");
+            alice.Do("call RegisterScene RegisterSceneController.FacebookLogin");
+            ServerProcess.Wait(() => server.Log.Contains("ws get_invited_friends user 3 ok"), 20);
+            alice.Do("call MenuScene MenuSceneController.ShowFriendsCenter");
+            Assert.DoesNotContain("friendItemPrefab(Clone): \"BOB\"", alice.WaitFor("invitableItemPrefab(Clone): \"CAROL\""));
+            // Carol is invited: the reward is paid, she leaves the list, the coins show it
+            alice.Do("call Friends(Clone) Friends.SelectFriendToInvite 0");
+            alice.Do("call Friends(Clone) Friends.InviteFriends");
+            ServerProcess.Wait(() => server.Log.Contains("ws invite_friends user 3 ok 1 new: 1000 coin"), 20);
+            Assert.DoesNotContain("CAROL", alice.WaitFor("inviteCountText: \"0 / 0\""));
+            alice.Do("call Friends(Clone) Friends.Close");
+            alice.Do("call MenuScene MenuSceneController.ShowShop");
+            alice.WaitFor("coinText: \"11,000\"");
         }
     }
 
@@ -267,7 +287,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C14_SettingsSwitchesAreKeptAcrossStarts()
+    public void C14_SettingsSwitchesAreKeptAcrossStartsAndContactSupportMailsTheSubject()
     {
         using (var server = new ServerProcess())
         {
@@ -281,6 +301,15 @@ public class MenuTests
                 alice.Do("pause"); // saved when the game goes to the background
                 Assert.Equal("0 0 0", Switches(alice));
                 alice = Restart(server, alice);
+                alice.Do("call MenuScene MenuSceneController.ShowSettings"); // contact support: a subject is needed
+                alice.WaitFor("SettingsPanel(Clone)");
+                alice.Do("call SettingsPanel(Clone) SettingsPanel.Contact");
+                alice.WaitFor("ContactPanel(Clone)");
+                alice.Do("call ContactPanel(Clone) ContactPanel.Send");
+                alice.WaitFor("MessageText: \"SUBJECT CAN NOT BE EMPTY!\"");
+                alice.Do("call SubjectText Text.set_text Coins");
+                alice.Do("call ContactPanel(Clone) ContactPanel.Send");
+                Assert.Equal(1, Count(alice.Output, "OpenURL: mailto:support@gamestudio.example?subject="));
                 alice.Do("pause");
                 Assert.Equal("0 0 0", Switches(alice));
             }
@@ -392,7 +421,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void AnEmptyLobbyShowsTheRoomsOnceTheyOpen()
+    public void PlayInAnEmptyLobbyDoesNothingAndTheRoomsShowOnceTheyOpen()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -403,9 +432,11 @@ public class MenuTests
             alice.Do("call gameTypePopUp GameTypePopUp.SelectGameType 0");
             ServerProcess.Wait(() => server.Log.Contains("ws lobby user 1 ok"), 20);
             Assert.DoesNotContain("roomName", alice.Do("wait 1"));
+            alice.Do("call roomSelectionPopUp RoomSelectionPopUp.QuickPlay"); // no room listed: nothing happens
             server.Type("rooms on");
             Assert.Contains("bet: \"100\"", alice.WaitFor("roomName: \"Novice\""));
-            Assert.DoesNotContain("ArgumentOutOfRange", alice.Output);
+            Assert.DoesNotContain("out of range", alice.Output);
+            Assert.DoesNotContain("ws quick_play", server.Log);
         }
     }
 

@@ -170,6 +170,7 @@ public class ShopTests
         using (var server = new ServerProcess())
         using (var game = new GameProcess(server).SignUp("Alice"))
         {
+            game.Do("call MenuScene MenuSceneController.ShowSpecialOffer");
             game.WaitFor("campaignCost: \"5,000\"");
             game.Do("call campaignItemPrefab(Clone)#2 CampaignItem.BuyCampaign");
             game.Do("click yesButton");
@@ -189,7 +190,8 @@ public class ShopTests
         using (var server = new ServerProcess())
         using (var game = new GameProcess(server).SignUp("Alice"))
         {
-            string offer = Under(game.WaitFor("campaignCost: \"10\""), "offerPanel");
+            game.Do("call MenuScene MenuSceneController.ShowSpecialOffer");
+            string offer = Under(game.WaitFor("campaignCost: \"10\""), "SpecialOfferPanel(Clone)");
             foreach (var text in new[] { "discount: \"%80\"", "discount: \"%70\"", "discount: \"%50\"", "\"Ends in 29:", "\"Ends in 2 hours\"", "\"Ends in 1 days\"", "30,000</color> Coin camp desc" })
                 Assert.Contains(text, offer);
             Assert.Contains("campaignSaleText: \"%80\"", game.Do("show"));
@@ -197,7 +199,7 @@ public class ShopTests
             game.Do("click yesButton");
             ServerProcess.Wait(() => server.Log.Contains("store_purchase user 1 campaign_coins ok"), 10);
             game.Do("wait 0.5");
-            Assert.DoesNotContain("offerPanel", game.Do("show"));
+            Assert.DoesNotContain("SpecialOfferPanel(Clone)", game.Do("show"));
             Assert.Contains(Balance(40000, 10), OpenShop(game));
             game.Do("call Shop(Clone) Shop.Hide");
             game.Do("wait 0.6");
@@ -213,6 +215,7 @@ public class ShopTests
         using (var server = new ServerProcess())
         using (var game = new GameProcess(server).SignUp("Alice"))
         {
+            game.Do("call MenuScene MenuSceneController.ShowSpecialOffer");
             game.WaitFor("campaignCost: \"5,000\"");
             game.Do("call campaignItemPrefab(Clone)#2 CampaignItem.BuyCampaign");
             game.Do("click yesButton");
@@ -229,6 +232,7 @@ public class ShopTests
         using (var server = new ServerProcess())
         using (var game = new GameProcess(server, null, new Dictionary<string, string> { ["SPADES_LOG"] = "1" }).SignUp("Alice"))
         {
+            game.Do("call MenuScene MenuSceneController.ShowSpecialOffer");
             string first = Under(game.WaitFor("campaignCost: \"$0.99\""), "campaignItemPrefab(Clone)");
             Assert.Contains("discount: \"%80\"", first);
             game.Do("call campaignItemPrefab(Clone)#1 CampaignItem.BuyCampaign");

@@ -2,7 +2,8 @@
 // hold are blank placeholders. A component added to a placeholder gets, for each serialized field left empty
 // (public or [SerializeField], of a UnityEngine.Object type), a blank object of that type (an array, or a list of sprites: five); a field that names a
 // prefab or template gets a blank prefab (not live), the others a blank child (so does a container or an input panel
-// named like a prefab, which the code uses in place: AvatarPanel.avatarContainerPrefab, NickInputPrefab). Instantiate of a placeholder
+// named like a prefab, which the code uses in place: AvatarPanel.avatarContainerPrefab, NickInputPrefab); a field whose
+// type is a prefab that the code loads by name stays empty (MenuSceneController.offerPanel). Instantiate of a placeholder
 // makes a new one of the same make; of any other object, a copy of its components' fields.
 using System;
 using System.Collections;
@@ -131,6 +132,8 @@ namespace UnityEngine
             // a reference to an object of a type that is being built up the chain is that object, as in a prefab
             var up = building.FirstOrDefault(b => type.IsInstanceOfType(b));
             if (up != null) return up;
+            // a prefab that the code loads by name is not in the scene until the code instantiates it
+            if (IsPrefabRoot(type)) return null;
             if (typeof(GameObject) == type || typeof(Component).IsAssignableFrom(type))
             {
                 bool prefab = PrefabName.IsMatch(fieldName) && (type == typeof(GameObject) || type.Assembly != typeof(Object).Assembly) || owner.gameObject.asset;

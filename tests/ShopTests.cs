@@ -82,8 +82,8 @@ public class ShopTests
         }
     }
 
-    [Fact] // G3, and the server's refusal once the gems ran out (the item still shows the price it had)
-    public void CoinPacksBoughtWithGemsUpdateBothBalancesUntilTheServerRefuses()
+    [Fact] // G3; once the gems ran out the pack says so (it follows the balance), and so does C10's 10-gem campaign, which leads to the shop
+    public void CoinPacksBoughtWithGemsUpdateBothBalancesUntilTheGemsRunOut()
     {
         using (var server = new ServerProcess())
         using (var game = new GameProcess(server).SignUp("Alice"))
@@ -93,9 +93,20 @@ public class ShopTests
             game.WaitFor(Balance(30000, 5));
             Buy(game, "productItemPrefab(Clone)#1 ShopProductItem");
             game.WaitFor(Balance(35000, 0));
-            Buy(game, "productItemPrefab(Clone)#1 ShopProductItem");
-            ServerProcess.Wait(() => server.Log.Contains("store_purchase user 1 coins_5000 error insufficient_gem"), 10);
-            Assert.Contains(Balance(35000, 0), game.Do("wait 0.5"));
+            game.Do("call productItemPrefab(Clone)#1 ShopProductItem.BuyItem");
+            Assert.Contains("header: \"Not enough gem\"", Under(game.WaitFor("AlertWindowPanel(Clone)"), "AlertWindowPanel(Clone)"));
+            game.Do("call AlertWindowPanel(Clone) AlertWindow.ClosePanel");
+            game.Do("call Shop(Clone) Shop.Hide");
+            game.Do("wait 0.6");
+            game.Do("call MenuScene MenuSceneController.ShowSpecialOffer");
+            game.WaitFor("campaignCost: \"10\"");
+            game.Do("call campaignItemPrefab(Clone)#3 CampaignItem.BuyCampaign");
+            string screen = game.WaitFor("AlertWindowPanel(Clone)");
+            Assert.Contains("header: \"Not enough gem\"", Under(screen, "AlertWindowPanel(Clone)"));
+            Assert.DoesNotContain("productItemPrefab(Clone)", screen);
+            game.Do("click yesButton");
+            game.WaitFor("productItemPrefab(Clone)");
+            Assert.DoesNotContain("insufficient_gem", server.Log);
         }
     }
 
@@ -114,6 +125,10 @@ public class ShopTests
             Assert.Contains("HeaderText: \"Daily\"", shop);
             Assert.Contains("VIPEndsAt: \"" + DateTime.UtcNow.AddDays(1).ToString("dd MMMM yyyy", Invariant) + "\"", shop);
             Assert.Contains("avatar/shop/icon/vip_day.png", server.Log);
+            Buy(game, "vipItemPrefab(Clone)#2 ShopVIPItem");                                        // a week for 15 gems
+            game.WaitFor(Balance(16000, 5));
+            game.Do("call vipItemPrefab(Clone)#2 ShopVIPItem.BuyItem");                             // now too dear
+            Assert.Contains("header: \"Not enough gem\"", Under(game.WaitFor("AlertWindowPanel(Clone)"), "AlertWindowPanel(Clone)"));
         }
     }
 

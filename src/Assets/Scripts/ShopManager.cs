@@ -107,7 +107,7 @@ public class ShopManager : Singleton<ShopManager>, IStoreListener
         if (diff.TotalSeconds > 60)
         {
             lastLoginTime = DateTime.Now;
-            lastLoginTime.AddHours(4);
+            lastLoginTime = lastLoginTime.AddHours(4);
             return true;
         }
 

@@ -40,6 +40,12 @@ public class ShopProductItem : BaseMonoBehaviour
 
     #region Methods
 
+    void Start()
+    {
+        base.Start();
+        SubscribeToNotificationWithSelector(SPConstants.NotificationType.ProfileChanged, ProfileChanged);
+    }
+
     public void SetData(MProduct productData, Action<string, bool> action)
     {
         _product = productData;

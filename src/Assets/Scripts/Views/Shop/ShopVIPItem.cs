@@ -41,6 +41,12 @@ public class ShopVIPItem : BaseMonoBehaviour
 
     #region Methods
 
+    void Start()
+    {
+        base.Start();
+        SubscribeToNotificationWithSelector(SPConstants.NotificationType.ProfileChanged, ProfileChanged);
+    }
+
     public void SetData(VIPProduct productData, Action<string, bool> action)
     {
         _product = productData;

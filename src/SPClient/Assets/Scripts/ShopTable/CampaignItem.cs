@@ -59,7 +59,7 @@ public class CampaignItem : BaseMonoBehaviour
 	}
 	public void BuyCampaign()
 	{
-		if (_campaignData != null && _campaignData.Currency != SPConstants.Currency.None) {
+		if (_campaignData != null && _campaignData.Currency != SPConstants.Currency.None && canBuy) {
 			alertWindow.ShowAlertYesNo (LocalizationManager.instance.GetLocalizedValue ("kCampanigAlertHeader"), LocalizationManager.instance.GetLocalizedValue ("kCampanigAlertDescription"), BuyCampaignAfterAlert);
 		} else {
 			if (_campaignData != null) {

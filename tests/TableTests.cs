@@ -538,7 +538,7 @@ public class TableTests
     // ---- rules and error paths ----
 
     [Fact]
-    public void ACardTappedOutOfTurnOrOffTheSuitLedIsNotSentAndStaysInTheHand()
+    public void ACardTappedOutOfTurnOffTheSuitLedOrASpadeLedBeforeSpadesAreBrokenIsNotSentAndStaysInTheHand()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -550,20 +550,29 @@ public class TableTests
             string screen = Screen(alice);
             Tap(alice, screen, Cards(screen).First(c => c.face != null).face);
             Assert.DoesNotContain("ws play user", server.Log);
-            // my turn after the lead: a card of another suit is dimmed and cannot be thrown
-            for (var turn = MyTurn(server, ref from, table, "Alice"); ; turn = MyTurn(server, ref from, table, "Alice"))
+            // my turn after the lead: a card of another suit is dimmed and cannot be thrown; my lead before spades are
+            // broken, with other suits in hand: the spades are dimmed, and only they
+            bool offSuit = false, spadeLead = false;
+            while (!(offSuit && spadeLead))
             {
+                var turn = MyTurn(server, ref from, table, "Alice");
                 Thread.Sleep(500);
                 screen = Screen(alice);
-                var off = Cards(screen).FirstOrDefault(c => c.dimmed);
-                if (off.face != null)
+                var played = Played(server, table);
+                var hand = Cards(screen).Where(c => c.face != null && !played.Contains(c.face)).ToArray();
+                bool lead = turn.status == "inplay" && played.Length % 4 == 0 && !played.Any(c => c.StartsWith("4_")) && hand.Any(c => !c.face.StartsWith("4_"));
+                var off = hand.FirstOrDefault(c => c.dimmed);
+                if (lead && !spadeLead && hand.Any(c => c.face.StartsWith("4_")))
+                    Assert.All(hand, c => Assert.Equal(c.face.StartsWith("4_"), c.dimmed));
+                if (off.face != null && (lead ? !spadeLead : !offSuit))
                 {
                     int plays = Count(server.Log, "ws play user");
                     Tap(alice, screen, off.face);
                     Thread.Sleep(500);
                     Assert.Equal(plays, Count(server.Log, "ws play user"));
                     Assert.Contains(off.face, Cards(Screen(alice)).Where(c => c.dimmed).Select(c => c.face));
-                    return;
+                    spadeLead |= lead;
+                    offSuit |= !lead;
                 }
                 Act(server, alice, table, "Alice", turn.status);
             }

@@ -2,7 +2,8 @@
 // player starts the countdown (start_count_down); at its end bots fill the empty seats, the cards are dealt
 // (start_game) and the bids are taken in turn, from the dealer's left: Spades team — each player once (0..13, -1 blind
 // nil), spades are trumps; Auction — each player once, over the highest bid (1..13) or pass (-1), the highest bidder
-// sets the trump and leads (all pass: the dealer, the last to bid, takes it at 1). Cards: follow the suit led when possible; the trick goes to the
+// sets the trump and leads (all pass: the dealer, the last to bid, takes it at 1). Cards: follow the suit led when possible; the
+// trump (spades) is led once broken or when the hand holds nothing else; the trick goes to the
 // highest trump, else to the highest card of the suit led. After 13 tricks the round's scores (round_scores): Spades
 // team — a side that makes its bid scores 10 a bid trick and a bag a trick over (10 bags: -100), else -10 a bid trick,
 // nil ±100, blind nil ±200; Auction — the highest bidder scores its tricks if it made the bid, else -bid; the others
@@ -487,11 +488,14 @@ namespace GameServer
             get { return TrickCards[Leader].HasValue ? TrickCards[Leader].Value.Type : 0; }
         }
 
-        /// The cards of the seat's hand that may be played now: of the suit led when it has any, else all.
+        /// The cards of the seat's hand that may be played now: of the suit led when it has any, else all; a lead
+        /// before the trump is broken, any but the trump unless the hand holds nothing else.
         public List<PlayingCard> Playable(int seat)
         {
             int led = LedSuit;
             List<PlayingCard> hand = Hands[seat];
+            if (led == 0 && !SpadesBroken && hand.Any(c => c.Type != Trump))
+                return hand.Where(c => c.Type != Trump).ToList();
             return led != 0 && hand.Any(c => c.Type == led) ? hand.Where(c => c.Type == led).ToList() : hand.ToList();
         }
 
@@ -504,7 +508,7 @@ namespace GameServer
             if (!Hands[seat].Contains(card))
                 return "card_not_in_hand";
             if (!Playable(seat).Contains(card))
-                return "must_follow_suit";
+                return LedSuit == 0 ? "spades_not_broken" : "must_follow_suit";
             return null;
         }
 
@@ -679,9 +683,27 @@ namespace GameServer
                     st["total_won"] = wins;
                     st["win_rate"] = 100 * wins / games;
                     ((JArray)st["last_games"]).Add(w ? 1 : 0);
+                    // the rounds' bids: made (Auction: the highest bidder's only), nil and blind nil (Spades) without a trick
+                    foreach (JArray round in RoundScores)
+                    {
+                        int bid = round[s].Value<int>("bid"), made = round[s].Value<int>("made");
+                        if (IsAuction ? bid == round.Max(x => x.Value<int>("bid")) : bid > 0)
+                            CountRate(st, "bid", made >= bid);
+                        else if (!IsAuction)
+                            CountRate(st, bid == 0 ? "nill" : "blind_nill", made == 0);
+                    }
                 }
             }
             return new JObject { ["winner_side"] = winnerSide, ["winner_team"] = team ? (winnerSide % 2 == 0 ? "a" : "b") : null };
+        }
+
+        /// One more try in the stats (<name>_count, <name>_made) and its <name>_success_rate.
+        static void CountRate(JObject st, string name, bool success)
+        {
+            int count = (st.Value<int?>(name + "_count") ?? 0) + 1, made = (st.Value<int?>(name + "_made") ?? 0) + (success ? 1 : 0);
+            st[name + "_count"] = count;
+            st[name + "_made"] = made;
+            st[name + "_success_rate"] = 100 * made / count;
         }
 
         /// After the game over popup: the bots leave, the table waits for its next game (reset_table).

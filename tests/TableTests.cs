@@ -611,7 +611,7 @@ public class TableTests
             SameTable(server, bob, carol);
             bob.Do("call westPlayer PlayerMonitor.ShowGiftPanel");
             bob.Do("call giftItem(Clone)#16 GiftItem.SendGift");
-            bob.WaitFor("\"GIFT VIPERROR\"");
+            bob.WaitFor("\"ONLY VIPS CAN SEND THIS GIFT. TAP TO BECOME A VIP.\"");
             Assert.Matches(@"ws send_gift user 1 table \d+ item 16 to 2 error not_vip", server.Log);
             Assert.DoesNotContain("item_table_16", Screen(carol));
         }

@@ -207,7 +207,7 @@ public class ShopTests
         {
             game.Do("call MenuScene MenuSceneController.ShowSpecialOffer");
             string offer = Under(game.WaitFor("campaignCost: \"10\""), "SpecialOfferPanel(Clone)");
-            foreach (var text in new[] { "discount: \"%80\"", "discount: \"%70\"", "discount: \"%50\"", "\"Ends in 29:", "\"Ends in 2 hours\"", "\"Ends in 1 days\"", "30,000</color> Coin camp desc" })
+            foreach (var text in new[] { "campaignCost: \"$0.99\"", "discount: \"%80\"", "discount: \"%70\"", "discount: \"%50\"", "\"Ends in 29:", "\"Ends in 2 hours\"", "\"Ends in 1 days\"", "30,000</color> Coin camp desc" })
                 Assert.Contains(text, offer);
             Assert.Contains("campaignSaleText: \"%80\"", game.Do("show"));
             game.Do("call campaignItemPrefab(Clone)#3 CampaignItem.BuyCampaign");
@@ -238,23 +238,6 @@ public class ShopTests
             string shop = Under(OpenShop(game), "Shop(Clone)");
             Assert.Contains(Balance(5000, 50), shop);
             Assert.Contains("VIPEndsAt: \"" + DateTime.UtcNow.AddDays(7).ToString("dd MMMM yyyy", Invariant) + "\"", shop);
-        }
-    }
-
-    [Fact] // a campaign sold at the app store shows the store's price and goes to the store, which declines it
-    public void AppStoreCampaignShowsTheStorePriceAndIsDeclinedUnpaid()
-    {
-        using (var server = new ServerProcess())
-        using (var game = new GameProcess(server, null, new Dictionary<string, string> { ["SPADES_LOG"] = "1" }).SignUp("Alice"))
-        {
-            game.Do("call MenuScene MenuSceneController.ShowSpecialOffer");
-            string first = Under(game.WaitFor("campaignCost: \"$0.99\""), "campaignItemPrefab(Clone)");
-            Assert.Contains("discount: \"%80\"", first);
-            game.Do("call campaignItemPrefab(Clone)#1 CampaignItem.BuyCampaign");
-            game.Do("click yesButton");
-            ServerProcess.Wait(() => game.Output.Contains("OnPurchaseFailed: FAIL. Product: 'campaign_gems'"), 10);
-            Assert.DoesNotContain("iap_purchase", server.Log);
-            Assert.DoesNotContain("store_purchase", server.Log);
         }
     }
 

@@ -175,6 +175,7 @@ public class ChatTests
         using (var server = new ServerProcess())
         using (var alice = SignUp(server, "Alice"))
         using (var bob = SignUp(server, "Bob"))
+        using (var carol = SignUp(server, "Carol"))
         {
             StartConversation(server, alice, "BOB", "Hello Bob");
             OpenFirstConversation(bob, "ALICE");
@@ -192,6 +193,14 @@ public class ChatTests
             WaitLog(server, "send_chat_msg user 2 error not_vip");
             Assert.DoesNotContain("emojiCellTheirs(Clone)", alice.Do("wait 1"));
             Assert.Equal(2, Count(server.Log, "send_chat_msg user 2 ok"));   // not the empty one, nor the emoji
+
+            OpenProfile(carol, "ALICE");                              // a third player writes while Bob's is open
+            carol.Do("call Profile(Clone) Profile.ShowChatPanel");
+            WaitLog(server, "get_chat_session_info user 3 ok new_session");
+            Send(carol, "Hey Alice, Carol here");
+            WaitLog(server, "send_chat_msg user 3 ok");
+            Send(bob, "Still there?");                                // comes after Carol's
+            Assert.DoesNotContain("Carol here", alice.WaitFor("messageText: \"Still there?\""));
         }
     }
 
@@ -220,11 +229,12 @@ public class ChatTests
             bob.Do("call chatSessionCell(Clone) ChatSessionCell.OnCellClicked");
             bob.Do("call chatPanel PrivateChatPanel.AcceptChatRequest");
             WaitLog(server, "accept_chat_session user 2 ok");
-            alice.Do("call Profile(Clone) Profile.ShowChatPanel");
+            alice.Do("call chatPanel PrivateChatPanel.ShowChatSessions");   // the popup's panel: its list, then Bob's
+            alice.WaitFor("chatSessionCell(Clone)");
+            alice.Do("call chatSessionCell(Clone) ChatSessionCell.OnCellClicked");
             WaitLog(server, "get_chat_session_info user 1 ok accepted_session");
-            bob.Do("call chatPanel PrivateChatPanel.DeleteSession");
-            WaitLog(server, "get_chat_sessions user 2 ok 0 sessions");
-            Assert.Equal(2, Count(server.Log, "get_chat_sessions user 2 ok 0 sessions"));
+            alice.Do("call chatPanel PrivateChatPanel.DeleteSession");      // the menu's panel has none open
+            WaitLog(server, "delete_chat_session user 1 ok", "get_chat_sessions user 1 ok 0 sessions");   // back to its list
         }
     }
 

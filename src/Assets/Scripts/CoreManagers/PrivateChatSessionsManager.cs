@@ -185,6 +185,9 @@ public class PrivateChatSessionsManager : BaseScriptableObject
    
    private void ChatSessionDeleted(Notification n)
    {
+       if (participant == null)
+           return;
+
        messages = new List<MChatMsg>();
        
        foreach (MChatSession session in sessions)
@@ -208,6 +211,8 @@ public class PrivateChatSessionsManager : BaseScriptableObject
             return;
 
         MChatMsg message = (MChatMsg) n.Data;
+        if (message.fromId != participant.Id && message.toId != participant.Id)
+            return;
         
         message.fromMe = (message.fromId == ProfileViewModel.instance.myProfile.Id);
         message.profile = (message.fromId == ProfileViewModel.instance.myProfile.Id)? ProfileViewModel.instance.myProfile : participant;

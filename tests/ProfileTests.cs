@@ -160,6 +160,12 @@ public class ProfileTests
             Assert.True(File.Exists(Path.Combine(bob.DataDir, "2.jpg")));
             OpenProfile(alice, "Bob");
             alice.WaitFor("avatarImage: image 2-1");
+            bob.Do("call AvatarPanel(Clone) AvatarPanel.OnChangeNickNameButtonClick"); // a later save of the name alone
+            bob.Do("type NickInputPrefab Bobby");
+            bob.Do("call NickInputPrefab GuestInputPanel.didTapToContinue");
+            bob.Do("call AvatarPanel(Clone) AvatarPanel.SaveAvatar");
+            bob.WaitFor("nicknameText: \"BOBBY\"");
+            Assert.Equal(1, server.Log.Split('\n').Count(l => l.Contains("POST update_avatar")));
         }
     }
 

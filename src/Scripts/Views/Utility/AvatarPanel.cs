@@ -374,6 +374,8 @@ public class AvatarPanel : BaseMonoBehaviour
 	void UplaodSuccess (JObject jObject)
 	{
 		SaveIndicator.SetActive (false);
+		if (_changes.Contains (ChangeType.AVATAR_FROM_GALLERY))
+			_changes.Remove (ChangeType.AVATAR_FROM_GALLERY);
 		string error = (string)jObject ["error"];
 
 		if (string.IsNullOrEmpty (error)) {

@@ -209,7 +209,7 @@ public class ProfileViewModel : Singleton<ProfileViewModel>
 			}
 		} else if(go.Table.GameType == SPConstants.GameType.AuctionTeam || go.Table.GameType == SPConstants.GameType.SpadesTeam){
 			var me = go.Table.TableSeats.GetMySeat();
-			if(go.WinnerTeam == me.team){
+			if(me != null && go.WinnerTeam == me.team){
 				
 				myProfile.Coin = me.coin;							
 				myProfile.Gem = me.profile.Gem;

@@ -2,6 +2,7 @@
 // event); the frame loop delivers it (level up).
 using System.Collections.Generic;
 using System.Linq;
+using CoreManagers;
 using Managers;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -40,18 +41,25 @@ public static class H2Table
     }
 }
 
-public class GameManagerTests : System.IDisposable
+// I am signed in (in a data folder of the test's own) and connected (H2Server), as the menu's entry needs.
+public class GameManagerTests : System.IDisposable, IClassFixture<H2Server>
 {
     readonly MProfile savedProfile = ProfileViewModel.instance.myProfile;
+    readonly Credentials savedCredentials = UserManager.instance.Credentials;
+    readonly string savedDataDir = System.Environment.GetEnvironmentVariable("SPADES_DATA_DIR");
 
     public GameManagerTests()
     {
+        System.Environment.SetEnvironmentVariable("SPADES_DATA_DIR", GameProcess.NewDataDir());
         ProfileViewModel.instance.myProfile = new MProfile(JToken.Parse("{'id':'h2-me','name':'h2-me','coin':1000}"));
+        UserManager.instance.Credentials = new Credentials { LoginType = LoginType.Guest, Credential1 = H2Table.Me, Credential2 = "token" };
     }
 
     public void Dispose()
     {
         ProfileViewModel.instance.myProfile = savedProfile;
+        UserManager.instance.Credentials = savedCredentials;
+        System.Environment.SetEnvironmentVariable("SPADES_DATA_DIR", savedDataDir);
     }
 
     // as WSAPI posts an event's data, delivered in the next frame

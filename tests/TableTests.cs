@@ -566,10 +566,9 @@ public class TableTests
                     Assert.All(hand, c => Assert.Equal(c.face.StartsWith("4_"), c.dimmed));
                 if (off.face != null && (lead ? !spadeLead : !offSuit))
                 {
-                    int plays = Count(server.Log, "ws play user");
                     Tap(alice, screen, off.face);
                     Thread.Sleep(500);
-                    Assert.Equal(plays, Count(server.Log, "ws play user"));
+                    Assert.Equal(0, Count(server.Log, @"ws play user \d+ table " + table + @" seat \d card " + off.face + " "));
                     Assert.Contains(off.face, Cards(Screen(alice)).Where(c => c.dimmed).Select(c => c.face));
                     spadeLead |= lead;
                     offSuit |= !lead;

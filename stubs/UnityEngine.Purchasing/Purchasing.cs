@@ -139,8 +139,8 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; }
         public bool availableToPurchase { get { return true; } }
-        public string receipt { get; internal set; }
-        public string transactionID { get; internal set; }
+        public string receipt { get; }
+        public string transactionID { get; }
     }
 
     public class ProductCollection
@@ -156,8 +156,6 @@ namespace UnityEngine.Purchasing
 
     public class PurchaseEventArgs
     {
-        internal PurchaseEventArgs(Product purchasedProduct) { this.purchasedProduct = purchasedProduct; }
-
         public Product purchasedProduct { get; }
     }
 

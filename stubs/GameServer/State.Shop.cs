@@ -23,6 +23,10 @@ namespace GameServer
         public static readonly long ShopOpenedAt = Now();
         /// App store transactions already credited (order ids and purchase tokens).
         public static readonly HashSet<string> StoreTransactions = new HashSet<string>();
+        /// Off: the catalogue lists no campaign (console: campaigns off).
+        public static bool CampaignsOn = true;
+        /// Off: the VIP products come with an empty bonus list (console: vip-bonus off).
+        public static bool VipBonusOn = true;
 
         static string ImageBase { get { return "http://127.0.0.1:" + Port + "/avatar/shop/"; } }
 
@@ -38,7 +42,7 @@ namespace GameServer
             var p = new JObject
             {
                 ["id"] = id, ["cost_type"] = costType, ["amount"] = amount, ["amount_type"] = amountType, ["title"] = title,
-                ["bonuses"] = new JArray(new JObject { ["type"] = "coin", ["amount"] = bonusCoin }),
+                ["bonuses"] = VipBonusOn ? new JArray(new JObject { ["type"] = "coin", ["amount"] = bonusCoin }) : new JArray(),
             };
             if (costType != "iap") p["cost"] = cost;
             return p;
@@ -108,13 +112,23 @@ namespace GameServer
                             Item(103, "VIP Crown", "gem", 10, true, 0),
                             Item(104, "Silver Lighter", "coin", 1500, false, 0)),
                     }),
-                ["campaigns"] = new JArray(campaigns.Where(c => (p == null || !p.BoughtCampaigns.Contains(c.Value<string>("campaign_id"))) && c.Value<long>("ends_at") > Now())),
+                ["campaigns"] = new JArray(campaigns.Where(c => CampaignsOn && (p == null || !p.BoughtCampaigns.Contains(c.Value<string>("campaign_id"))) && c.Value<long>("ends_at") > Now())),
                 ["extra"] = new JObject
                 {
                     ["img_base_url"] = ImageBase + "img/", ["icon_base_url"] = ImageBase + "icon/",
                     ["best_value"] = "coins_100000", ["most_popular"] = "gems_150",
                 },
             };
+        }
+
+        /// The shop's console commands (Program): campaigns on|off, vip-bonus on|off.
+        public static void ShopCommand(string command, string arg)
+        {
+            if (command == "campaigns")
+                CampaignsOn = arg != "off";
+            else
+                VipBonusOn = arg != "off";
+            Program.Log(command + " " + (arg != "off" ? "on" : "off"));
         }
 
         /// A product of the catalogue by id: (kind "pack" | "vip" | "item" | "campaign", its JSON, its section type).

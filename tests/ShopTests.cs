@@ -65,6 +65,15 @@ public class ShopTests
             shop = Under(game.Do("call Shop(Clone) Shop.TabChanged 1"), "Shop(Clone)");
             foreach (var text in new[] { "\"DAILY\"", "\"WEEKLY\"", "\"MONTHLY\"", "\"vip_month_iap\"", "\"+ 100,000\"" })
                 Assert.Contains(text, shop);
+            server.Type("vip-bonus off");                    // the VIP product at the app store, with no bonus, still shows
+            using (var bob = new GameProcess(server).SignUp("Bob"))
+            {
+                OpenShop(bob);
+                bob.Do("call Shop(Clone) Shop.TabChanged 1");
+                shop = Under(bob.WaitFor("productImage: image vip_month_iap"), "Shop(Clone)");
+                Assert.Contains("PFBlackBackground(Clone)", shop);
+                Assert.DoesNotContain("+ 100,000", shop);
+            }
         }
     }
 

@@ -57,7 +57,7 @@ public class ShopVIPItem : BaseMonoBehaviour
 	        price.text = _product.LocalizedPrize;
 	        costImage.gameObject.SetActive(false);
 	        _canBuy = true;
-	        VIPBonus firstBonus = _product.Bonuses.First();
+	        VIPBonus firstBonus = _product.Bonuses.FirstOrDefault();
 	        if (firstBonus != null && firstBonus.BonusRewardType == SPConstants.PotRewardType.Coin)
 	        {
 		        bonusPanel.SetActive(true);

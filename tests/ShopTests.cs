@@ -230,6 +230,17 @@ public class ShopTests
             game.Do("call MenuScene MenuSceneController.ShowSpecialOffer");
             string again = Under(game.WaitFor("campaignItemPrefab(Clone)"), "SpecialOfferPanel(Clone)");
             Assert.Equal(2, again.Split('\n').Count(l => l.Contains("campaignItemPrefab(Clone)")));   // the bought one is gone
+            server.Type("campaigns off");                    // a catalogue with no campaign: the offer opens empty
+            using (var bob = new GameProcess(server).SignUp("Bob"))
+            {
+                ServerProcess.Wait(() => server.Log.Contains("http GET products user 2"), 10);
+                int start = bob.Output.Length;
+                bob.Do("call MenuScene MenuSceneController.ShowSpecialOffer");
+                string empty = Under(bob.Do("wait 2"), "SpecialOfferPanel(Clone)");
+                Assert.Contains("SpecialOfferPanel(Clone)", empty);
+                Assert.DoesNotContain("campaignItemPrefab(Clone)", empty);
+                Assert.DoesNotContain("Exception", bob.Output.Substring(start));
+            }
         }
     }
 

@@ -60,7 +60,7 @@ public class SpecialOfferPanel : BaseMonoBehaviour
     public void SetupLayout()
     {
         _campaigns = ShopManager.instance.GetCampaigns();
-        _campaigns = _campaigns.OrderByDescending(c => c.Discount).ToList();
+        _campaigns = _campaigns?.OrderByDescending(c => c.Discount).ToList();
 
 
         if (_campaigns != null)

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
-public class MPurchaseData : UnityEngine.MonoBehaviour
+public class MPurchaseData
 {
     public MPurchaseData(JToken data)
     {

@@ -164,6 +164,12 @@ public class Shop : BaseMonoBehaviour
 		}
 	}
 
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+		LeanTween.cancel(_callId);
+	}
+
 	public void TabChanged(int selectedTab)
 	{
 	    _selectedTab = selectedTab;

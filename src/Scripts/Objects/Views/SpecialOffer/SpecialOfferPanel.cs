@@ -57,6 +57,12 @@ public class SpecialOfferPanel : BaseMonoBehaviour
         }
     }
 
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        LeanTween.cancel(id);
+    }
+
     public void SetupLayout()
     {
         _campaigns = ShopManager.instance.GetCampaigns();

@@ -99,7 +99,7 @@ public class ShopProductItem : BaseMonoBehaviour
 		        _canBuy = true;
 	        }
         }
-		HTTPAPI.instance.LoadImage(GenerateURL(), SetSprite, s => { });
+		HTTPAPI.instance.LoadImage(GenerateURL(), SetSprite, s => { activityIndicator.SetActive(false); });
     }
 
     public string GenerateURL()

@@ -92,7 +92,7 @@ public class ShopVIPItem : BaseMonoBehaviour
 	        price.text = _product.Cost.FormatTR();
 	        costImage.gameObject.SetActive(true);
         }
-		HTTPAPI.instance.LoadImage(GenerateURL(), SetSprite, s => { });
+		HTTPAPI.instance.LoadImage(GenerateURL(), SetSprite, s => { activityIndicator.SetActive(false); });
     }
     
     void SetSprite(Sprite sprite)

@@ -665,7 +665,7 @@ public class ShopManager : Singleton<ShopManager>, IStoreListener
                 {
                     day = (time.Days / 7);
 
-                    label = LocalizationManager.instance.GetLocalizedValue("kcm");
+                    label = LocalizationManager.instance.GetLocalizedValue("kcw");
                 }
 
                 desc += "<color=\"#ebab2f\">" + day + "</color> " + label + " VIP";   

@@ -41,9 +41,10 @@ namespace GameServer
             }
         }
 
-        // -> [MRoomData]
+        // -> [MRoomData]; lobby-delay N on the console: the reply comes N s late
         void lobby(JObject d)
         {
+            System.Threading.Thread.Sleep(ServerState.LobbyDelayMs);
             Reply(ServerState.Lobby());
         }
 

@@ -90,7 +90,7 @@ namespace GameServer
             }
         }
 
-        /// The menu's console commands (Program): league-end, dlb-day X N, rooms on|off.
+        /// The menu's console commands (Program): league-end, dlb-day X N, rooms on|off, lobby-delay <seconds>.
         public static void MenuCommand(string command, string arg)
         {
             if (command == "league-end")
@@ -101,6 +101,12 @@ namespace GameServer
             {
                 RoomsOpen = arg != "off";
                 Program.Log("rooms " + (RoomsOpen ? "open" : "closed"));
+            }
+            else if (command == "lobby-delay")
+            {
+                int seconds;
+                LobbyDelayMs = int.TryParse(arg, out seconds) ? seconds * 1000 : 0;
+                Program.Log("lobby replies " + LobbyDelayMs / 1000 + " s late");
             }
         }
 

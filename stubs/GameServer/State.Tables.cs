@@ -83,6 +83,8 @@ namespace GameServer
         };
         /// Off: the lobby lists no room and quick play finds none (console: rooms off).
         public static bool RoomsOpen = true;
+        /// The lobby's reply comes this many ms late, as over a slow network (console: lobby-delay <seconds>).
+        public static int LobbyDelayMs;
         public static readonly List<Table> Tables = new List<Table>();
         public static readonly string[] GameTypes = { "spades", "spades_team", "auction", "auction_team" };
         static int _lastTableId;

@@ -437,6 +437,18 @@ public class MenuTests
             Assert.Contains("bet: \"100\"", alice.WaitFor("roomName: \"Novice\""));
             Assert.DoesNotContain("out of range", alice.Output);
             Assert.DoesNotContain("ws quick_play", server.Log);
+
+            // closed while the list is on its way (a slow reply): the closed popup asks for it no more
+            alice.Do("call roomSelectionPopUp RoomSelectionPopUp.SlideOut");
+            alice.Do("wait 1");
+            server.Type("lobby-delay 2");
+            int asked = Count(server.Log, "ws lobby user 1 ok");
+            alice.Do("call MenuScene MenuSceneController.SelectRoom");
+            alice.Do("call gameTypePopUp GameTypePopUp.SelectGameType 0");
+            alice.Do("call roomSelectionPopUp RoomSelectionPopUp.SlideOut");
+            ServerProcess.Wait(() => Count(server.Log, "ws lobby user 1 ok") > asked, 20);
+            alice.Do("wait 9");
+            Assert.Equal(asked + 1, Count(server.Log, "ws lobby user 1 ok"));
         }
     }
 

@@ -48,10 +48,15 @@ public class RoomSelectionViewModel : BaseScriptableObject
     {
         this.lobby = (MLobby)notification.Data;
         isLoaded = true;
+		bool isFetching = _isLobbyGetterCoroutineExecuting;
 		_isLobbyGetterCoroutineExecuting = false;
 		ViewModelUpdated(RoomSelectionPopUp.RoomPopUpUpdateFor.RoomData);
 #if !UNITY_WEBGL
-		_delayedCallId = LeanTween.delayedCall(5f, GetLobby).id;
+		// a reply that comes after StopFetching starts no new polling
+		if (isFetching)
+		{
+			_delayedCallId = LeanTween.delayedCall(5f, GetLobby).id;
+		}
 #endif
     }
 

@@ -108,4 +108,31 @@ public class GameManagerTests : System.IDisposable, IClassFixture<H2Server>
             Engine.Tick(0.02f);
         }
     }
+
+    [Fact]
+    public void AWonTeamGameGivesMeMyCoinsAlsoWithAnEmptySeatBeforeMine()
+    {
+        var pvm = ProfileViewModel.instance;
+        var table = H2Table.Table("spades_team", "finished");
+        var me = table["seats"]["0"];
+        me["seat"] = 1;
+        me["team"] = "b";
+        me["coin"] = 1500;
+        table["seats"]["1"] = me;
+        table["seats"]["0"] = null;   // the seat before mine is empty
+        NotificationCenter.instance.AddObserver(pvm, NotificationType.GameOver, pvm.GameEnded);
+        try
+        {
+            Post(NotificationType.GameOver, new MGameOverData(new JObject
+            {
+                ["seat"] = 2, ["card"] = J("{'type':1,'value':9}"), ["trick_winner_side"] = 1, ["vault"] = 2000,
+                ["status"] = "finished", ["winner_side"] = 1, ["winner_team"] = "b", ["game_type"] = "spades_team", ["table"] = table,
+            }));
+            Assert.Equal(1500, pvm.myProfile.Coin);
+        }
+        finally
+        {
+            NotificationCenter.instance.RemoveObserver(pvm, NotificationType.GameOver);
+        }
+    }
 }

@@ -61,19 +61,19 @@ public class MTableSeats : BaseModel
 
     public MPlayer GetMySeat()
     {
-        if (Seat0.IsMe())
+        if (Seat0 != null && Seat0.IsMe())
         {
             return Seat0;
         }
-        else if (Seat1.IsMe())
+        else if (Seat1 != null && Seat1.IsMe())
         {
             return Seat1;
         }
-        else if (Seat2.IsMe())
+        else if (Seat2 != null && Seat2.IsMe())
         {
             return Seat2;
         }
-        else if (Seat3.IsMe())
+        else if (Seat3 != null && Seat3.IsMe())
         {
             return Seat3;
         }

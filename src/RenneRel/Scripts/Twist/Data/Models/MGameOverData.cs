@@ -2,7 +2,7 @@ using UnityEngine;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 
-public class MGameOverData : MonoBehaviour
+public class MGameOverData
 {
     public int           Seat { get; set; }
     public SPConstants.PlayCommandType CommandType { get; set; }

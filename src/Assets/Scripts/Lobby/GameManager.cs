@@ -440,8 +440,8 @@ public class GameManager : BaseScriptableObject
         var data = (MGameOverData) n.Data;
         ThrowCard (data.Seat, data.Card);
         CollectTrick (data.TrickWinnerSide);
-        _table.Vault = data.Vault;
         SetTable (data.Table);
+        _table.Vault = data.Vault;
         _table.Status = (int) data.TableState;
         if (GameOverHandler != null) {
             GameOverHandler (data);

@@ -176,7 +176,7 @@ public class Deck : BaseMonoBehaviour
 			}
 		}
 
-		AddThrownCardToTrick (RemoveThrownCardFromDeck (cardScript));
+		RemoveThrownCardFromDeck (cardScript);
 		DisableAllCards ();
 		DeselectAllCards ();
 		HighlightAllCards ();

@@ -294,6 +294,7 @@ public class GameSceneController : BaseSceneController
 
     private void OnDestroy () {
         base.OnDestroy ();       
+        LeanTween.cancel (_gameOverPopupDelayId);
         westPlayer.ShowGiftPanelHandler = null;
         southPlayer.ShowGiftPanelHandler = null;
         eastPlayer.ShowGiftPanelHandler = null;
@@ -670,6 +671,7 @@ public class GameSceneController : BaseSceneController
     }
 
     private void ResetTableHandler () {
+        LeanTween.cancel (_gameOverPopupDelayId);
         deck.ClearTrick ();
         _prebiddingStartDelay = 0f;
         trumpCrackImage.enabled = false;

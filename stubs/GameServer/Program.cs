@@ -3,8 +3,9 @@
 //   GameServer [port] [--maintenance] [--update] [--ban <nickname or user id>]...
 // While it runs, typed lines change the same switches: ban X, unban X, maintenance on|off, update on|off, players;
 // league-end ends the league week (the first three get their reward); dlb-day X N puts player X on day N (1-7) of
-// the daily bonus, claimable now; rooms off|on closes / opens the lobby's rooms; campaigns off|on, vip-bonus off|on: the
-// shop's catalogue lists no campaign / its VIP products with no bonus (for the catalogue a player loads from then on).
+// the daily bonus, claimable now; rooms off|on closes / opens the lobby's rooms; lobby-delay N makes the lobby's
+// reply come N s late; campaigns off|on, vip-bonus off|on: the shop's catalogue lists no campaign / its VIP products
+// with no bonus (for the catalogue a player loads from then on).
 using System;
 using System.Net;
 using Newtonsoft.Json.Linq;
@@ -83,7 +84,7 @@ namespace GameServer
                 case "unban": ServerState.Bans.Remove(arg); break;
                 case "maintenance": ServerState.Maintenance = arg != "off"; break;
                 case "update": ServerState.UpdateRequired = arg != "off"; break;
-                case "league-end": case "dlb-day": case "rooms": ServerState.MenuCommand(w[0], arg); return;
+                case "league-end": case "dlb-day": case "rooms": case "lobby-delay": ServerState.MenuCommand(w[0], arg); return;
                 case "campaigns": case "vip-bonus": ServerState.ShopCommand(w[0], arg); return;
                 case "players":
                     Log(ServerState.Players.Count + " players");
@@ -91,7 +92,7 @@ namespace GameServer
                         Log("  user " + p.Id + " " + p.Name + " (" + p.Method + ")" + (Endpoint.IsOnline(p.Id) ? " online" : "") + (ServerState.IsBanned(p) ? " banned" : ""));
                     return;
                 default:
-                    Log("commands: ban X | unban X | maintenance on|off | update on|off | league-end | dlb-day X N | rooms on|off | campaigns on|off | vip-bonus on|off | players");
+                    Log("commands: ban X | unban X | maintenance on|off | update on|off | league-end | dlb-day X N | rooms on|off | lobby-delay N | campaigns on|off | vip-bonus on|off | players");
                     return;
             }
             Log("maintenance " + (ServerState.Maintenance ? "on" : "off") + ", update " + (ServerState.UpdateRequired ? "on" : "off")

@@ -31,9 +31,9 @@ namespace CoreManagers
 		public string port = string.Empty;
 		public string host = string.Empty;
 		public bool sslEnabled = true;
-		// SPADES_SERVER=host:port points the first call, made before the config reply gives host, port and ssl, at that server without TLS
+		// SPADES_SERVER=host:port points the first call, made before the config reply gives host, port and ssl, at that server; without TLS only on this machine (127.0.0.1, localhost)
 		private static readonly string[] defaultServer = (Environment.GetEnvironmentVariable("SPADES_SERVER") ?? "sp-api.dalmevex.com:7979").Split(':');
-		private bool IsSecure() { return sslEnabled && (host != string.Empty || Environment.GetEnvironmentVariable("SPADES_SERVER") == null); }
+		private bool IsSecure() { return sslEnabled && (host != string.Empty || (defaultServer[0] != "127.0.0.1" && defaultServer[0] != "localhost")); }
 
 		private LaunchManager() {}
 		public void WakeUp() 

@@ -40,6 +40,8 @@ public class LaunchTests
         using (var server = new ServerProcess())
         {
             string dir = SignUp(server, "Alice");
+            server.Type("fail parameters");   // the start's parameters and version check fail once: it asks again and goes on
+            server.Type("fail v");
             using (var game = new GameProcess(server, dir))
             {
                 game.WaitFor(Menu);
@@ -57,6 +59,8 @@ public class LaunchTests
                 Assert.True(game.Exited);
             }
             Assert.Equal(2, Count(server.Log, "ws login guest (Alice) ok"));
+            Assert.Contains("http GET parameters error server_error (500)", server.Log);
+            Assert.Contains("http GET v error server_error (500)", server.Log);
             Assert.Equal(1, Count(server.Log, "check_device"));
             Assert.Equal(1, Count(server.Log, "ws register_gcm"));   // A8: not again once initialized (isPMInitialized)
         }

@@ -61,7 +61,11 @@ namespace GameServer
                         ParseBody(http.ContentType, ReadAll(http.InputStream), request);
 
                     Func<Request, JToken> handler;
-                    if (path.StartsWith("avatar/"))
+                    if (ServerState.FailNext.Remove(path))
+                    {
+                        throw new Refusal("server_error", null, 500);
+                    }
+                    else if (path.StartsWith("avatar/"))
                     {
                         body = AvatarPng;
                         contentType = "image/png";

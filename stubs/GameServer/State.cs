@@ -107,6 +107,7 @@ namespace GameServer
         public static bool Maintenance;
         public static bool UpdateRequired;
         public static readonly HashSet<string> Bans = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        public static readonly HashSet<string> FailNext = new HashSet<string>();   // paths whose next request gets a server error
         public static readonly List<Player> Players = new List<Player>();
         public static readonly HashSet<string> PendingGuestIds = new HashSet<string>();
         static int _lastUserId;

@@ -65,6 +65,7 @@ namespace CoreManagers {
     }
 
     public void ConfigError(string error) {
+      NotificationCenter.instance.PostNotification(this, SPConstants.NotificationType.ConfigError, error);
     }
   }
 }

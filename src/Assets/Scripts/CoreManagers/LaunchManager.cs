@@ -286,6 +286,7 @@ namespace CoreManagers
 				}
 			}, str =>
 			{
+				PortReceivedError(str);
 			});
         }
 

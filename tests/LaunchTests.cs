@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -73,7 +74,8 @@ public class LaunchTests
         {
             string dir = SignUp(server, "Alice");
             File.Delete(Path.Combine(dir, "PlayerPrefs.json"));   // the saved player is gone, the device id stays
-            using (var game = new GameProcess(server, dir))
+            // a device without an advertising id: the request answers false and never calls back
+            using (var game = new GameProcess(server, dir, new Dictionary<string, string> { ["SPADES_AD_ID"] = "unsupported" }))
             {
                 game.WaitFor(Register);
                 game.Do("call RegisterScene RegisterSceneController.GuestLogin");

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Application with RuntimePlatform, SystemLanguage and NetworkReachability (Unity engine):
 // an Android build in English; its data folder is $SPADES_DATA_DIR, else ~/SpadesData. The host may set
-// internetReachability to NotReachable. Quit asks the frame loop to stop; OpenURL prints the address.
+// internetReachability to NotReachable. Quit asks the frame loop to stop; OpenURL prints the address. With
+// SPADES_AD_ID=unsupported the device has no advertising id.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -53,9 +54,11 @@ namespace UnityEngine
 
         public static void OpenURL(string url) { Console.Out.WriteLine("OpenURL: " + url); }
 
-        /// <summary>Answers at once with an id derived from the device id, tracking enabled.</summary>
+        /// <summary>Answers at once with an id derived from the device id, tracking enabled; false (no answer) when
+        /// SPADES_AD_ID is "unsupported".</summary>
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod)
         {
+            if (Environment.GetEnvironmentVariable("SPADES_AD_ID") == "unsupported") return false;
             byte[] hash;
             using (var md5 = MD5.Create()) hash = md5.ComputeHash(Encoding.UTF8.GetBytes("ad:" + SystemInfo.deviceUniqueIdentifier));
             delegateMethod(new Guid(hash).ToString(), true, "");

@@ -836,7 +836,7 @@ namespace APIs
             string deviceId = SystemInfo.deviceUniqueIdentifier;
             string adId = string.Empty;
 
-			Application.RequestAdvertisingIdentifierAsync((advertisingId, trackingEnabled, idFaError) => 
+			Application.AdvertisingIdentifierCallback sendLogin = (advertisingId, trackingEnabled, idFaError) =>
                 {
                     if(trackingEnabled == true && string.IsNullOrEmpty(idFaError))
                     {
@@ -854,7 +854,11 @@ namespace APIs
 
                     Models.WSCommand cmd = new Models.WSCommand("login", body);
                     SendWithoutBodyLog(cmd, "login");
-                });
+                };
+            if (!Application.RequestAdvertisingIdentifierAsync(sendLogin))
+            {
+                sendLogin(string.Empty, false, string.Empty);
+            }
         }
 
         public void GuestCanTransform(string fbId)

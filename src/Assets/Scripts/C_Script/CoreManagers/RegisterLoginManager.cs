@@ -125,7 +125,7 @@ namespace CoreManagers
                 }
                 string deviceId = SystemInfo.deviceUniqueIdentifier;
                 string adId = string.Empty;
-                Application.RequestAdvertisingIdentifierAsync((advertisingId, trackingEnabled, idFaError) =>
+                Application.AdvertisingIdentifierCallback adIdReceived = (advertisingId, trackingEnabled, idFaError) =>
                 {
                     if (trackingEnabled && string.IsNullOrEmpty(idFaError)) {
                         adId = advertisingId;
@@ -139,7 +139,11 @@ namespace CoreManagers
                     {
                         trouble(err.ToString());
                     });
-                });
+                };
+                if (!Application.RequestAdvertisingIdentifierAsync(adIdReceived))
+                {
+                    adIdReceived(string.Empty, false, string.Empty);
+                }
             }, (str) =>
             {
                 trouble(str.ToString());
@@ -150,7 +154,7 @@ namespace CoreManagers
         {
             string deviceId = SystemInfo.deviceUniqueIdentifier;
             string adId = string.Empty;
-            Application.RequestAdvertisingIdentifierAsync((advertisingId, trackingEnabled, idFaError) =>
+            Application.AdvertisingIdentifierCallback adIdReceived = (advertisingId, trackingEnabled, idFaError) =>
             {
                 if (trackingEnabled && string.IsNullOrEmpty(idFaError)) {
                     adId = advertisingId;
@@ -181,7 +185,11 @@ namespace CoreManagers
                 {
                     completion(false);
                 });
-            });
+            };
+            if (!Application.RequestAdvertisingIdentifierAsync(adIdReceived))
+            {
+                adIdReceived(string.Empty, false, string.Empty);
+            }
         }
 
         public void RegisterAsGuest(string name, Action<bool> completion)
@@ -203,7 +211,7 @@ namespace CoreManagers
                 }
                 string deviceId = SystemInfo.deviceUniqueIdentifier;
                 string adId = string.Empty;
-                Application.RequestAdvertisingIdentifierAsync((advertisingId, trackingEnabled, idFaError) =>
+                Application.AdvertisingIdentifierCallback adIdReceived = (advertisingId, trackingEnabled, idFaError) =>
                 {
                     if (trackingEnabled && string.IsNullOrEmpty(idFaError)) {
                         adId = advertisingId;
@@ -216,7 +224,11 @@ namespace CoreManagers
                     {
                         completion(false);
                     });
-                });
+                };
+                if (!Application.RequestAdvertisingIdentifierAsync(adIdReceived))
+                {
+                    adIdReceived(string.Empty, false, string.Empty);
+                }
             }, (error) =>
             {
                 completion(false);

@@ -101,7 +101,8 @@ namespace CoreManagers
                     this.StartLoginAfterCheck();
                 },(error)=>
                 {
-
+                    Singleton<LaunchManager>.instance.isRefreshingAccessToken = false;
+                    this.LoginError(null);
                 });
             }
             else

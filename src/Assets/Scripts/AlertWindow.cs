@@ -21,6 +21,7 @@ public class AlertWindow : BaseMonoBehaviour
     public Button cancelButton;
     public Button fbButton;
     int tweenId;
+    bool shown;
 
     public static AlertWindow Instance()
     {
@@ -39,7 +40,10 @@ public class AlertWindow : BaseMonoBehaviour
     void Start()
     {
         base.Start();
-        gameObject.SetActive(false);
+        if (!shown)
+        {
+            gameObject.SetActive(false);
+        }
     }
 
     // Update is called once per frame
@@ -276,6 +280,7 @@ public class AlertWindow : BaseMonoBehaviour
     {
 
         if (this == null || gameObject == null) return;
+        shown = true;
         LeanTween.cancel(tweenId);
         gameObject.GetComponent<Image>().CrossFadeAlpha(0, 0, false);
         gameObject.GetComponent<Image>().CrossFadeAlpha(0.15f, 0.2f, false);

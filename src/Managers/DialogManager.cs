@@ -58,7 +58,7 @@ public class DialogManager : Singleton<DialogManager> {
 		string okButtonText = "",
 		bool canClose = true,
 		Action onOk = null, Action onYes = null, Action onNo = null, Action onClose = null,
-		Action onReturnValue = null
+		Action<object> onReturnValue = null
 
 		) {
 		string path = string.Empty;
@@ -73,7 +73,7 @@ public class DialogManager : Singleton<DialogManager> {
 		var prefabDialog = Resources.Load<Dialog>(path);
 		var instantiated = Instantiate(prefabDialog, GameObject.Find("Canvas").transform);
 		Dialog dialog = instantiated.GetComponent<Dialog>();
-		dialog.SetData(type, sideFrom, title, content, positiveButtonText, negativeButtonText, okButtonText, canClose, onOk, onYes, onNo, onReturnValue, null);
+		dialog.SetData(type, sideFrom, title, content, positiveButtonText, negativeButtonText, okButtonText, canClose, onOk, onYes, onNo, onClose, onReturnValue);
 
 		if (DialogQue.Count == 0) {
 			dialog.Activate();
@@ -141,7 +141,7 @@ public class DialogManager : Singleton<DialogManager> {
 		var prefabDialog = Resources.Load<Dialog>(path);
 		var instantiated = Instantiate(prefabDialog, GameObject.Find("Canvas").transform);
 		Dialog dialog = instantiated.GetComponent<Dialog>();
-		dialog.SetData(type, sideFrom, title, content, positiveButtonText, negativeButtonText, okButtonText, canClose, null, null, null, null, null);
+		dialog.SetData(type, sideFrom, title, content, positiveButtonText, negativeButtonText, okButtonText, canClose, onOk, onYes, onNo, onClose, onReturnValue);
 
 		if (DialogQue.Count == 0) {
 			dialog.Activate();

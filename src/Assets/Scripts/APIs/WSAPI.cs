@@ -217,6 +217,8 @@ namespace APIs
         {
             UnityThreadHelper.Dispatcher.Dispatch(() =>
                 {
+                    if(msg.Data == null && msg.Error != "insufficient_gem" && msg.Error != "insufficient_coin")
+                        return;
                     if(msg.Data == null)
                     {
                         RedirectToShopPopup redirectPopup = (RedirectToShopPopup)Instantiate(Resources.Load<RedirectToShopPopup>("RedirectToShopPopup"), GameObject.FindGameObjectWithTag("Scene").transform);

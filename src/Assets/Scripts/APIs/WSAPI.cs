@@ -413,8 +413,7 @@ namespace APIs
                         break;
 
                     case "set_avatar":
-                        if(msg.HasError() == false)
-                            Singleton<Managers.NotificationCenter>.instance.PostNotification(this, SPConstants.NotificationType.AvatarChanged, new SetAvatarResult(msg.Data, msg.HasError()));
+                        Singleton<Managers.NotificationCenter>.instance.PostNotification(this, SPConstants.NotificationType.AvatarChanged, new SetAvatarResult(msg.HasError() ? new JObject() : msg.Data, msg.HasError()));
 
                         break;
 

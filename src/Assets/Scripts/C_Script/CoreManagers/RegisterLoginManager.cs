@@ -317,6 +317,8 @@ namespace CoreManagers
         {
             if (notification.Data.ToString() == "account_exist") {
                 userCantTransform(cr1, cr2);
+            } else {
+                this.guestToFBEnded();
             }
         }
 

@@ -18,8 +18,7 @@ namespace CoreManagers
 
 		public bool isReachable {
 			get {
-				this._isReachable = !Application.internetReachability.Equals(NetworkReachability.NotReachable);
-				return this._isReachable;
+				return !Application.internetReachability.Equals(NetworkReachability.NotReachable);
 			}
 			set {
 				if ((value != this._isReachable) && this._shouldPushNotification) {

@@ -2,7 +2,7 @@ using System;
 using Managers;
 using UnityEngine;
 
-public class MessageManager : MonoBehaviour
+public class MessageManager
 {
     public static MessageManager instance;
 
@@ -22,7 +22,7 @@ public class MessageManager : MonoBehaviour
   public void ShowMessage(SPConstants.InfoMessageTypes messageType, string content, Action onClick = null)
   {
     InfoMessagePanel infoMessageResource = Resources.Load <InfoMessagePanel>("InfoMessagePanel");
-    InfoMessagePanel _infoMessage = Instantiate(infoMessageResource, GameObject.Find("Canvas").transform);
+    InfoMessagePanel _infoMessage = UnityEngine.Object.Instantiate(infoMessageResource, GameObject.Find("Canvas").transform);
     _infoMessage.GetComponent <InfoMessagePanel>().SetData(messageType, content, onClick);
   }
 }

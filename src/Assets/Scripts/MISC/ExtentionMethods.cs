@@ -180,7 +180,7 @@ public static class ExtensionMethods
                 return "Şimdi";
             }
             if (ts.TotalMinutes < 60) {
-                return Math.Floor(ts.TotalMinutes) + "dakika önce";
+                return Math.Floor(ts.TotalMinutes) + " dakika önce";
             }
             return "1 saat önce";
         }

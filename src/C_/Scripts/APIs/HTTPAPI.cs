@@ -214,7 +214,7 @@ namespace APIs
 			string newUrl;
 			if (url.Contains("facebook"))
 			{
-				newUrl = url + "?width=" + width + "&height=" + width;
+				newUrl = url + "?width=" + width + "&height=" + height;
 			}
 			else
 			{

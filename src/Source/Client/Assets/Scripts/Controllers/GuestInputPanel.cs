@@ -35,7 +35,7 @@ public class GuestInputPanel : BaseMonoBehaviour {
         name = name.Trim();
         if (!string.IsNullOrEmpty(name))
         {
-            delegateAction(inputField.text);
+            delegateAction(name);
         }
     }
 

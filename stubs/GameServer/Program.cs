@@ -2,9 +2,9 @@
 // and the WebSocket endpoint /endpoint of WSAPI on 127.0.0.1, with its state in memory.
 //   GameServer [port] [--maintenance] [--update] [--ban <nickname or user id>]...
 // While it runs, typed lines change the same switches: ban X, unban X, maintenance on|off, update on|off, players;
+// fail P answers the next HTTP request of path P (config, parameters, v...) with a server error (500);
 // league-end ends the league week (the first three get their reward); dlb-day X N puts player X on day N (1-7) of
-// the daily bonus, claimable now; rooms off|on closes / opens the lobby's rooms; fail P answers the next HTTP request
-// of path P (config, parameters, v...) with a server error (500).
+// the daily bonus, claimable now; rooms off|on closes / opens the lobby's rooms.
 using System;
 using System.Net;
 using Newtonsoft.Json.Linq;
@@ -79,19 +79,19 @@ namespace GameServer
             switch (w.Length > 0 ? w[0] : "")
             {
                 case "": return;
+                case "fail": ServerState.FailNext.Add(arg); Log("the next http " + arg + " fails"); return;
                 case "ban": ServerState.Bans.Add(arg); break;
                 case "unban": ServerState.Bans.Remove(arg); break;
                 case "maintenance": ServerState.Maintenance = arg != "off"; break;
                 case "update": ServerState.UpdateRequired = arg != "off"; break;
                 case "league-end": case "dlb-day": case "rooms": ServerState.MenuCommand(w[0], arg); return;
-                case "fail": ServerState.FailNext.Add(arg); Log("the next http " + arg + " fails"); return;
                 case "players":
                     Log(ServerState.Players.Count + " players");
                     foreach (Player p in ServerState.Players)
                         Log("  user " + p.Id + " " + p.Name + " (" + p.Method + ")" + (Endpoint.IsOnline(p.Id) ? " online" : "") + (ServerState.IsBanned(p) ? " banned" : ""));
                     return;
                 default:
-                    Log("commands: ban X | unban X | maintenance on|off | update on|off | league-end | dlb-day X N | rooms on|off | fail P | players");
+                    Log("commands: ban X | unban X | maintenance on|off | update on|off | league-end | dlb-day X N | rooms on|off | players");
                     return;
             }
             Log("maintenance " + (ServerState.Maintenance ? "on" : "off") + ", update " + (ServerState.UpdateRequired ? "on" : "off")

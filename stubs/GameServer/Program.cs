@@ -2,6 +2,7 @@
 // and the WebSocket endpoint /endpoint of WSAPI on 127.0.0.1, with its state in memory.
 //   GameServer [port] [--maintenance] [--update] [--ban <nickname or user id>]...
 // While it runs, typed lines change the same switches: ban X, unban X, maintenance on|off, update on|off, players;
+// fail P answers the next HTTP request of path P (config, parameters, v...) with a server error (500);
 // league-end ends the league week (the first three get their reward); dlb-day X N puts player X on day N (1-7) of
 // the daily bonus, claimable now; rooms off|on closes / opens the lobby's rooms; lobby-delay N makes the lobby's
 // reply come N s late; campaigns off|on, vip-bonus off|on: the shop's catalogue lists no campaign / its VIP products
@@ -80,6 +81,7 @@ namespace GameServer
             switch (w.Length > 0 ? w[0] : "")
             {
                 case "": return;
+                case "fail": ServerState.FailNext.Add(arg); Log("the next http " + arg + " fails"); return;
                 case "ban": ServerState.Bans.Add(arg); break;
                 case "unban": ServerState.Bans.Remove(arg); break;
                 case "maintenance": ServerState.Maintenance = arg != "off"; break;

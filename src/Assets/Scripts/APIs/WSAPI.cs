@@ -217,6 +217,8 @@ namespace APIs
         {
             UnityThreadHelper.Dispatcher.Dispatch(() =>
                 {
+                    if(msg.Data == null && msg.Error != "insufficient_gem" && msg.Error != "insufficient_coin")
+                        return;
                     if(msg.Data == null)
                     {
                         RedirectToShopPopup redirectPopup = (RedirectToShopPopup)Instantiate(Resources.Load<RedirectToShopPopup>("RedirectToShopPopup"), GameObject.FindGameObjectWithTag("Scene").transform);
@@ -411,8 +413,7 @@ namespace APIs
                         break;
 
                     case "set_avatar":
-                        if(msg.HasError() == false)
-                            Singleton<Managers.NotificationCenter>.instance.PostNotification(this, SPConstants.NotificationType.AvatarChanged, new SetAvatarResult(msg.Data, msg.HasError()));
+                        Singleton<Managers.NotificationCenter>.instance.PostNotification(this, SPConstants.NotificationType.AvatarChanged, new SetAvatarResult(msg.HasError() ? new JObject() : msg.Data, msg.HasError()));
 
                         break;
 
@@ -836,7 +837,7 @@ namespace APIs
             string deviceId = SystemInfo.deviceUniqueIdentifier;
             string adId = string.Empty;
 
-			Application.RequestAdvertisingIdentifierAsync((advertisingId, trackingEnabled, idFaError) => 
+			Application.AdvertisingIdentifierCallback sendLogin = (advertisingId, trackingEnabled, idFaError) =>
                 {
                     if(trackingEnabled == true && string.IsNullOrEmpty(idFaError))
                     {
@@ -854,7 +855,11 @@ namespace APIs
 
                     Models.WSCommand cmd = new Models.WSCommand("login", body);
                     SendWithoutBodyLog(cmd, "login");
-                });
+                };
+            if (!Application.RequestAdvertisingIdentifierAsync(sendLogin))
+            {
+                sendLogin(string.Empty, false, string.Empty);
+            }
         }
 
         public void GuestCanTransform(string fbId)

@@ -101,7 +101,8 @@ namespace CoreManagers
                     this.StartLoginAfterCheck();
                 },(error)=>
                 {
-
+                    Singleton<LaunchManager>.instance.isRefreshingAccessToken = false;
+                    this.LoginError(null);
                 });
             }
             else
@@ -125,7 +126,7 @@ namespace CoreManagers
                 }
                 string deviceId = SystemInfo.deviceUniqueIdentifier;
                 string adId = string.Empty;
-                Application.RequestAdvertisingIdentifierAsync((advertisingId, trackingEnabled, idFaError) =>
+                Application.AdvertisingIdentifierCallback adIdReceived = (advertisingId, trackingEnabled, idFaError) =>
                 {
                     if (trackingEnabled && string.IsNullOrEmpty(idFaError)) {
                         adId = advertisingId;
@@ -139,7 +140,11 @@ namespace CoreManagers
                     {
                         trouble(err.ToString());
                     });
-                });
+                };
+                if (!Application.RequestAdvertisingIdentifierAsync(adIdReceived))
+                {
+                    adIdReceived(string.Empty, false, string.Empty);
+                }
             }, (str) =>
             {
                 trouble(str.ToString());
@@ -150,7 +155,7 @@ namespace CoreManagers
         {
             string deviceId = SystemInfo.deviceUniqueIdentifier;
             string adId = string.Empty;
-            Application.RequestAdvertisingIdentifierAsync((advertisingId, trackingEnabled, idFaError) =>
+            Application.AdvertisingIdentifierCallback adIdReceived = (advertisingId, trackingEnabled, idFaError) =>
             {
                 if (trackingEnabled && string.IsNullOrEmpty(idFaError)) {
                     adId = advertisingId;
@@ -181,7 +186,11 @@ namespace CoreManagers
                 {
                     completion(false);
                 });
-            });
+            };
+            if (!Application.RequestAdvertisingIdentifierAsync(adIdReceived))
+            {
+                adIdReceived(string.Empty, false, string.Empty);
+            }
         }
 
         public void RegisterAsGuest(string name, Action<bool> completion)
@@ -203,7 +212,7 @@ namespace CoreManagers
                 }
                 string deviceId = SystemInfo.deviceUniqueIdentifier;
                 string adId = string.Empty;
-                Application.RequestAdvertisingIdentifierAsync((advertisingId, trackingEnabled, idFaError) =>
+                Application.AdvertisingIdentifierCallback adIdReceived = (advertisingId, trackingEnabled, idFaError) =>
                 {
                     if (trackingEnabled && string.IsNullOrEmpty(idFaError)) {
                         adId = advertisingId;
@@ -216,7 +225,11 @@ namespace CoreManagers
                     {
                         completion(false);
                     });
-                });
+                };
+                if (!Application.RequestAdvertisingIdentifierAsync(adIdReceived))
+                {
+                    adIdReceived(string.Empty, false, string.Empty);
+                }
             }, (error) =>
             {
                 completion(false);
@@ -304,6 +317,8 @@ namespace CoreManagers
         {
             if (notification.Data.ToString() == "account_exist") {
                 userCantTransform(cr1, cr2);
+            } else {
+                this.guestToFBEnded();
             }
         }
 

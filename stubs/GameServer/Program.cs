@@ -94,7 +94,7 @@ namespace GameServer
                         Log("  user " + p.Id + " " + p.Name + " (" + p.Method + ")" + (Endpoint.IsOnline(p.Id) ? " online" : "") + (ServerState.IsBanned(p) ? " banned" : ""));
                     return;
                 default:
-                    Log("commands: ban X | unban X | maintenance on|off | update on|off | league-end | dlb-day X N | rooms on|off | lobby-delay N | campaigns on|off | vip-bonus on|off | players");
+                    Log("commands: ban X | unban X | maintenance on|off | update on|off | league-end | dlb-day X N | rooms on|off | lobby-delay N | campaigns on|off | vip-bonus on|off | fail P | players");
                     return;
             }
             Log("maintenance " + (ServerState.Maintenance ? "on" : "off") + ", update " + (ServerState.UpdateRequired ? "on" : "off")

@@ -61,6 +61,8 @@ namespace GameServer
                         ParseBody(http.ContentType, ReadAll(http.InputStream), request);
 
                     Func<Request, JToken> handler;
+                    if (ServerState.FailingPaths.Contains(path.Split('/')[0]))
+                        throw new Refusal("unavailable", null, 503);
                     if (path.StartsWith("avatar/"))
                     {
                         body = AvatarPng;

@@ -3,7 +3,8 @@
 //   GameServer [port] [--maintenance] [--update] [--ban <nickname or user id>]...
 // While it runs, typed lines change the same switches: ban X, unban X, maintenance on|off, update on|off, players;
 // league-end ends the league week (the first three get their reward); dlb-day X N puts player X on day N (1-7) of
-// the daily bonus, claimable now; rooms off|on closes / opens the lobby's rooms.
+// the daily bonus, claimable now; rooms off|on closes / opens the lobby's rooms; fail X makes the HTTP path X (its
+// first part, e.g. community, update_avatar) answer 503 until fail off.
 using System;
 using System.Net;
 using Newtonsoft.Json.Linq;
@@ -83,13 +84,17 @@ namespace GameServer
                 case "maintenance": ServerState.Maintenance = arg != "off"; break;
                 case "update": ServerState.UpdateRequired = arg != "off"; break;
                 case "league-end": case "dlb-day": case "rooms": ServerState.MenuCommand(w[0], arg); return;
+                case "fail":
+                    if (arg == "off") ServerState.FailingPaths.Clear(); else ServerState.FailingPaths.Add(arg);
+                    Log("failing: " + (ServerState.FailingPaths.Count > 0 ? string.Join(", ", ServerState.FailingPaths) : "none"));
+                    return;
                 case "players":
                     Log(ServerState.Players.Count + " players");
                     foreach (Player p in ServerState.Players)
                         Log("  user " + p.Id + " " + p.Name + " (" + p.Method + ")" + (Endpoint.IsOnline(p.Id) ? " online" : "") + (ServerState.IsBanned(p) ? " banned" : ""));
                     return;
                 default:
-                    Log("commands: ban X | unban X | maintenance on|off | update on|off | league-end | dlb-day X N | rooms on|off | players");
+                    Log("commands: ban X | unban X | maintenance on|off | update on|off | league-end | dlb-day X N | rooms on|off | fail X|off | players");
                     return;
             }
             Log("maintenance " + (ServerState.Maintenance ? "on" : "off") + ", update " + (ServerState.UpdateRequired ? "on" : "off")

@@ -107,6 +107,7 @@ namespace GameServer
         public static bool Maintenance;
         public static bool UpdateRequired;
         public static readonly HashSet<string> Bans = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        public static readonly HashSet<string> FailingPaths = new HashSet<string>();   // HTTP paths answering 503 (fail X)
         public static readonly List<Player> Players = new List<Player>();
         public static readonly HashSet<string> PendingGuestIds = new HashSet<string>();
         static int _lastUserId;

@@ -263,6 +263,15 @@ public class MenuTests
             alice.Do("call tableView ScrollRect.set_verticalNormalizedPosition 0"); // scrolled to the end: the next page
             ServerProcess.Wait(() => server.Log.Contains("http POST community page 1: 3"), 20);
             Assert.Equal(51, Count(alice.Do("wait 1"), "nameText:"));
+            server.Type("fail community");                                 // a pull to refresh fails: a later one loads again
+            alice.Do("call tableView TableView.set_scrollY -90");
+            ServerProcess.Wait(() => server.Log.Contains("http POST community error unavailable (503)"), 20);
+            alice.Do("call tableView TableView.set_scrollY 0");
+            server.Type("fail off");
+            alice.Do("wait 1.5");
+            alice.Do("call tableView TableView.set_scrollY -90");
+            ServerProcess.Wait(() => Count(server.Log, "http POST community page 0: 48") >= 2, 20);
+            alice.Do("call tableView TableView.set_scrollY 0");
             alice.Do("call Community(Clone) Community.ShowFilter");
             alice.Do("call filterPanel FilterPanel.SetOnlineFilter 0");
             alice.Do("call filterPanel FilterPanel.Apply");

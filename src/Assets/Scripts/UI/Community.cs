@@ -161,7 +161,7 @@ public class Community : BaseMonoBehaviour, Tacticsoft.ITableViewDataSource
 			rawData.Clear();
 		}
 
-		 _hasMorePages = data.Count == _PAGE_COUNT;
+		 _hasMorePages = data != null && data.Count == _PAGE_COUNT;
 
 		SetDataSource();
 
@@ -186,6 +186,16 @@ public class Community : BaseMonoBehaviour, Tacticsoft.ITableViewDataSource
 	{
 		if (this == null || gameObject == null)
 			return;
+
+		_scrollRect.movementType = ScrollRect.MovementType.Elastic;
+		_scrollRect.vertical = true;
+		LeanTween.delayedCall(1f, () =>
+		{
+			if (this == null || gameObject == null)
+				return;
+			activityIndicator.SetActive(false);
+			_canRefresh = _dataSource.Count >= 2;
+		});
 	}
 
 	private void LoadDataByPage(int page)

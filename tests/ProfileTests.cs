@@ -151,8 +151,14 @@ public class ProfileTests
             alice.SignUp("Alice");
             bob.SignUp("Bob");
             OpenAvatarPanel(bob, "Bob");
+            server.Type("fail update_avatar");                              // a failed upload may be tried again at once
             bob.Do("call AvatarPanel(Clone) AvatarPanel.ChoosePictureFromGallery");
             bob.WaitFor("AvatarImage: image picked-image");
+            bob.Do("call AvatarPanel(Clone) AvatarPanel.SaveAvatar");
+            bob.WaitFor("AVATAR CHANGE ERROR", 40);
+            server.Type("fail off");
+            bob.Do("call AvatarPanel(Clone) AvatarPanel.ChoosePictureFromGallery");
+            Assert.DoesNotContain("You can change your avatar again", bob.Do("wait 1"));
             bob.Do("call AvatarPanel(Clone) AvatarPanel.SaveAvatar");
             bob.WaitFor("MessageText: \"PROFILE UPDATED\"", 40);
             Assert.DoesNotContain("AVATAR CANNOT BE CHANGED NOW", bob.Output);
@@ -165,7 +171,7 @@ public class ProfileTests
             bob.Do("call NickInputPrefab GuestInputPanel.didTapToContinue");
             bob.Do("call AvatarPanel(Clone) AvatarPanel.SaveAvatar");
             bob.WaitFor("nicknameText: \"BOBBY\"");
-            Assert.Equal(1, server.Log.Split('\n').Count(l => l.Contains("POST update_avatar")));
+            Assert.Equal(1, server.Log.Split('\n').Count(l => l.Contains("POST update_avatar user 2")));
         }
     }
 

@@ -132,7 +132,7 @@ public class AvatarPanel : BaseMonoBehaviour
 	private void changeIndicatorStatus ()
 	{
 		indicatorCount++;
-		if (_changes.Count == indicatorCount) {
+		if (_changes.Count (c => c != ChangeType.AVATAR_FROM_GALLERY) == indicatorCount) {
 			indicatorCount = 0;
 			_changes.Clear ();
 			SaveIndicator.SetActive (false);
@@ -143,10 +143,10 @@ public class AvatarPanel : BaseMonoBehaviour
 	private void SetNickNameRecieved (Managers.Notification notification)
 	{
 		SetNickNameResult result = (SetNickNameResult)notification.Data;
-		SettingsManager.instance.nickname_updated_at = Convert.ToInt32 ((DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds);
 		if (result.error) {
 			InfoMessageManager.instance.DisplayNegativeMessage (LocalizationManager.instance.GetLocalizedValue ("kNickCannotBeChangedNow"),SPConstants.InfoMessageType.ChangeNickNameError);
 		} else {
+			SettingsManager.instance.nickname_updated_at = Convert.ToInt32 ((DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds);
 			ProfileViewModel.instance.myProfile.Name = result.nickname;
 			NotificationCenter.instance.PostNotification (this, SPConstants.NotificationType.ProfileChanged, ProfileViewModel.instance.myProfile);
 		}
@@ -204,6 +204,7 @@ public class AvatarPanel : BaseMonoBehaviour
 
 	void FailureGetAvatars (string s)
 	{
+		InfoMessageManager.instance.DisplayNegativeMessage (LocalizationManager.instance.GetLocalizedValue ("kAvatarChangeError"),SPConstants.InfoMessageType.AvatarUploadError);
 	}
 
 	void SuccessGetAvatars (MAvatarData result)
@@ -385,11 +386,12 @@ public class AvatarPanel : BaseMonoBehaviour
 			File.WriteAllBytes (path, bytes);
 			PlayerPrefs.DeleteKey ("avatar_upload_time");
 			PlayerPrefs.SetInt ("avatar_upload_time", Convert.ToInt32 (when.TotalSeconds));
+			SettingsManager.instance.avatar_uploaded_at = Convert.ToInt32 (when.TotalSeconds);
 			SettingsManager.instance.ShouldUseCacheImage = true;
 			InfoMessageManager.instance.DisplayPositiveMessage (LocalizationManager.instance.GetLocalizedValue ("kProfileUpdated"),SPConstants.InfoMessageType.AvatarUploadSuccess);
 			NotificationCenter.instance.PostNotification (this, SPConstants.NotificationType.ProfileChanged, ProfileViewModel.instance.myProfile);
 		} else {
-			InfoMessageManager.instance.DisplayNegativeMessage (LocalizationManager.instance.GetLocalizedValue ("kAvatarCannotBeChangedNow"),SPConstants.InfoMessageType.AvatarUploadSuccess);
+			InfoMessageManager.instance.DisplayNegativeMessage (LocalizationManager.instance.GetLocalizedValue ("kAvatarCannotBeChangedNow"),SPConstants.InfoMessageType.AvatarUploadError);
 		}
 	}
 
@@ -419,7 +421,6 @@ public class AvatarPanel : BaseMonoBehaviour
 			);
 			selectedImage = tmpAvatar;
 			InfoMessageManager.instance.DisplayInfoMessage (LocalizationManager.instance.GetLocalizedValue ("kAvatarWillBeExamined"),SPConstants.InfoMessageType.InGameWarning);
-			SettingsManager.instance.avatar_uploaded_at = Convert.ToInt32 ((DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds);
 		}
 
 		if (_changes.Contains (ChangeType.AVATAR_FROM_PRESET)) {

@@ -471,7 +471,7 @@ public class PrivateChatPanel : BaseMonoBehaviour, ITableViewDataSource
 		{
 			var message = (MChatMsg)_dataSource[row];
 
-			if(message.type == SPConstants.MessageType.Message)
+			if(message.type == SPConstants.MessageType.Message || message.type == SPConstants.MessageType.QuickMessage)
 			{
 				if(message.fromMe)
 				{

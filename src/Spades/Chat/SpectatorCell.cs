@@ -55,7 +55,6 @@ public class SpectatorCell : TableViewCell
         avatarLoader.SetProfile(message.profile, true);
         infoText.text = sentTime;
         nameText.text = userName;
-        messageText.text = message.body;
     }
 
     public override void SetData(MChatMsg message)

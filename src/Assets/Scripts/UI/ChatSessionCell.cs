@@ -53,7 +53,7 @@ public class ChatSessionCell : Tacticsoft.TableViewCell
 		vipBadge.enabled = _session.participant.isVip;
 		infoText.text = info;
 		nameText.text = fullname;
-		messageText.text = message.body.Length > 30 ? message.body.Substring(0, 30) + "..." : message.body;
+		messageText.text = messageText.text.Length > 30 ? messageText.text.Substring(0, 30) + "..." : messageText.text;
 	}
 
 	public override void SetData(MChatMsg message)

@@ -86,6 +86,7 @@ public class FriendManager : BaseClasses.Singleton<FriendManager>
         var req = (MFriendRequest)obj.Data;
         if (req.Status == "already_friend" || req.Status == "added_friend")
         {
+            Friends.RemoveAll(f => f.Id == req.Friend.Id);
             Friends.Add(req.Friend);
         }
     }
@@ -108,7 +109,7 @@ public class FriendManager : BaseClasses.Singleton<FriendManager>
         fullFriendList = fullFriendList.OrderBy(p => !p.IsFriendRequest).ThenBy(p => !(p.GameState != null && p.GameState.IsPlaying)).ThenBy(p => !p.isOnline).ToList();
         System.Array.ForEach(fullFriendList.ToArray(), (x) =>
         {
-            x.IsFacebookFriend = x.FBId != null && fbFriendsIdList != null ? fbFriendsIdList.Contains(x.FBId) : false;
+            x.IsFacebookFriend = x.FBId != null && fbFriendsIdList != null ? fbFriendsIdList.Values<string>().Contains(x.FBId) : false;
         });
         Friends = fullFriendList.ToList();
         PostFriendsNeedAttentionNotification(null);
@@ -271,6 +272,7 @@ public class FriendManager : BaseClasses.Singleton<FriendManager>
     public void StopPolling()
     {
         LeanTween.cancel(_id);
+        UnSubscribe(SPConstants.NotificationType.FriendsDataReceived);
     }
 
     public void PollingCall()
@@ -291,6 +293,7 @@ public class FriendManager : BaseClasses.Singleton<FriendManager>
         Friends = new List<MProfile>(data.Friends);
         SortFriendList();
 
+        LeanTween.cancel(_id);
         _id = LeanTween.delayedCall(20f, PollingCall).id;
     }
 

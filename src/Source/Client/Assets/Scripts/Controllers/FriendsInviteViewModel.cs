@@ -137,9 +137,9 @@ public class FriendsInviteViewModel : BaseScriptableObject
 		}
 		if (isSelectAll) {
 			int limit = (FbInvitableList.data.Count<MFacebookInvitableFriend>() >= 50 ? 50 : FbInvitableList.data.Count<MFacebookInvitableFriend>());
-			for (int i = 0; selectedIndexes.Count < limit; i++)
+			for (int i = 0; i < PresentedData.Length && selectedIndexes.Count < limit; i++)
 			{
-				if (!selectedIndexes.Contains(i)) 
+				if (!PresentedData[i].isSelected) 
 				{
 					SelectFriendAtIndex(true, i);
 				}

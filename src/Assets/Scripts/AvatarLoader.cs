@@ -53,7 +53,7 @@ public class AvatarLoader : BaseMonoBehaviour
     {
         if (_canOpenProfile)
         {
-            if (_profile.IsBot)
+            if (_profile == null || _profile.IsBot)
             {
                 return;
             }
@@ -233,7 +233,7 @@ public class AvatarLoader : BaseMonoBehaviour
             indicator.SetActive(false);
         }
 
-        if (avatarImage != null && !avatarImage.IsDestroyed() && id == _profile.Id)
+        if (avatarImage != null && !avatarImage.IsDestroyed() && _profile != null && id == _profile.Id)
         {
             avatarCanvasGroup.alpha = 0;
             avatarImage.sprite = sprite;
@@ -272,6 +272,8 @@ public class AvatarLoader : BaseMonoBehaviour
         HTTPAPI.instance.LoadAvatar(_profile.Id, _profile.AvatarURL, 1000, 1000, SetFullImage, (string s) =>
         {
             LogManager.Msg("Download Avatar Image Error: " + s);
+            didClickToShowFullImage = false;
+            HideIndicator();
         });
     }
 

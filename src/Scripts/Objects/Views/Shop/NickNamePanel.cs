@@ -8,7 +8,7 @@ public class NickNamePanel : MonoBehaviour
 
 	public Text NickNameText;
 
-	NickNamePanel()
+	void Awake()
 	{
 		instance = this;
 	}

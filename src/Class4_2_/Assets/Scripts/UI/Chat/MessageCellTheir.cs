@@ -25,6 +25,10 @@ public class MessageCellTheir : TableViewCell
             userName = message.profile.Name;
             avatarLoader.SetProfile(message.profile, true);
         }
+        else
+        {
+            avatarLoader.SetProfile(null, true);
+        }
 
         infoText.text = "<size=48>" + userName + "</size> <size=46>" + message.createdAt.ElapsedTime() + "</size>";
     }

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using UnityEngine;
 
-public class MInviteFriendsResult : MonoBehaviour {
+public class MInviteFriendsResult {
 	public MInviteFriendsResult () {}
     [JsonProperty("coin")]
     public int Coin{get;set;}

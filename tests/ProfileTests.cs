@@ -188,10 +188,18 @@ public class ProfileTests
             alice.Do("call AvatarPanel(Clone) AvatarPanel.OnChangeNickNameButtonClick");
             alice.Do("type NickInputPrefab Alicia");
             alice.Do("call NickInputPrefab GuestInputPanel.didTapToContinue");
+            alice.Do("call AvatarPanel(Clone) AvatarPanel.ChoosePictureFromGallery"); // a photo saved with it
+            alice.WaitFor("AvatarImage: image picked-image");
             alice.Do("call AvatarPanel(Clone) AvatarPanel.SaveAvatar");
             string screen = alice.WaitFor("nicknameText: \"ALICIA\"");
             Assert.Contains("    name: \"ALICIA\"", screen);
             Assert.Contains("ws set_nickname user 1 ALICIA ok", server.Log);
+            ServerProcess.Wait(() => server.Log.Contains("http POST update_avatar user 1"), 20);
+            alice.Do("wait 1");
+            alice.Do("call PrivacyRow ToggleOnOff.onClick");                   // a later save sends only what changed since
+            alice.Do("call AvatarPanel(Clone) AvatarPanel.SaveAvatar");
+            ServerProcess.Wait(() => server.Log.Contains("ws set_private_status user 1 ok private"), 20);
+            Assert.Equal(1, server.Log.Split('\n').Count(l => l.Contains("ws set_nickname user 1")));
             OpenProfile(bob, "Alicia");
         }
     }

@@ -41,10 +41,10 @@ namespace GameServer
             }
         }
 
-        // -> [MRoomData]; lobby-delay N on the console: the reply comes N s late
+        // -> [MRoomData]; lobby-delay N on the console: the reply comes N s late (the state's lock is let go meanwhile)
         void lobby(JObject d)
         {
-            System.Threading.Thread.Sleep(ServerState.LobbyDelayMs);
+            System.Threading.Monitor.Wait(ServerState.Sync, ServerState.LobbyDelayMs);
             Reply(ServerState.Lobby());
         }
 

@@ -7,15 +7,15 @@ public class SharedTransformers {
 
 	public static int TransformStatus(string status) {
 		if (status == "not_started")
-			return (int)SPConstants.WellaLinResult.NotStarted;
+			return (int)SPConstants.TableStatus.NotStarted;
 		else if (status == "inplay")
-			return (int)SPConstants.WellaLinResult.InPlay;
+			return (int)SPConstants.TableStatus.InPlay;
 		else if (status == "bidding")
-			return (int)SPConstants.WellaLinResult.Bidding;
+			return (int)SPConstants.TableStatus.Bidding;
 		else if (status == "set_trump")
-			return (int)SPConstants.WellaLinResult.SetTrump;
+			return (int)SPConstants.TableStatus.SetTrump;
 		else
-			return (int)SPConstants.WellaLinResult.Finished;
+			return (int)SPConstants.TableStatus.Finished;
 	}
 
 	public static SPConstants.GameType TransformGameType(string gameType) {

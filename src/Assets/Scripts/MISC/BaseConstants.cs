@@ -27,16 +27,16 @@ public class SPConstants
         NotStarted,Bidding,SetTrump,InPlay,Ended
     }
     // the status numbers SharedTransformers.TransformStatus gives a table (same order as TableState)
-    public enum WellaLinResult{
+    public enum TableStatus{
         NotStarted,Bidding,SetTrump,InPlay,Finished
     }
     // MTable.Status values as the game scene compares them
     public static class TABLE_STATUS_TYPE{
-        public const int TABLE_STATUS_EMPTY = (int)WellaLinResult.NotStarted;
-        public const int TABLE_STATUS_READY = (int)WellaLinResult.Bidding;
-        public const int TABLE_STATUS_WAIT_TRUMP = (int)WellaLinResult.SetTrump;
-        public const int TABLE_STATUS_STARTED = (int)WellaLinResult.InPlay;
-        public const int TABLE_STATUS_FINISHED = (int)WellaLinResult.Finished;
+        public const int TABLE_STATUS_EMPTY = (int)TableStatus.NotStarted;
+        public const int TABLE_STATUS_READY = (int)TableStatus.Bidding;
+        public const int TABLE_STATUS_WAIT_TRUMP = (int)TableStatus.SetTrump;
+        public const int TABLE_STATUS_STARTED = (int)TableStatus.InPlay;
+        public const int TABLE_STATUS_FINISHED = (int)TableStatus.Finished;
     }
     public enum TurnState{
         None,CardDraw,CardThrow

@@ -116,7 +116,7 @@ namespace CoreManagers
         {
             Singleton<FacebookManager>.instance.LoginFacebookAndGetProfile((fbResult) =>
             {
-                var _r = fbResult as IResult;
+                var fbLoginResult = fbResult as IResult;
                 string platform = "facebook";
                 if (Application.platform.Equals(RuntimePlatform.IPhonePlayer)) {
                     platform = "ios";
@@ -131,10 +131,10 @@ namespace CoreManagers
                     if (trackingEnabled && string.IsNullOrEmpty(idFaError)) {
                         adId = advertisingId;
                     }
-                    Singleton<HTTPAPI>.instance.FacebookRegisterWithAccessToken(AccessToken.CurrentAccessToken.TokenString, platform, deviceId, adId, _r.RawResult, (result) =>
+                    Singleton<HTTPAPI>.instance.FacebookRegisterWithAccessToken(AccessToken.CurrentAccessToken.TokenString, platform, deviceId, adId, fbLoginResult.RawResult, (result) =>
                     {
-                        JObject _rAux = JObject.Parse(_r.RawResult.ToString());
-                        Singleton<UserManager>.instance.Credentials = new Credentials { Credential1 = (string)_rAux["id"], Credential2 = AccessToken.CurrentAccessToken.TokenString, LoginType = LoginType.Facebook };
+                        JObject fbProfileData = JObject.Parse(fbLoginResult.RawResult.ToString());
+                        Singleton<UserManager>.instance.Credentials = new Credentials { Credential1 = (string)fbProfileData["id"], Credential2 = AccessToken.CurrentAccessToken.TokenString, LoginType = LoginType.Facebook };
                         completion(true);
                     }, (err) =>
                     {
@@ -217,9 +217,9 @@ namespace CoreManagers
                     if (trackingEnabled && string.IsNullOrEmpty(idFaError)) {
                         adId = advertisingId;
                     }
-                    Singleton<HTTPAPI>.instance.GuestRegister((string)result["id"], name, userId, locale, platform, deviceId, adId, (result1) =>
+                    Singleton<HTTPAPI>.instance.GuestRegister((string)result["id"], name, userId, locale, platform, deviceId, adId, (registerResult) =>
                     {
-                        Singleton<UserManager>.instance.Credentials = new Credentials { Credential1 = (string)result["id"], Credential2 = (string)result1["data"]["access_code"], LoginType = LoginType.Guest };
+                        Singleton<UserManager>.instance.Credentials = new Credentials { Credential1 = (string)result["id"], Credential2 = (string)registerResult["data"]["access_code"], LoginType = LoginType.Guest };
                         completion(true);
                     }, (error) =>
                     {
@@ -247,11 +247,11 @@ namespace CoreManagers
             this.guestToFBEnded = guestToFBEnded;
 
             Singleton<FacebookManager>.instance.LoginFacebookAndGetProfile((fbResult) => {
-                var _r = fbResult as IResult;
-                JObject _rAux = JObject.Parse(_r.RawResult.ToString());
-                fbProfile = _r.RawResult;
+                var fbLoginResult = fbResult as IResult;
+                JObject fbProfileData = JObject.Parse(fbLoginResult.RawResult.ToString());
+                fbProfile = fbLoginResult.RawResult;
 
-                cr1 = (string)_rAux["id"];
+                cr1 = (string)fbProfileData["id"];
                 cr2 = AccessToken.CurrentAccessToken.TokenString;
 
                 LogManager.Msg("GuestCanTransform MSGcr1: " + cr1);
@@ -277,8 +277,8 @@ namespace CoreManagers
         public void LoggedIn(Notification notification)
         {
             isLoggedIn = true;
-            MLoginInfo m = (MLoginInfo)notification.Data;
-            Singleton<UserManager>.instance.Credentials = new Credentials { LoginType = Singleton<UserManager>.instance.Credentials.LoginType, Credential1 = Singleton<UserManager>.instance.Credentials.Credential1, Credential2 = Singleton<UserManager>.instance.Credentials.Credential2, UserId = m.Id };
+            MLoginInfo loginInfo = (MLoginInfo)notification.Data;
+            Singleton<UserManager>.instance.Credentials = new Credentials { LoginType = Singleton<UserManager>.instance.Credentials.LoginType, Credential1 = Singleton<UserManager>.instance.Credentials.Credential1, Credential2 = Singleton<UserManager>.instance.Credentials.Credential2, UserId = loginInfo.Id };
 
             if (ShouldTransformAfterLogin)
             {

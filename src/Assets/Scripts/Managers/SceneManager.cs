@@ -72,8 +72,8 @@ namespace Managers{
             //Instantiate new scene
             currentScene = ""+sceneName;
             GameObject sceneToPlace = Resources.Load <GameObject>(sceneName);
-            GameObject scenceGameObjecct = Instantiate<GameObject>(sceneToPlace, GameObject.Find("Canvas").transform);
-            scenceGameObjecct.name = sceneName;
+            GameObject sceneGameObject = Instantiate<GameObject>(sceneToPlace, GameObject.Find("Canvas").transform);
+            sceneGameObject.name = sceneName;
         }
 
         public void GotoRegisterScene()
@@ -118,16 +118,16 @@ namespace Managers{
 
             if (this._sceneParameters.ContainsKey(controller))
             {
-                Dictionary<string, System.Object> val = this._sceneParameters[controller];
-                if (val.ContainsKey(key))
+                Dictionary<string, System.Object> parameters = this._sceneParameters[controller];
+                if (parameters.ContainsKey(key))
                 {
-                    val[key] = value;
+                    parameters[key] = value;
                 }
                 else
                 {
-                    val.Add(key, value);
+                    parameters.Add(key, value);
                 }
-                this._sceneParameters[controller] = val;
+                this._sceneParameters[controller] = parameters;
             }
             else
             {
@@ -142,8 +142,7 @@ namespace Managers{
                 return null;
             }
 
-            Dictionary<string, System.Object> val = this._sceneParameters[controller.GetType()];
-            return val;
+            return this._sceneParameters[controller.GetType()];
         }
 
         public void RemoveParams(BaseSceneController controller)

@@ -64,11 +64,11 @@ namespace Managers
         }
 
         private void ProfileSettingsRecieved(Notification notification) {
-            MProfileSettings m = (MProfileSettings)notification.Data;
-            this.chat_config = m.chat_config;
-            this.is_private = m.is_private;
-            this.nickname_updated_at = m.nickname_updated_at;
-            this.avatar_uploaded_at = m.avatar_uploaded_at;
+            MProfileSettings settings = (MProfileSettings)notification.Data;
+            this.chat_config = settings.chat_config;
+            this.is_private = settings.is_private;
+            this.nickname_updated_at = settings.nickname_updated_at;
+            this.avatar_uploaded_at = settings.avatar_uploaded_at;
         }
 
         // Use this for initialization

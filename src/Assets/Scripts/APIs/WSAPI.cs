@@ -221,7 +221,7 @@ namespace APIs
                         return;
                     if(msg.Data == null)
                     {
-                        RedirectToShopPopup redirectPopup = (RedirectToShopPopup)Instantiate(Resources.Load<RedirectToShopPopup>("RedirectToShopPopup"), GameObject.FindGameObjectWithTag("Scene").transform);
+                        RedirectToShopPopup redirectPopup = Instantiate(Resources.Load<RedirectToShopPopup>("RedirectToShopPopup"), GameObject.FindGameObjectWithTag("Scene").transform);
 
                         if(msg.Error == "insufficient_gem")
                         {
@@ -237,7 +237,7 @@ namespace APIs
                         requiredGem = msg.Data.Value<int>();
                         if (requiredGem != 0)
                         {
-                            GemConversionPopup gemConversionPopup = (GemConversionPopup)Instantiate(Resources.Load<GemConversionPopup>("GemConversionPopup"), GameObject.FindGameObjectWithTag("Scene").transform);
+                            GemConversionPopup gemConversionPopup = Instantiate(Resources.Load<GemConversionPopup>("GemConversionPopup"), GameObject.FindGameObjectWithTag("Scene").transform);
                             gemConversionPopup.SetData(requiredGem);
                         }
                     }

@@ -15,7 +15,7 @@ namespace BaseClasses{
 
 		public void Start (){
 			base.Start ();
-			Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+			Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		}
 
 

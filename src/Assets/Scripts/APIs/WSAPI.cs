@@ -107,10 +107,9 @@ namespace APIs
 				{
 					try
 					{
-						byte[] utf_16bytes = e.RawData;
-						string utf16Msg = Encoding.UTF8.GetString(utf_16bytes);
-						Managers.LogManager.Msg("WebSocket received messesage: " + utf16Msg);
-						ParseMessage(utf16Msg);
+						string message = Encoding.UTF8.GetString(e.RawData);
+						Managers.LogManager.Msg("WebSocket received messesage: " + message);
+						ParseMessage(message);
 					}
 					catch(Exception ex){
 						Managers.LogManager.Msg("On message error: " + ex.StackTrace + "  - " + ex.Message);

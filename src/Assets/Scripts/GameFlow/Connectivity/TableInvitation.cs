@@ -23,8 +23,8 @@ public class TableInvitation: BaseModel
 
 	void Map(JToken data)
     {
-        Bet = (int)data.Value<int>("bet");
-        GameType = (string)data.Value<string>("game_type");
+        Bet = data.Value<int>("bet");
+        GameType = data.Value<string>("game_type");
         Sender = new MProfile(data.Value<JToken>("sender"));
 	}   
 }

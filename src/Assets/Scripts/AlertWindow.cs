@@ -28,8 +28,8 @@ public class AlertWindow : BaseMonoBehaviour
 
         if (alertWindow == null)
         {
-            GameObject a = Instantiate(Resources.Load("AlertWindowPanel")) as GameObject;
-            alertWindow = a.GetComponent<AlertWindow>();
+            GameObject panel = Instantiate(Resources.Load("AlertWindowPanel")) as GameObject;
+            alertWindow = panel.GetComponent<AlertWindow>();
         }
 
         var canvas = FindObjectOfType(typeof(Canvas)) as Canvas;

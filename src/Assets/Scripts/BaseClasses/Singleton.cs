@@ -5,7 +5,7 @@ namespace BaseClasses
     public class Singleton<T>: BaseMonoBehaviour where T : BaseMonoBehaviour
     {
         private static T _instance = null;
-        private static System.Object l = new System.Object();
+        private static System.Object _lock = new System.Object();
         private static bool applicationIsQuitting = false;
 
         public static T instance
@@ -17,7 +17,7 @@ namespace BaseClasses
                     return null;
                 }
                 
-                lock(l)
+                lock(_lock)
                 {
                     if(_instance == null)
                     {

@@ -206,10 +206,10 @@ public static class ExtensionMethods
     public static float GetWidth(this GameObject go)
     {
         float width = 0;
-        var image = go.GetComponent<RectTransform>();
-        if (image != null)
+        var rectTransform = go.GetComponent<RectTransform>();
+        if (rectTransform != null)
         {
-            width = image.sizeDelta.x;
+            width = rectTransform.sizeDelta.x;
             
         }
         return width;
@@ -218,10 +218,10 @@ public static class ExtensionMethods
     public static float GetHeight(this GameObject go)
     {
         float height = 10;
-        var image = go.GetComponent<RectTransform>();
-        if (image != null)
+        var rectTransform = go.GetComponent<RectTransform>();
+        if (rectTransform != null)
         {
-            height = image.sizeDelta.y;
+            height = rectTransform.sizeDelta.y;
             
         }
         return height;
@@ -230,18 +230,18 @@ public static class ExtensionMethods
 
     public static void SetWidth(this GameObject go, float width)
     {
-        var image = go.GetComponent<RectTransform>();
-        if (image != null)
+        var rectTransform = go.GetComponent<RectTransform>();
+        if (rectTransform != null)
         {
-            image.sizeDelta = new Vector2(width, go.GetHeight());
+            rectTransform.sizeDelta = new Vector2(width, go.GetHeight());
         }
     }
     public static void SetHeight(this GameObject go, float height)
     {
-        var image = go.GetComponent<RectTransform>();
-        if (image != null)
+        var rectTransform = go.GetComponent<RectTransform>();
+        if (rectTransform != null)
         {
-            image.sizeDelta = new Vector2(go.GetWidth(), height);
+            rectTransform.sizeDelta = new Vector2(go.GetWidth(), height);
         }
     }
 

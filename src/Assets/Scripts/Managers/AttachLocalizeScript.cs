@@ -23,13 +23,13 @@ public class AttachLocalizeScript : MonoBehaviour
 
 
             var texts = FindObjectsOfType<Text>();
-			foreach( var i in texts) {
+			foreach( var textObject in texts) {
                         
 
-                LocalizedObject localize = i.GetComponent<LocalizedObject>();
+                LocalizedObject localize = textObject.GetComponent<LocalizedObject>();
                 if (localize == null) {
-                    i.gameObject.AddComponent<LocalizedObject>();
-                    i.text = "Text";
+                    textObject.gameObject.AddComponent<LocalizedObject>();
+                    textObject.text = "Text";
                 }
 
             }

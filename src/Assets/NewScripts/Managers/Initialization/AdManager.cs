@@ -95,7 +95,7 @@ public class AdManager : Singleton<AdManager> {
 		}
 	}
 
-	public void didDismissRewardedVideo(string temp){
+	public void didDismissRewardedVideo(string networkName){
 		IsVideoLoaded = false;
 
 		if(OnVideoDismissed != null){

@@ -59,9 +59,7 @@ public class MCard : BaseModel
 	void Map(JToken cardDataJT)
 	{
 		JObject _cardDataJO = cardDataJT.Value<JObject> ();
-        int _cardType = cardDataJT.Value<int>("type");
-
-        this.type = (SPConstants.CardType)_cardType;
+        this.type = (SPConstants.CardType)cardDataJT.Value<int>("type");
 
         this.value = _cardDataJO.Value<int> ("value");
     }

@@ -302,7 +302,7 @@ namespace CoreManagers
 				url = host;
 			}
 			
-			string port1 = port == string.Empty ? defaultServer[1] : port;
+			string serverPort = port == string.Empty ? defaultServer[1] : port;
 
 			string secure;
 			if (IsSecure())
@@ -314,7 +314,7 @@ namespace CoreManagers
 				secure = string.Empty;
 			}
 			
-			return "http" + secure + "://" + url + ":" + port1 + "/";
+			return "http" + secure + "://" + url + ":" + serverPort + "/";
 		}
 		
 		public string GetWSURL()
@@ -330,7 +330,7 @@ namespace CoreManagers
 			}
 			
 			
-			string port1 = port == string.Empty ? defaultServer[1] : port;
+			string serverPort = port == string.Empty ? defaultServer[1] : port;
 			
 
 			string secure;
@@ -343,7 +343,7 @@ namespace CoreManagers
 				secure = string.Empty;
 			}
 			
-			return "ws" + secure + "://" + url + ":" + port1 + "/endpoint";
+			return "ws" + secure + "://" + url + ":" + serverPort + "/endpoint";
 		}
 
 		private void Restart()

@@ -332,19 +332,13 @@ public class GameSceneController : BaseSceneController
         var minScore = tableData.MinEnding;
         var maxScore = tableData.MaxEnding;
 
-        {
-            var betString = entryFeeText2.text = entryFeeText.text = bet.FormatTR ();
-        }
+        entryFeeText2.text = entryFeeText.text = bet.FormatTR ();
 
-        {
-            var earningString = endingPtsText2.text = endingPtsText.text = minScore.FormatTR () + "/" + maxScore.FormatTR ();
-        }
+        endingPtsText2.text = endingPtsText.text = minScore.FormatTR () + "/" + maxScore.FormatTR ();
 
         var openingEarning = bet * (_gameManager.IsTeamGame () ? 2 : 4);
         openingEarning -= (openingEarning * ConfigManager.instance.commission) / 100;
-        {
-            var openingEarningString = prizeText2.text = prizeText.text = openingEarning.FormatTR ();
-        }
+        prizeText2.text = prizeText.text = openingEarning.FormatTR ();
 
         trumpCrackImage.enabled = tableData.IsSpadesBroken;
         trumpImage.enabled = false;
@@ -768,13 +762,13 @@ public class GameSceneController : BaseSceneController
     void OpenVIPShop () {                
         ShopManager.instance.ShouldOpenVIPTab = true;
         var shopPage = Resources.Load<Shop> ("Shop");
-        var shop = Instantiate (shopPage, transform);
+        Instantiate (shopPage, transform);
     }
 
     public void OpenPShop () {                
         ShopManager.instance.ShouldOpenVIPTab = false;
         var shopPage = Resources.Load<Shop> ("Shop");
-        var shop = Instantiate (shopPage, transform);
+        Instantiate (shopPage, transform);
     }
 
     public void ShowOrHideCardsPanel () {

@@ -367,7 +367,7 @@ public class GameSceneController : BaseSceneController
 
     private void BidHandler (int bidValue) {
         if (_gameManager.IsGameTypeSpades ()) {
-            if (_selectedPrebiddingValue == 14) {
+            if (_selectedPrebiddingValue == (int) SPConstants.PrebiddingType.BlindNil) {
                 deck.SeeCards (_gameManager.GetMyHand ());
             }
             if (bidValue < 14) {
@@ -380,12 +380,12 @@ public class GameSceneController : BaseSceneController
 
     private void PrebidHandler (int bidValue, int remainingTime) {
         _selectedPrebiddingValue = bidValue;
-        if (bidValue == 15) {
+        if (bidValue == (int) SPConstants.PrebiddingType.SeeCards) {
             deck.SeeCards (_gameManager.GetMyHand ());
             HideScoreBoardPopup ();
             ShowBlackOverlay (null);
             spadesBiddingPanel.Show (remainingTime);
-        } else if (bidValue == 14) {
+        } else if (bidValue == (int) SPConstants.PrebiddingType.BlindNil) {
             WSAPI.instance.Bid (-1);
             deck.SeeCards (_gameManager.GetMyHand ());
         }
@@ -743,7 +743,7 @@ public class GameSceneController : BaseSceneController
         if (!_canDisplayScorePopup) {
             return;
         }
-        if (_gameManager.GetTableStatus () == SPConstants.TABLE_STATUS_TYPE.TABLE_STATUS_FINISHED || _gameManager.GetTableStatus () == 0) {
+        if (_gameManager.GetTableStatus () == SPConstants.TABLE_STATUS_TYPE.TABLE_STATUS_FINISHED || _gameManager.GetTableStatus () == SPConstants.TABLE_STATUS_TYPE.TABLE_STATUS_EMPTY) {
             if (!_gameManager.AmIPlaying ()) {
                 return;
             }
@@ -784,7 +784,7 @@ public class GameSceneController : BaseSceneController
         if (_gameManager.GetTableData () == null) {
             return;
         }
-        if (_gameManager.GetTableStatus () == 0) {
+        if (_gameManager.GetTableStatus () == SPConstants.TABLE_STATUS_TYPE.TABLE_STATUS_EMPTY) {
             return;
         }
         cardsButtonBgImage.enabled = !cardsButtonBgImage.enabled;

@@ -82,7 +82,7 @@ public class Community : BaseMonoBehaviour, Tacticsoft.ITableViewDataSource
 		LeanTween.moveLocalX(gameObject, 0, .5f).setEaseOutBack();
 
 		_criteria = ScriptableObject.CreateInstance<CommunityListCriteria>();
-		filterPanel.CommunityFilterHandler = new UnityAction<CommunityListCriteria>(CommunityFilterHandler);
+		filterPanel.CommunityFilterHandler = CommunityFilterHandler;
 
 		LoadDataByPage(0);
 		SubscribeToNotificationWithSelector(SPConstants.NotificationType.ShowBlackBackground, ShowBlackOverlay);
@@ -93,10 +93,10 @@ public class Community : BaseMonoBehaviour, Tacticsoft.ITableViewDataSource
 
 	private void ShowBlackOverlay(Notification n)
 	{
-		GameObject o = (GameObject)Resources.Load("PFBlackBackground");
-		GameObject g = Instantiate(o, transform);
-		g.GetComponent<PFBlackBackground>().CG.alpha = 0f;
-		LeanTween.alphaCanvas(g.GetComponent<PFBlackBackground>().CG, 1f, 0.25f);
+		GameObject blackBackgroundPrefab = (GameObject)Resources.Load("PFBlackBackground");
+		GameObject blackBackground = Instantiate(blackBackgroundPrefab, transform);
+		blackBackground.GetComponent<PFBlackBackground>().CG.alpha = 0f;
+		LeanTween.alphaCanvas(blackBackground.GetComponent<PFBlackBackground>().CG, 1f, 0.25f);
 	}
 
 	private void RemoveBlackOverlay(Notification n)

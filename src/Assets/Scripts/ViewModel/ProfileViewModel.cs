@@ -69,9 +69,6 @@ public class ProfileViewModel : Singleton<ProfileViewModel>
 
 	void ConvertGemDataReceived(Notification n){
 		MGemConversionData data = (MGemConversionData) n.Data;
-		int gemDif = this.myProfile.Gem - data.Gem;
-		int coinDif = data.Coin - this.myProfile.Coin;
-
 		this.myProfile.Coin = data.Coin;
 		this.myProfile.Gem = data.Gem;
 
@@ -130,8 +127,8 @@ public class ProfileViewModel : Singleton<ProfileViewModel>
 		InfoMessageManager.instance.DisplayInfoMessage (LocalizationManager.instance.GetLocalizedValue ("kUserBlockedInfo"), SPConstants.InfoMessageType.InGameWarning, null);
 	}
 
-	void ProfileBlockedReceived(Notification obj){
-		var list = (JArray)obj.Data;
+	void ProfileBlockedReceived(Notification notification){
+		var list = (JArray)notification.Data;
 		this.blockedUsers = new List<string> ();
 		for (var i = 0; i < list.Count; i++) {
 			this.blockedUsers.Add (list[i].Value<string>());
@@ -226,7 +223,6 @@ public class ProfileViewModel : Singleton<ProfileViewModel>
 		myProfile.LastBannerSeenAt = (long)Math.Floor((DateTime.Now - new DateTime (1970, 1,1)).TotalSeconds) - SettingsManager.instance.timestampDelta;
 
 		var d = (MBannerClaimData)not.Data;
-		var reward = d.Reward;
 
 		if (d.Coin != 0)
 			myProfile.Coin = d.Coin;

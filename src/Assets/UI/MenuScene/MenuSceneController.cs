@@ -125,7 +125,7 @@ public class MenuSceneController : BaseSceneController
 
         if (ProfileViewModel.instance.showLevelUp)
         {
-            GameObject levelUpPrefab = GameObject.Instantiate(Resources.Load<LevelUpPanel>("LevelUpPanel"), this.transform).gameObject;
+            GameObject.Instantiate(Resources.Load<LevelUpPanel>("LevelUpPanel"), this.transform);
             ProfileViewModel.instance.showLevelUp = false;
         }
 
@@ -273,25 +273,25 @@ public class MenuSceneController : BaseSceneController
     public void ShowShop()
     {
         Shop prefab = Resources.Load<Shop>("Shop");
-        Shop prefabObj = GameObject.Instantiate(prefab, this.transform);
+        GameObject.Instantiate(prefab, this.transform);
     }
 
     public void ShowCommunity()
     {
         Community prefab = Resources.Load<Community>("Community");
-        Community prefabObj = GameObject.Instantiate(prefab, this.transform);
+        GameObject.Instantiate(prefab, this.transform);
     }
 
     public void ShowLeaderboard()
     {
         Leaderboard prefab = Resources.Load<Leaderboard>("Leaderboard");
-        Leaderboard prefabObj = GameObject.Instantiate(prefab, this.transform);
+        GameObject.Instantiate(prefab, this.transform);
     }
 
     public void ShowFriendsCenter()
     {
         Friends prefab = Resources.Load<Friends>("Friends");
-        Friends prefabObj = GameObject.Instantiate(prefab, this.transform);
+        GameObject.Instantiate(prefab, this.transform);
     }
 
     public void ShowChat()
@@ -303,9 +303,9 @@ public class MenuSceneController : BaseSceneController
     public void ShowSettings()
     {
         SettingsPanel prefab = Resources.Load<SettingsPanel>("SettingsPanel");
-        SettingsPanel prefabObj = GameObject.Instantiate(prefab, this.transform);
-        prefabObj.FBClicked = GuestRegisterWithFacebook;
-        prefabObj.LogoutClicked = Logout;
+        SettingsPanel settingsPanel = GameObject.Instantiate(prefab, this.transform);
+        settingsPanel.FBClicked = GuestRegisterWithFacebook;
+        settingsPanel.LogoutClicked = Logout;
     }
 
     public void ShowSpecialOffer()

@@ -332,19 +332,13 @@ public class GameSceneController : BaseSceneController
         var minScore = tableData.MinEnding;
         var maxScore = tableData.MaxEnding;
 
-        {
-            var betString = entryFeeText2.text = entryFeeText.text = bet.FormatTR ();
-        }
+        entryFeeText2.text = entryFeeText.text = bet.FormatTR ();
 
-        {
-            var earningString = endingPtsText2.text = endingPtsText.text = minScore.FormatTR () + "/" + maxScore.FormatTR ();
-        }
+        endingPtsText2.text = endingPtsText.text = minScore.FormatTR () + "/" + maxScore.FormatTR ();
 
         var openingEarning = bet * (_gameManager.IsTeamGame () ? 2 : 4);
         openingEarning -= (openingEarning * ConfigManager.instance.commission) / 100;
-        {
-            var openingEarningString = prizeText2.text = prizeText.text = openingEarning.FormatTR ();
-        }
+        prizeText2.text = prizeText.text = openingEarning.FormatTR ();
 
         trumpCrackImage.enabled = tableData.IsSpadesBroken;
         trumpImage.enabled = false;
@@ -373,7 +367,7 @@ public class GameSceneController : BaseSceneController
 
     private void BidHandler (int bidValue) {
         if (_gameManager.IsGameTypeSpades ()) {
-            if (_selectedPrebiddingValue == 14) {
+            if (_selectedPrebiddingValue == (int) SPConstants.PrebiddingType.BlindNil) {
                 deck.SeeCards (_gameManager.GetMyHand ());
             }
             if (bidValue < 14) {
@@ -386,12 +380,12 @@ public class GameSceneController : BaseSceneController
 
     private void PrebidHandler (int bidValue, int remainingTime) {
         _selectedPrebiddingValue = bidValue;
-        if (bidValue == 15) {
+        if (bidValue == (int) SPConstants.PrebiddingType.SeeCards) {
             deck.SeeCards (_gameManager.GetMyHand ());
             HideScoreBoardPopup ();
             ShowBlackOverlay (null);
             spadesBiddingPanel.Show (remainingTime);
-        } else if (bidValue == 14) {
+        } else if (bidValue == (int) SPConstants.PrebiddingType.BlindNil) {
             WSAPI.instance.Bid (-1);
             deck.SeeCards (_gameManager.GetMyHand ());
         }
@@ -749,7 +743,7 @@ public class GameSceneController : BaseSceneController
         if (!_canDisplayScorePopup) {
             return;
         }
-        if (_gameManager.GetTableStatus () == SPConstants.TABLE_STATUS_TYPE.TABLE_STATUS_FINISHED || _gameManager.GetTableStatus () == 0) {
+        if (_gameManager.GetTableStatus () == SPConstants.TABLE_STATUS_TYPE.TABLE_STATUS_FINISHED || _gameManager.GetTableStatus () == SPConstants.TABLE_STATUS_TYPE.TABLE_STATUS_EMPTY) {
             if (!_gameManager.AmIPlaying ()) {
                 return;
             }
@@ -768,13 +762,13 @@ public class GameSceneController : BaseSceneController
     void OpenVIPShop () {                
         ShopManager.instance.ShouldOpenVIPTab = true;
         var shopPage = Resources.Load<Shop> ("Shop");
-        var shop = Instantiate (shopPage, transform);
+        Instantiate (shopPage, transform);
     }
 
     public void OpenPShop () {                
         ShopManager.instance.ShouldOpenVIPTab = false;
         var shopPage = Resources.Load<Shop> ("Shop");
-        var shop = Instantiate (shopPage, transform);
+        Instantiate (shopPage, transform);
     }
 
     public void ShowOrHideCardsPanel () {
@@ -790,7 +784,7 @@ public class GameSceneController : BaseSceneController
         if (_gameManager.GetTableData () == null) {
             return;
         }
-        if (_gameManager.GetTableStatus () == 0) {
+        if (_gameManager.GetTableStatus () == SPConstants.TABLE_STATUS_TYPE.TABLE_STATUS_EMPTY) {
             return;
         }
         cardsButtonBgImage.enabled = !cardsButtonBgImage.enabled;

@@ -186,7 +186,7 @@ public class PlayerMonitor : BaseMonoBehaviour {
     public void UpdateUIByTableState(int tableState, bool amIPlaying) {
         _tableState = tableState;
         if (_tableState < 0) return;
-        if (_tableState == 0) {
+        if (_tableState == SPConstants.TABLE_STATUS_TYPE.TABLE_STATUS_EMPTY) {
             playerInfoPanel.SetActive(true);
             bidPanel.SetActive(false);
             if (tableInfoPanel != null) {

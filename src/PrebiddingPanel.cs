@@ -57,7 +57,7 @@ public class PrebiddingPanel : BaseMonoBehaviour {
             _remainingTime--;
             _delayedCallId = LeanTween.delayedCall(1f, DisplayRemaingTime).id;
         } else {
-            Bid(15);
+            Bid((int)SPConstants.PrebiddingType.SeeCards);
         }
     }
 

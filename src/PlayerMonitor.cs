@@ -379,11 +379,11 @@ public class PlayerMonitor : BaseMonoBehaviour {
     }
 
     public void SetGift(MItem item) {
-        Image giftImage = giftButton.GetComponent<Image>();
+        Image giftButtonImage = giftButton.GetComponent<Image>();
 
         if (item == null) {
-            giftImage.overrideSprite = _giftButtonSprite;
-            giftImage.SetNativeSize();
+            giftButtonImage.overrideSprite = _giftButtonSprite;
+            giftButtonImage.SetNativeSize();
             giftButton.transform.localScale = Vector3.one;
             return;
         }
@@ -391,8 +391,8 @@ public class PlayerMonitor : BaseMonoBehaviour {
         if (item.category == SPConstants.ItemCategory.Card) return;
         _playerData.profile.SelectedItem = item;
         giftButton.transform.localScale = Vector3.zero;
-        giftImage.overrideSprite = Singleton<AssetBundleManager>.instance.GetSprite("item_table_" + item.id);
-        giftImage.SetNativeSize();
+        giftButtonImage.overrideSprite = Singleton<AssetBundleManager>.instance.GetSprite("item_table_" + item.id);
+        giftButtonImage.SetNativeSize();
        
         LeanTween.scale(giftButton, Vector3.one, 0.3f).setEaseOutBounce().setDelay(0.8f);
     }

@@ -153,7 +153,7 @@ public class PotSlotPanel : BaseMonoBehaviour
                 }
             }
                  
-            speed = speed = Mathf.Max(FloatUpdate(speed, 0, 0.5f), 200);
+            speed = Mathf.Max(FloatUpdate(speed, 0, 0.5f), 200);
         }
 
         if (!isDecided && lastMove)

@@ -16,7 +16,7 @@ public class AvatarItem : BaseMonoBehaviour
 	Action<string> _action;
 	bool _isEmpty = false;
 
-	public bool IsEmptyt {
+	public bool IsEmpty {
 		get {
 			return _isEmpty;
 		}
@@ -33,7 +33,7 @@ public class AvatarItem : BaseMonoBehaviour
 	{
 		_avatar = avatar;
 		_action = action;
-		IsEmptyt = false;
+		IsEmpty = false;
 		indicator.SetActive (true);
 		HTTPAPI.instance.LoadImage (avatar.url, SetSprite, s => {
 			if (this == null || gameObject == null || indicator == null)
@@ -60,7 +60,7 @@ public class AvatarItem : BaseMonoBehaviour
 
 	public void OnClick ()
 	{
-		if (IsEmptyt || _avatar == null || itemImage.sprite == null)
+		if (IsEmpty || _avatar == null || itemImage.sprite == null)
 			return;
 
 		if (Select != null)

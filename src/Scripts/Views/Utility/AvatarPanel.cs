@@ -101,7 +101,7 @@ public class AvatarPanel : BaseMonoBehaviour
 		avatars = new List<AvatarItem> ();
 
 		OnUploadFail = UploadFail;
-		OnUploadSuccess = UplaodSuccess;
+		OnUploadSuccess = UploadSuccess;
 
 		_changes = new List<ChangeType>();
 		nicknameText.text = ProfileViewModel.instance.myProfile.Name.ToUpperTR();
@@ -188,7 +188,7 @@ public class AvatarPanel : BaseMonoBehaviour
 			return;
 		}
 		NickInputPrefab.inputField.text = nick.ToUpperTR();
-		_chengedNickName = nick.ToUpperTR();
+		_changedNickName = nick.ToUpperTR();
 		NickInputPrefab.close ();
 		if (!_changes.Contains (ChangeType.NICK_NAME)) {
 			_changes.Add (ChangeType.NICK_NAME);
@@ -372,7 +372,7 @@ public class AvatarPanel : BaseMonoBehaviour
 		InfoMessageManager.instance.DisplayNegativeMessage (LocalizationManager.instance.GetLocalizedValue ("kAvatarChangeError"),SPConstants.InfoMessageType.AvatarUploadError);
 	}
 
-	void UplaodSuccess (JObject jObject)
+	void UploadSuccess (JObject jObject)
 	{
 		SaveIndicator.SetActive (false);
 		if (_changes.Contains (ChangeType.AVATAR_FROM_GALLERY))
@@ -430,7 +430,7 @@ public class AvatarPanel : BaseMonoBehaviour
 
 		if (_changes.Contains (ChangeType.NICK_NAME)) {
 			SaveIndicator.SetActive (true);
-			WSAPI.instance.SetNickName (_chengedNickName);
+			WSAPI.instance.SetNickName (_changedNickName);
 		}
 
 		if (_changes.Contains (ChangeType.PRIVACY)) {
@@ -514,7 +514,7 @@ public class AvatarPanel : BaseMonoBehaviour
 	{
 		for (int i = 0; i < count; i++) {
 			GameObject go = (GameObject)Instantiate (avatarItemPrefab, avatarContainerPrefab.transform, false);
-			go.GetComponent<AvatarItem> ().IsEmptyt = true;
+			go.GetComponent<AvatarItem> ().IsEmpty = true;
 		}
 	}
 
@@ -643,7 +643,7 @@ public class AvatarPanel : BaseMonoBehaviour
 	List<ChangeType> _changes = new List<ChangeType> ();
 
 	AvatarItem _selectedPresetItem;
-	string _chengedNickName;
+	string _changedNickName;
 	public Image AvatarBlocker;
 	float opacityValue = 0f;
 	float opacityValue2 = 0f;

@@ -451,12 +451,12 @@ public class AvatarPanel : BaseMonoBehaviour
 		Graphics.Blit (source, renderTex);
 		RenderTexture previous = RenderTexture.active;
 		RenderTexture.active = renderTex;
-		Texture2D readableText = new Texture2D (source.width, source.height);
-		readableText.ReadPixels (new Rect (0, 0, renderTex.width, renderTex.height), 0, 0);
-		readableText.Apply ();
+		Texture2D readableTexture = new Texture2D (source.width, source.height);
+		readableTexture.ReadPixels (new Rect (0, 0, renderTex.width, renderTex.height), 0, 0);
+		readableTexture.Apply ();
 		RenderTexture.active = previous;
 		RenderTexture.ReleaseTemporary (renderTex);
-		return readableText;
+		return readableTexture;
 	}
 
 	public void closeAvatarWindow ()

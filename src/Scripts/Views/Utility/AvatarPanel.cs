@@ -513,14 +513,14 @@ public class AvatarPanel : BaseMonoBehaviour
 	void CreateDumpItems (int count)
 	{
 		for (int i = 0; i < count; i++) {
-			GameObject go = (GameObject)Instantiate (avatarItemPrefab, avatarContainerPrefab.transform, false);
+			GameObject go = Instantiate (avatarItemPrefab, avatarContainerPrefab.transform, false);
 			go.GetComponent<AvatarItem> ().IsEmpty = true;
 		}
 	}
 
 	public void SetData (MAvatar avatar, Action<string> action)
 	{
-		GameObject go = (GameObject)Instantiate (avatarItemPrefab, avatarContainerPrefab.transform, false);
+		GameObject go = Instantiate (avatarItemPrefab, avatarContainerPrefab.transform, false);
 		go.GetComponent<AvatarItem> ().SetData (avatar, action);
 		go.GetComponent<AvatarItem> ().Select = Select;
 		avatars.Add (go.GetComponent<AvatarItem> ());

@@ -517,7 +517,7 @@ public class PrivateChatPanel : BaseMonoBehaviour, ITableViewDataSource
 		CancelTweens();
 
 		gameObject.SetActive(true);
-		_tweenId2 = LeanTween.move(gameObject, new Vector2(Screen.width - (((_rt.sizeDelta.x * _rt.localScale.x) * ((float)Screen.width / 1920f)) + 5), Screen.height - 5), 0.3f).setEaseInQuad().id;
+		_tweenId2 = LeanTween.move(gameObject, new Vector2(Screen.width - (((_rt.sizeDelta.x * _rt.localScale.x) * (Screen.width / 1920f)) + 5), Screen.height - 5), 0.3f).setEaseInQuad().id;
 	}
 
 	public void SlideOut()

@@ -24,15 +24,15 @@ public class AuctionSoloScoreHeader : BaseMonoBehaviour
             return;
         }
 
-        List<MPlayerWithScores> tmpPlayers = table.TableSeats.SortForTeam(table.RoundScores[table.RoundScores.Count-1]);
-        if (tmpPlayers == null)
+        List<MPlayerWithScores> players = table.TableSeats.SortForTeam(table.RoundScores[table.RoundScores.Count-1]);
+        if (players == null)
         {
             return;
         }
-        p1Score.text = TotalScore(tmpPlayers[0]);
-        p2Score.text = TotalScore(tmpPlayers[1]);
-        p3Score.text = TotalScore(tmpPlayers[2]);
-        p4Score.text = TotalScore(tmpPlayers[3]);
+        p1Score.text = TotalScore(players[0]);
+        p2Score.text = TotalScore(players[1]);
+        p3Score.text = TotalScore(players[2]);
+        p4Score.text = TotalScore(players[3]);
     }
 
     string TotalScore(MPlayerWithScores player)

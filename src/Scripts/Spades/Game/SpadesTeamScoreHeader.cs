@@ -22,13 +22,13 @@ public class SpadesTeamScoreHeader : BaseMonoBehaviour
         }
 
         //score
-        List<MPlayerWithScores> tmpPlayers = table.TableSeats.SortForTeam(table.RoundScores[table.RoundScores.Count-1]);
-        t1Score.text = (tmpPlayers[0].roundScore.totalScore).FormatTR();
-        t2Score.text = (tmpPlayers[2].roundScore.totalScore).FormatTR();
+        List<MPlayerWithScores> players = table.TableSeats.SortForTeam(table.RoundScores[table.RoundScores.Count-1]);
+        t1Score.text = (players[0].roundScore.totalScore).FormatTR();
+        t2Score.text = (players[2].roundScore.totalScore).FormatTR();
 
         //bag
-        t1Bag.text = "X " + (tmpPlayers[0].roundScore.totalBag).FormatTR();
-        t2Bag.text = "X " + (tmpPlayers[2].roundScore.totalBag).FormatTR();
+        t1Bag.text = "X " + (players[0].roundScore.totalBag).FormatTR();
+        t2Bag.text = "X " + (players[2].roundScore.totalBag).FormatTR();
     }
 
     public void Reset()

@@ -491,11 +491,11 @@ public class AvatarPanel : BaseMonoBehaviour
 		if (currentAvatars != null && currentAvatars.data != null) {
 			avatarList = currentAvatars.data.ToList ();
 		}
-		CreateDumpItems (2);
+		CreateDummyItems (2);
 		for (int i = 0; i < avatarList.Count; i++) {
 			SetData (avatarList [i], DidChooseAvatarById);
 		}
-		CreateDumpItems (2);
+		CreateDummyItems (2);
 
 		canAnimate = true;
 
@@ -510,7 +510,7 @@ public class AvatarPanel : BaseMonoBehaviour
 
 	}
 
-	void CreateDumpItems (int count)
+	void CreateDummyItems (int count)
 	{
 		for (int i = 0; i < count; i++) {
 			GameObject go = Instantiate (avatarItemPrefab, avatarContainerPrefab.transform, false);

@@ -84,8 +84,7 @@ namespace Managers
            // Notify all the observers
            foreach (KeyValuePair<UnityEngine.Object, Action<Notification>> pair in new List<KeyValuePair<UnityEngine.Object, Action<Notification>>>(actions))
            {
-             Action<Notification> action = pair.Value;
-             action(not);
+             pair.Value(not);
            }
          });
         }

@@ -86,8 +86,7 @@ public class MTableSeats : BaseModel
     public MPlayerWithScores GetPlayerBySeat(int seat, List<MRoundScore> roundScores)
     {
         MPlayerWithScores playerWithScore = new MPlayerWithScores();
-        MRoundScore sc = GetScores(seat, roundScores);
-        playerWithScore.roundScore = sc;
+        playerWithScore.roundScore = GetScores(seat, roundScores);
         if (seat == 0)
         {
             playerWithScore.player = Seat0;

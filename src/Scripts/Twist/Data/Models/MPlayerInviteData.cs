@@ -14,14 +14,12 @@ public class MPlayerInviteData : BaseModel
 
     public MFacebookInvitableFriend ConvertToFacebookInvitableFriend()
     {
-        MFacebookInvitableFriend invitableFriend = new MFacebookInvitableFriend
+        return new MFacebookInvitableFriend
         {
             AvatarURL = profile.AvatarURL,
             FBId = profile.FBId,
             Name = profile.Name,
             isSelected = isSelected
         };
-
-        return invitableFriend;
     }
 }

@@ -72,7 +72,7 @@ public class PrivateChatPanel : BaseMonoBehaviour, ITableViewDataSource
 		_participant = participant;
 		_privateChatManager.participant = _participant;
 
-		SetState(3);
+		SetState((int)SPConstants.GameChatPanelState.PrivateChatMessages);
 		UpdateUI();
 	}
 
@@ -293,7 +293,7 @@ public class PrivateChatPanel : BaseMonoBehaviour, ITableViewDataSource
 
 	public void ShowChatSessions()
 	{
-		SetState(1);
+		SetState((int)SPConstants.GameChatPanelState.PrivateChatSessions);
 		_participant = null;
 		UpdateUI();
 	}
@@ -582,7 +582,7 @@ public class PrivateChatPanel : BaseMonoBehaviour, ITableViewDataSource
 
 		_privateChatManager.participant = _participant;
 		
-		SetState(3);
+		SetState((int)SPConstants.GameChatPanelState.PrivateChatMessages);
 		UpdateUI();
 
 		if(!cs.isRead)

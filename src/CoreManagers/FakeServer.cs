@@ -13,11 +13,11 @@ namespace CoreManagers {
 
     public MDeck CreateDeck()
     {
-      MDeck _deck= new MDeck();
+      MDeck deck= new MDeck();
       for (var i = 0; i < 13; ++i) {
-                  _deck.AddCard((SPConstants.CardType)UnityEngine.Random.Range(1, 5), UnityEngine.Random.Range(2, 15));
+                  deck.AddCard((SPConstants.CardType)UnityEngine.Random.Range(1, 5), UnityEngine.Random.Range(2, 15));
               }
-              return _deck;
+              return deck;
     }
     public int GetTurn()
     {

@@ -8,10 +8,10 @@ using Element.UI;
 public class DialogManager : Singleton<DialogManager> {
 
 	private DialogManager() {
-		DialogQue = new List<Dialog>();
+		DialogQueue = new List<Dialog>();
 	}
 
-	static List<Dialog> DialogQue;
+	static List<Dialog> DialogQueue;
 
 	void Awake() {
 		base.Awake();
@@ -39,12 +39,12 @@ public class DialogManager : Singleton<DialogManager> {
 		Dialog dialog = instantiated.GetComponent<Dialog>();
 		dialog.SetData(type, sideFrom, title, content, canClose, onOk, onYes, onNo, onClose, onReturnValue);
 
-		if (DialogQue.Count == 0) {
+		if (DialogQueue.Count == 0) {
 			dialog.Activate();
 		} else {
 			dialog.DeActivate();
 		}
-		DialogQue.Add(dialog);
+		DialogQueue.Add(dialog);
 
 	}
 
@@ -75,12 +75,12 @@ public class DialogManager : Singleton<DialogManager> {
 		Dialog dialog = instantiated.GetComponent<Dialog>();
 		dialog.SetData(type, sideFrom, title, content, positiveButtonText, negativeButtonText, okButtonText, canClose, onOk, onYes, onNo, onClose, onReturnValue);
 
-		if (DialogQue.Count == 0) {
+		if (DialogQueue.Count == 0) {
 			dialog.Activate();
 		} else {
 			dialog.DeActivate();
 		}
-		DialogQue.Add(dialog);
+		DialogQueue.Add(dialog);
 	}
 
 	// burda content tipi asagiya obje olarak secilmis
@@ -108,12 +108,12 @@ public class DialogManager : Singleton<DialogManager> {
 		Dialog dialog = instantiated.GetComponent<Dialog>();
 		dialog.SetData(type, sideFrom, title, content, canClose, onOk, onYes, onNo, onClose, onReturnValue);
 
-		if (DialogQue.Count == 0) {
+		if (DialogQueue.Count == 0) {
 			dialog.Activate();
 		} else {
 			dialog.DeActivate();
 		}
-		DialogQue.Add(dialog);
+		DialogQueue.Add(dialog);
 
 	}
 
@@ -143,19 +143,19 @@ public class DialogManager : Singleton<DialogManager> {
 		Dialog dialog = instantiated.GetComponent<Dialog>();
 		dialog.SetData(type, sideFrom, title, content, positiveButtonText, negativeButtonText, okButtonText, canClose, onOk, onYes, onNo, onClose, onReturnValue);
 
-		if (DialogQue.Count == 0) {
+		if (DialogQueue.Count == 0) {
 			dialog.Activate();
 		} else {
 			dialog.DeActivate();
 		}
-		DialogQue.Add(dialog);
+		DialogQueue.Add(dialog);
 
 	}
 
 	public void CheckNextDialog() {
-		DialogQue.RemoveAt(0);
-		if (DialogQue.Count > 0) {
-			DialogQue[0].gameObject.SetActive(true);
+		DialogQueue.RemoveAt(0);
+		if (DialogQueue.Count > 0) {
+			DialogQueue[0].gameObject.SetActive(true);
 		}
 	}
 

@@ -35,9 +35,9 @@ public class PotSlotPanel : BaseMonoBehaviour
     public Sprite GemSprite;
     bool _active = false;
 
-    public void ActivateSlot(int index, SevenDayPopup _popup)
+    public void ActivateSlot(int index, SevenDayPopup popup)
     {
-        Popup = _popup;  
+        Popup = popup;  
         WonPot = index;
         _active = true;
     }

@@ -35,9 +35,9 @@ public class PotSlotPanel : BaseMonoBehaviour
     public Sprite GemSprite;
     bool _active = false;
 
-    public void ActivateSlot(int index, SevenDayPopup _popup)
+    public void ActivateSlot(int index, SevenDayPopup popup)
     {
-        Popup = _popup;  
+        Popup = popup;  
         WonPot = index;
         _active = true;
     }
@@ -153,7 +153,7 @@ public class PotSlotPanel : BaseMonoBehaviour
                 }
             }
                  
-            speed = speed = Mathf.Max(FloatUpdate(speed, 0, 0.5f), 200);
+            speed = Mathf.Max(FloatUpdate(speed, 0, 0.5f), 200);
         }
 
         if (!isDecided && lastMove)

@@ -101,7 +101,7 @@ public class AvatarPanel : BaseMonoBehaviour
 		avatars = new List<AvatarItem> ();
 
 		OnUploadFail = UploadFail;
-		OnUploadSuccess = UplaodSuccess;
+		OnUploadSuccess = UploadSuccess;
 
 		_changes = new List<ChangeType>();
 		nicknameText.text = ProfileViewModel.instance.myProfile.Name.ToUpperTR();
@@ -188,7 +188,7 @@ public class AvatarPanel : BaseMonoBehaviour
 			return;
 		}
 		NickInputPrefab.inputField.text = nick.ToUpperTR();
-		_chengedNickName = nick.ToUpperTR();
+		_changedNickName = nick.ToUpperTR();
 		NickInputPrefab.close ();
 		if (!_changes.Contains (ChangeType.NICK_NAME)) {
 			_changes.Add (ChangeType.NICK_NAME);
@@ -372,7 +372,7 @@ public class AvatarPanel : BaseMonoBehaviour
 		InfoMessageManager.instance.DisplayNegativeMessage (LocalizationManager.instance.GetLocalizedValue ("kAvatarChangeError"),SPConstants.InfoMessageType.AvatarUploadError);
 	}
 
-	void UplaodSuccess (JObject jObject)
+	void UploadSuccess (JObject jObject)
 	{
 		SaveIndicator.SetActive (false);
 		if (_changes.Contains (ChangeType.AVATAR_FROM_GALLERY))
@@ -430,7 +430,7 @@ public class AvatarPanel : BaseMonoBehaviour
 
 		if (_changes.Contains (ChangeType.NICK_NAME)) {
 			SaveIndicator.SetActive (true);
-			WSAPI.instance.SetNickName (_chengedNickName);
+			WSAPI.instance.SetNickName (_changedNickName);
 		}
 
 		if (_changes.Contains (ChangeType.PRIVACY)) {
@@ -451,12 +451,12 @@ public class AvatarPanel : BaseMonoBehaviour
 		Graphics.Blit (source, renderTex);
 		RenderTexture previous = RenderTexture.active;
 		RenderTexture.active = renderTex;
-		Texture2D readableText = new Texture2D (source.width, source.height);
-		readableText.ReadPixels (new Rect (0, 0, renderTex.width, renderTex.height), 0, 0);
-		readableText.Apply ();
+		Texture2D readableTexture = new Texture2D (source.width, source.height);
+		readableTexture.ReadPixels (new Rect (0, 0, renderTex.width, renderTex.height), 0, 0);
+		readableTexture.Apply ();
 		RenderTexture.active = previous;
 		RenderTexture.ReleaseTemporary (renderTex);
-		return readableText;
+		return readableTexture;
 	}
 
 	public void closeAvatarWindow ()
@@ -491,11 +491,11 @@ public class AvatarPanel : BaseMonoBehaviour
 		if (currentAvatars != null && currentAvatars.data != null) {
 			avatarList = currentAvatars.data.ToList ();
 		}
-		CreateDumpItems (2);
+		CreateDummyItems (2);
 		for (int i = 0; i < avatarList.Count; i++) {
 			SetData (avatarList [i], DidChooseAvatarById);
 		}
-		CreateDumpItems (2);
+		CreateDummyItems (2);
 
 		canAnimate = true;
 
@@ -510,17 +510,17 @@ public class AvatarPanel : BaseMonoBehaviour
 
 	}
 
-	void CreateDumpItems (int count)
+	void CreateDummyItems (int count)
 	{
 		for (int i = 0; i < count; i++) {
-			GameObject go = (GameObject)Instantiate (avatarItemPrefab, avatarContainerPrefab.transform, false);
-			go.GetComponent<AvatarItem> ().IsEmptyt = true;
+			GameObject go = Instantiate (avatarItemPrefab, avatarContainerPrefab.transform, false);
+			go.GetComponent<AvatarItem> ().IsEmpty = true;
 		}
 	}
 
 	public void SetData (MAvatar avatar, Action<string> action)
 	{
-		GameObject go = (GameObject)Instantiate (avatarItemPrefab, avatarContainerPrefab.transform, false);
+		GameObject go = Instantiate (avatarItemPrefab, avatarContainerPrefab.transform, false);
 		go.GetComponent<AvatarItem> ().SetData (avatar, action);
 		go.GetComponent<AvatarItem> ().Select = Select;
 		avatars.Add (go.GetComponent<AvatarItem> ());
@@ -643,7 +643,7 @@ public class AvatarPanel : BaseMonoBehaviour
 	List<ChangeType> _changes = new List<ChangeType> ();
 
 	AvatarItem _selectedPresetItem;
-	string _chengedNickName;
+	string _changedNickName;
 	public Image AvatarBlocker;
 	float opacityValue = 0f;
 	float opacityValue2 = 0f;

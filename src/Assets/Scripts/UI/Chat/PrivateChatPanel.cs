@@ -72,7 +72,7 @@ public class PrivateChatPanel : BaseMonoBehaviour, ITableViewDataSource
 		_participant = participant;
 		_privateChatManager.participant = _participant;
 
-		SetState(3);
+		SetState((int)SPConstants.GameChatPanelState.PrivateChatMessages);
 		UpdateUI();
 	}
 
@@ -293,7 +293,7 @@ public class PrivateChatPanel : BaseMonoBehaviour, ITableViewDataSource
 
 	public void ShowChatSessions()
 	{
-		SetState(1);
+		SetState((int)SPConstants.GameChatPanelState.PrivateChatSessions);
 		_participant = null;
 		UpdateUI();
 	}
@@ -517,7 +517,7 @@ public class PrivateChatPanel : BaseMonoBehaviour, ITableViewDataSource
 		CancelTweens();
 
 		gameObject.SetActive(true);
-		_tweenId2 = LeanTween.move(gameObject, new Vector2(Screen.width - (((_rt.sizeDelta.x * _rt.localScale.x) * ((float)Screen.width / 1920f)) + 5), Screen.height - 5), 0.3f).setEaseInQuad().id;
+		_tweenId2 = LeanTween.move(gameObject, new Vector2(Screen.width - (((_rt.sizeDelta.x * _rt.localScale.x) * (Screen.width / 1920f)) + 5), Screen.height - 5), 0.3f).setEaseInQuad().id;
 	}
 
 	public void SlideOut()
@@ -582,7 +582,7 @@ public class PrivateChatPanel : BaseMonoBehaviour, ITableViewDataSource
 
 		_privateChatManager.participant = _participant;
 		
-		SetState(3);
+		SetState((int)SPConstants.GameChatPanelState.PrivateChatMessages);
 		UpdateUI();
 
 		if(!cs.isRead)

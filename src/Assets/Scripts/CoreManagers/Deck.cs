@@ -301,8 +301,8 @@ public class Deck : BaseMonoBehaviour
 
 		LeanTween.move (card.gameObject, to, 0.6f).setEaseOutCirc ();
 		LeanTween.rotateZ (card.gameObject, angle, 0.6f).setEaseOutCirc ();
-		LeanTween.scaleX (card.gameObject, 0.55f, 0.6f);
-		LeanTween.scaleY (card.gameObject, 0.55f, 0.6f);
+		LeanTween.scaleX (card.gameObject, Card.SCALE_RATIO_IN_TRICK, 0.6f);
+		LeanTween.scaleY (card.gameObject, Card.SCALE_RATIO_IN_TRICK, 0.6f);
 		SoundManager.instance.PlayCardThrowSound ();
 	}
 	

@@ -505,15 +505,15 @@ public bool GetCanTableChat()
                     padding = 110;
                 }
 
-                string[] myWords = msg.body.Split('\n');
-                if (myWords.Length > 0)
+                string[] lines = msg.body.Split('\n');
+                if (lines.Length > 0)
                 {
-                    for (var i1 = 0; i1 < myWords.Length; i1++)
+                    for (var i = 0; i < lines.Length; i++)
                     {
                         lineCount++;
-                        if (myWords[i1].Length > 22)
+                        if (lines[i].Length > 22)
                         {
-                            lineCount = lineCount + Mathf.FloorToInt(myWords[i1].Length / 22);
+                            lineCount = lineCount + Mathf.FloorToInt(lines[i].Length / 22);
                         }
                     }
                 }

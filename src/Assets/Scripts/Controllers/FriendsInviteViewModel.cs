@@ -120,11 +120,11 @@ public class FriendsInviteViewModel : BaseScriptableObject
 				selectedIndexes.Remove (index);
 			}
 		} else {
-			int indexInPresentedData = FbInvitableList.data.ToList ().IndexOf (FbInvitableList.data.Single (x => x.FBId == objectAtIndex.FBId));
+			int indexInInvitableList = FbInvitableList.data.ToList ().IndexOf (FbInvitableList.data.Single (x => x.FBId == objectAtIndex.FBId));
 			if (isSelected) {
-				selectedIndexes.Add (indexInPresentedData);
+				selectedIndexes.Add (indexInInvitableList);
 			} else {
-				selectedIndexes.Remove (indexInPresentedData);
+				selectedIndexes.Remove (indexInInvitableList);
 			}
 		}
 		SelectedIndexesCountChanged (selectedIndexes.Count,FbInvitableList.data.Count<MFacebookInvitableFriend>());
@@ -174,8 +174,7 @@ public class FriendsInviteViewModel : BaseScriptableObject
 		JArray facebookFriends = new JArray ();
 
 		foreach (var index in selectedIndexes) {
-			MFacebookInvitableFriend obj = FbInvitableList.data [index];
-            facebookFriends.Add (obj.FBId);
+            facebookFriends.Add (FbInvitableList.data [index].FBId);
 		}
 
 		return facebookFriends;
@@ -187,8 +186,7 @@ public class FriendsInviteViewModel : BaseScriptableObject
 		List<string> facebookFriends = new List<string> ();
 
 		foreach (var index in selectedIndexes) {
-			MFacebookInvitableFriend obj = FbInvitableList.data [index];
-			facebookFriends.Add (obj.FBId);
+			facebookFriends.Add (FbInvitableList.data [index].FBId);
 		}
 
 		return facebookFriends;

@@ -119,10 +119,9 @@ public class FriendManager : BaseClasses.Singleton<FriendManager>
     {
         if (result.Error == null)
         {
-            string rawResult = result.RawResult.ToString();
-            JObject obj = JObject.Parse(rawResult);
+            JObject response = JObject.Parse(result.RawResult.ToString());
 
-            JArray data = obj.Value<JArray>("data");
+            JArray data = response.Value<JArray>("data");
 
             fbFriendsIdList = new JArray();
 
@@ -260,7 +259,7 @@ public class FriendManager : BaseClasses.Singleton<FriendManager>
 
     #region  new polling methods
 
-    int _id;
+    int _pollingCallId;
 
     public void StartPolling()
     {
@@ -271,7 +270,7 @@ public class FriendManager : BaseClasses.Singleton<FriendManager>
 
     public void StopPolling()
     {
-        LeanTween.cancel(_id);
+        LeanTween.cancel(_pollingCallId);
         UnSubscribe(SPConstants.NotificationType.FriendsDataReceived);
     }
 
@@ -293,8 +292,8 @@ public class FriendManager : BaseClasses.Singleton<FriendManager>
         Friends = new List<MProfile>(data.Friends);
         SortFriendList();
 
-        LeanTween.cancel(_id);
-        _id = LeanTween.delayedCall(20f, PollingCall).id;
+        LeanTween.cancel(_pollingCallId);
+        _pollingCallId = LeanTween.delayedCall(20f, PollingCall).id;
     }
 
     #endregion

@@ -112,7 +112,7 @@ public class InfoMessageManager : BaseClasses.Singleton<InfoMessageManager>
         {
             return;
         }
-        InfoMessage message = (InfoMessage)Instantiate(Resources.Load<InfoMessage>("InfoMessage"));
+        InfoMessage message = Instantiate(Resources.Load<InfoMessage>("InfoMessage"));
         message.transform.SetParent(parent, false);
         message.transform.SetAsLastSibling();
         message.NotifyDelegateOnClose = CreateNextMessageIfAvailable;

@@ -414,7 +414,7 @@ namespace Popups
 
 		public void EditProfile() {
 			AvatarPanel avatarPanelPrefab = Resources.Load<AvatarPanel>("AvatarPanel");
-			AvatarPanel avatarPanel = Instantiate<AvatarPanel>(avatarPanelPrefab, transform);
+			Instantiate<AvatarPanel>(avatarPanelPrefab, transform);
 		}
 	}
 }

@@ -48,7 +48,7 @@ public class Dialog : BaseDialogWindow
 		this.OnClose = onClose;
 		this.OnOkWithValue = onReturnValue;
 
-		GameObject cont = Instantiate (content, Panel.transform);
+		Instantiate (content, Panel.transform);
 		
 		this.TitleText.text = title;
 		this.ContentText.gameObject.SetActive (false);
@@ -86,7 +86,7 @@ public class Dialog : BaseDialogWindow
 		this.OnClose = onClose;
 		this.OnOkWithValue = onReturnValue;
 		
-		GameObject cont = Instantiate (content, Panel.transform);
+		Instantiate (content, Panel.transform);
 		
 		this.TitleText.text = title;
 		this.ContentText.gameObject.SetActive (false);

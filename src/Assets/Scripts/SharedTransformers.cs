@@ -78,8 +78,7 @@ public class SharedTransformers {
 	public static T TransformUndefinedToBaseModel<T>(JToken data) where T : BaseModel, new() {
 		if (null == data)
 			return null;
-		object val = data.Value<object>();
-		if (val is JValue)
+		if (data.Value<object>() is JValue)
 			return null;
 		T baseModel = new T();
 		baseModel.SetData(data);

@@ -28,8 +28,8 @@ public class MPlayer : BaseModel
     public string               team {get;set;}
     public int                  bag {get;set;}
     public int                  roundScore {get;set;}
-    public override void SetData(JToken profileJToken) {
-        Map(profileJToken);
+    public override void SetData(JToken playerJToken) {
+        Map(playerJToken);
     }
 
     public void Map(JToken playerDataJT)

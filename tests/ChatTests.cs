@@ -2,13 +2,13 @@ using System;
 using System.Linq;
 using Xunit;
 
-// The chat (jobs E1-E8): table chat, muting it, the spectators, and the private conversations between two players,
+// The chat: table chat, muting it, the spectators, and the private conversations between two players,
 // each player a game process of its own against one server stand-in. Alice signs up first (user 1), Bob second (user 2).
 public class ChatTests
 {
     // ---- at a table ----
 
-    [Fact] // E1
+    [Fact]
     public void TableChatCarriesTextQuickMessageAndEmojiBothWays()
     {
         using (var server = new ServerProcess())
@@ -39,7 +39,7 @@ public class ChatTests
         }
     }
 
-    [Fact] // E2
+    [Fact]
     public void MutedTableChatShowsNothingAndSendsNothingUntilAllowed()
     {
         using (var server = new ServerProcess())
@@ -67,7 +67,7 @@ public class ChatTests
         }
     }
 
-    [Fact] // E3
+    [Fact]
     public void SpectatorListFollowsAPlayerWhoStandsLeavesAndComesToWatch()
     {
         using (var server = new ServerProcess())
@@ -91,7 +91,7 @@ public class ChatTests
         }
     }
 
-    [Fact] // E5 refused: a private conversation with a player at the same table
+    [Fact]
     public void PrivateChatWithAPlayerAtTheSameTableIsRefused()
     {
         using (var server = new ServerProcess())
@@ -114,7 +114,7 @@ public class ChatTests
 
     // ---- private conversations ----
 
-    [Fact] // E4
+    [Fact]
     public void PrivateChatListShowsTheConversationInTheMenuAndAtTheTable()
     {
         using (var server = new ServerProcess())
@@ -143,7 +143,7 @@ public class ChatTests
         }
     }
 
-    [Fact] // E5
+    [Fact]
     public void OpeningAConversationLoadsItsOlderPagesAndMarksItRead()
     {
         using (var server = new ServerProcess())
@@ -169,7 +169,7 @@ public class ChatTests
         }
     }
 
-    [Fact] // E6
+    [Fact]
     public void PrivateMessagesGoBothWaysAndAnEmojiFromAPlayerWhoIsNotVipIsRefused()
     {
         using (var server = new ServerProcess())
@@ -204,7 +204,7 @@ public class ChatTests
         }
     }
 
-    [Fact] // E7
+    [Fact]
     public void RejectingEndsTheRequestAndDeletingEndsAnAcceptedConversation()
     {
         using (var server = new ServerProcess())
@@ -238,7 +238,7 @@ public class ChatTests
         }
     }
 
-    [Fact] // E8
+    [Fact]
     public void ABlockedPlayerCannotWriteUntilUnblockedAfterReopening()
     {
         using (var server = new ServerProcess())

@@ -1,4 +1,4 @@
-// Rules of the game's own plumbing that every job rests on: the notification centre, the scene manager, the
+// Rules of the game's own plumbing that every screen rests on: the notification centre, the scene manager, the
 // localization texts and the lazy singletons. In-process: the test drives the frame loop with Engine.Tick.
 using System;
 using System.Collections.Generic;

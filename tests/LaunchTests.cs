@@ -4,14 +4,14 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The start (jobs A1-A9, B1-B3): launch, register and log in reach the menu; the launch alerts; the session's
+// The start: launch, register and log in reach the menu; the launch alerts; the session's
 // reconnects. The server stand-in and the game run as processes, the game fed with the host's typed commands.
 public class LaunchTests
 {
     const string Menu = "MenuSceneController";
     const string Register = "RegisterSceneController";
 
-    [Fact] // B2 (and A1's first start)
+    [Fact]
     public void FirstStartReachesRegisterSceneAndGuestSignUpOpensTheMenu()
     {
         using (var server = new ServerProcess())
@@ -29,13 +29,13 @@ public class LaunchTests
             game.WaitFor(Menu);
             Assert.Contains("guest_register Alice -> user 1", server.Log);
             Assert.Contains("ws login guest (Alice) ok", server.Log);
-            // A8: the push service's token, made from the device id, registered once the profile came
+            // the push service's token, made from the device id, registered once the profile came
             string token = "fcm-" + File.ReadAllText(Path.Combine(game.DataDir, "device_id")).Trim();
             ServerProcess.Wait(() => server.Log.Contains("ws register_gcm user 1 ok " + token), 10);
         }
     }
 
-    [Fact] // A1, and A9 on its menu: the back button closes the popups, then asks to quit; no keeps the game, yes ends it
+    [Fact] // and on its menu the back button closes the popups, then asks to quit; no keeps the game, yes ends it
     public void SecondStartLogsInByItselfAndOpensTheMenu()
     {
         using (var server = new ServerProcess())
@@ -63,11 +63,11 @@ public class LaunchTests
             Assert.Contains("http GET parameters error server_error (500)", server.Log);
             Assert.Contains("http GET v error server_error (500)", server.Log);
             Assert.Equal(1, Count(server.Log, "check_device"));
-            Assert.Equal(1, Count(server.Log, "ws register_gcm"));   // A8: not again once initialized (isPMInitialized)
+            Assert.Equal(1, Count(server.Log, "ws register_gcm"));   // the push token: not again once initialized (isPMInitialized)
         }
     }
 
-    [Fact] // B1
+    [Fact]
     public void GuestLoginOnAKnownDeviceLogsItsPlayerIn()
     {
         using (var server = new ServerProcess())
@@ -86,7 +86,7 @@ public class LaunchTests
         }
     }
 
-    [Fact] // B3
+    [Fact]
     public void FacebookSignUpOpensTheMenu()
     {
         using (var server = new ServerProcess())
@@ -100,7 +100,7 @@ public class LaunchTests
         }
     }
 
-    [Fact] // A2
+    [Fact]
     public void RequiredUpdateShowsItsAlertAndLeadsToTheStore()
     {
         using (var server = new ServerProcess("--update"))
@@ -113,7 +113,7 @@ public class LaunchTests
         }
     }
 
-    [Fact] // A3
+    [Fact]
     public void MaintenanceShowsItsAlertAndGoesNoFurther()
     {
         using (var server = new ServerProcess("--maintenance"))
@@ -125,7 +125,7 @@ public class LaunchTests
         }
     }
 
-    [Fact] // A4
+    [Fact]
     public void BannedPlayerSeesTheBanAlertWithItsEndAndTheContactAddress()
     {
         using (var server = new ServerProcess())
@@ -141,7 +141,7 @@ public class LaunchTests
         }
     }
 
-    [Fact] // A5
+    [Fact]
     public void GoingOfflineShowsTheConnectionBannerUntilOnlineAgain()
     {
         using (var server = new ServerProcess())
@@ -160,7 +160,7 @@ public class LaunchTests
         }
     }
 
-    [Fact] // A6
+    [Fact]
     public void BackgroundAndBackClosesTheSocketAndLogsInAgain()
     {
         using (var server = new ServerProcess())
@@ -179,7 +179,7 @@ public class LaunchTests
         }
     }
 
-    [Fact] // A7
+    [Fact]
     public void DroppedSocketReconnectsAndLogsInAgain()
     {
         using (var server = new ServerProcess())
@@ -196,7 +196,7 @@ public class LaunchTests
         }
     }
 
-    [Fact] // A4 during a session (menu -> launch scene) and A7's refusal: a dropped banned player gets the alert, and loses the saved player
+    [Fact] // a ban during a session (menu -> launch scene), refused at the reconnect: a dropped banned player gets the alert, and loses the saved player
     public void BanFoundOnReconnectShowsTheAlertAndForgetsThePlayer()
     {
         using (var server = new ServerProcess())

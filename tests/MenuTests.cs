@@ -1,4 +1,4 @@
-// Menu and lobby jobs (C1-C18 but C4 and C10) through the program: the server stand-in and the games as processes,
+// Menu and lobby through the program: the server stand-in and the games as processes,
 // a second game being the other player (friend, inviter); then the rules and error paths they rest on.
 using System.Collections.Generic;
 using System.IO;
@@ -44,7 +44,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C1_QuickPlayOpensTheGameSceneAtATableOfTheChosenGame()
+    public void QuickPlayOpensTheGameSceneAtATableOfTheChosenGame()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -59,7 +59,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C2_TheRoomChosenInTheRoomPopupIsPlayed()
+    public void TheRoomChosenInTheRoomPopupIsPlayed()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -79,7 +79,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C3_APlayingFriendsTableIsJoinedFromTheRoomPopup()
+    public void APlayingFriendsTableIsJoinedFromTheRoomPopup()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -102,7 +102,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C5_TheDailyBonusIsClaimed()
+    public void TheDailyBonusIsClaimed()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -117,7 +117,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C5_OnTheLastDayThePotSlotSpinsToTheMysticPrize()
+    public void OnTheLastDayThePotSlotSpinsToTheMysticPrize()
     {
         using (var server = new ServerProcess())
         {
@@ -140,7 +140,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C6_TheCommunityRulesShowOnce()
+    public void TheCommunityRulesShowOnce()
     {
         using (var server = new ServerProcess())
         {
@@ -160,7 +160,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C8_TheLeagueRewardShowsAtTheNextMenuVisit()
+    public void TheLeagueRewardShowsAtTheNextMenuVisit()
     {
         using (var server = new ServerProcess())
         {
@@ -183,7 +183,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C9_TheMenuWelcomesThePlayerByName()
+    public void TheMenuWelcomesThePlayerByName()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -191,7 +191,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C11_TheLeaderboardListsTheLeagueFriendsAndTop100()
+    public void TheLeaderboardListsTheLeagueFriendsAndTop100()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -212,7 +212,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C12_TheFriendsCentreAcceptsARequestListsOnlyTheSignedInPlayersFriendsAndInvitesFacebookFriends()
+    public void TheFriendsCentreAcceptsARequestListsOnlyTheSignedInPlayersFriendsAndInvitesFacebookFriends()
     {
         // Carol, a Facebook friend of the device's Facebook user, doesn't play the game
         var facebook = new Dictionary<string, string> { ["SPADES_FB_INVITABLE"] = "fb-carol:Carol" };
@@ -250,7 +250,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C13_TheCommunityIsPagedFilteredAndSearched()
+    public void TheCommunityIsPagedFilteredAndSearched()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -295,7 +295,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C14_SettingsSwitchesAreKeptAcrossStartsAndContactSupportMailsTheSubject()
+    public void SettingsSwitchesAreKeptAcrossStartsAndContactSupportMailsTheSubject()
     {
         using (var server = new ServerProcess())
         {
@@ -326,7 +326,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C15_LogoutGoesBackToTheRegisterScene()
+    public void LogoutGoesBackToTheRegisterScene()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -348,7 +348,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C16_AGuestIsLinkedToFacebook()
+    public void AGuestIsLinkedToFacebook()
     {
         using (var server = new ServerProcess())
         {
@@ -366,7 +366,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C17_ATableInvitationTakesThePlayerToTheSendersTable()
+    public void ATableInvitationTakesThePlayerToTheSendersTable()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice", "SevenDayPopup(Clone)"))
@@ -385,7 +385,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void C18_AFriendRequestAndAFriendsLoginReachTheFriend()
+    public void AFriendRequestAndAFriendsLoginReachTheFriend()
     {
         using (var server = new ServerProcess())
         {

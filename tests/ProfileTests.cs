@@ -1,4 +1,4 @@
-// Profile and social jobs (F1-F9) through the program: the server stand-in and the games as processes, a player's
+// Profiles and their social side through the program: the server stand-in and the games as processes, a player's
 // profile opened by tapping their avatar in the community list, the own profile's edit panel (AvatarPanel).
 using System;
 using System.IO;
@@ -37,7 +37,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void F1F9_TappingAnAvatarShowsThatPlayersProfileAndTheFullSizeAvatar()
+    public void TappingAnAvatarShowsThatPlayersProfileAndTheFullSizeAvatar()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server))
@@ -57,7 +57,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void F2_FriendsAddEachOtherFromTheProfileAndRemovingDropsTheFriendFromTheList()
+    public void FriendsAddEachOtherFromTheProfileAndRemovingDropsTheFriendFromTheList()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server))
@@ -86,7 +86,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void F3_GoToTableFromAPlayingPlayersProfileOpensTheirTable()
+    public void GoToTableFromAPlayingPlayersProfileOpensTheirTable()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server))
@@ -105,7 +105,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void F4_ReportingAPlayerIsAcknowledged()
+    public void ReportingAPlayerIsAcknowledged()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server))
@@ -121,7 +121,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void F5_PresetAvatarIsSavedAndOthersSeeIt()
+    public void PresetAvatarIsSavedAndOthersSeeIt()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server))
@@ -142,7 +142,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void F6_UploadedPhotoBecomesTheAvatarOthersSee()
+    public void UploadedPhotoBecomesTheAvatarOthersSee()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server))
@@ -175,7 +175,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void F7_NewNicknameIsShownHereAndToOthers()
+    public void NewNicknameIsShownHereAndToOthers()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server))
@@ -204,7 +204,7 @@ public class ProfileTests
     }
 
     [Fact]
-    public void F8_PrivacySwitchIsSavedAndComesBackAfterARestart()
+    public void PrivacySwitchIsSavedAndComesBackAfterARestart()
     {
         using (var server = new ServerProcess())
         {

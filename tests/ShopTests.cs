@@ -1,4 +1,4 @@
-// Shop, special offers and the economy (jobs G1-G8, G10, C10) through the program: the server stand-in and the game
+// Shop, special offers and the economy through the program: the server stand-in and the game
 // as processes, the shop's items tapped as their buttons would, the alert's Yes clicked. The stand-in's catalogue
 // (State.Shop.cs): coin packs 5,000/20,000/100,000 for 5/15/60 gems and 500,000 at the app store; gem packs at the
 // app store; VIP day 5,000 coins, week 15 gems, month 40 gems, month at the app store; items 101 (5 gems), 102
@@ -51,7 +51,7 @@ public class ShopTests
         game.Do("call roomSelectionPopUp RoomSelectionPopUp.QuickPlay");
     }
 
-    [Fact] // G1
+    [Fact]
     public void ShopLoadsTheCatalogueWithItsSectionsVipTabAndImages()
     {
         using (var server = new ServerProcess())
@@ -77,7 +77,7 @@ public class ShopTests
         }
     }
 
-    [Fact] // G2: the store stand-in answers unpaid, so the purchase fails as the code shows it and nothing is credited
+    [Fact] // the store stand-in answers unpaid, so the purchase fails as the code shows it and nothing is credited
     public void RealMoneyPurchaseIsDeclinedByTheStoreAndNothingIsCredited()
     {
         using (var server = new ServerProcess())
@@ -91,7 +91,7 @@ public class ShopTests
         }
     }
 
-    [Fact] // G3; once the gems ran out the pack says so (it follows the balance), and so does C10's 10-gem campaign, which leads to the shop
+    [Fact] // once the gems ran out the pack says so (it follows the balance), and so does the special offer's 10-gem campaign, which leads to the shop
     public void CoinPacksBoughtWithGemsUpdateBothBalancesUntilTheGemsRunOut()
     {
         using (var server = new ServerProcess())
@@ -119,7 +119,7 @@ public class ShopTests
         }
     }
 
-    [Fact] // G4
+    [Fact]
     public void VipBoughtWithCoinsShowsTheVipPanelEndTimeAndBonus()
     {
         using (var server = new ServerProcess())
@@ -141,7 +141,7 @@ public class ShopTests
         }
     }
 
-    [Fact] // G5
+    [Fact]
     public void ItemBoughtWithGems()
     {
         using (var server = new ServerProcess())
@@ -156,7 +156,7 @@ public class ShopTests
         }
     }
 
-    [Fact] // G6: shown at the first visit of the VIP tab only
+    [Fact] // shown at the first visit of the VIP tab only
     public void VipFeaturesShowAtTheFirstVisitOfTheVipTab()
     {
         using (var server = new ServerProcess())
@@ -173,7 +173,7 @@ public class ShopTests
         }
     }
 
-    [Fact] // G7: too few coins for the room, and too few gems to cover them
+    [Fact] // too few coins for the room, and too few gems to cover them
     public void RefusedQuickPlayRedirectsToTheShop()
     {
         using (var server = new ServerProcess())
@@ -188,7 +188,7 @@ public class ShopTests
         }
     }
 
-    [Fact] // G8 (after C10's VIP campaign: 5,000 coins and 50 gems; the master room needs 50,000 coins = 45 gems more)
+    [Fact] // after the VIP campaign (5,000 coins and 50 gems) the master room needs 50,000 coins = 45 gems more
     public void RefusedQuickPlayOffersGemsForCoinsAndThePlayCanBeRetried()
     {
         using (var server = new ServerProcess())
@@ -208,7 +208,7 @@ public class ShopTests
         }
     }
 
-    [Fact] // C10
+    [Fact]
     public void SpecialOfferListsTheCampaignsAndBuysOneWithGems()
     {
         using (var server = new ServerProcess())
@@ -286,7 +286,7 @@ public class ShopTests
         }
     }
 
-    [Fact] // G10: the ads stand-in never has an ad: a load retries as asked, then stops; showing loads again
+    [Fact] // the ads stand-in never has an ad: a load retries as asked, then stops; showing loads again
     public void AdManagerLoadRetriesAndShowFallsBackToLoadingWhenThereIsNoAd()
     {
         var ads = AdManager.instance;

@@ -1,6 +1,6 @@
-// Table jobs (D1-D18) through the program: the server stand-in and the game as processes, the player acting on the
+// Table play through the program: the server stand-in and the game as processes, the player acting on the
 // game scene as the host's commands do (panels, cards, popups) while the server's bots and clock play the others;
-// then the rules and error paths those jobs rest on. The server's log says whose turn it is and what was played.
+// then the rules and error paths it rests on. The server's log says whose turn it is and what was played.
 using System;
 using System.Linq;
 using System.Net;
@@ -148,10 +148,10 @@ public class TableTests
         return game.Do("wait 0");
     }
 
-    // ---- the jobs ----
+    // ---- at the table ----
 
     [Fact]
-    public void D1_EnteringATableRendersItWithMeSouthAndTheBetPrizeAndEndingInTheHeader()
+    public void EnteringATableRendersItWithMeSouthAndTheBetPrizeAndEndingInTheHeader()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -175,7 +175,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D2_SittingDownAgainTakesTheSeatAndTurnsTheTableSoThatIAmSouth()
+    public void SittingDownAgainTakesTheSeatAndTurnsTheTableSoThatIAmSouth()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -198,7 +198,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D3_StandingUpDuringAGameAsksThenPaysThePenaltyAndABotTakesTheSeat()
+    public void StandingUpDuringAGameAsksThenPaysThePenaltyAndABotTakesTheSeat()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -220,13 +220,13 @@ public class TableTests
     }
 
     [Fact]
-    public void D4_LeavingTheTableGoesBackToTheMenu()
+    public void LeavingTheTableGoesBackToTheMenu()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
         {
             QuickPlay(server, alice, 1);
-            alice.Do("back");   // the phone's back button (A9): GameSceneController.LeaveTable, as its button
+            alice.Do("back");   // the phone's back button: GameSceneController.LeaveTable, as its button
             alice.WaitFor("MenuSceneController");
             Assert.Matches(@"ws leave_table user 1 table \d+ ok\n", server.Log);
             Assert.DoesNotContain("penalty", server.Log);
@@ -234,7 +234,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D5_PrebidBlindNilBidsMinusOneAndShowsTheCards()
+    public void PrebidBlindNilBidsMinusOneAndShowsTheCards()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -256,7 +256,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D6_SeeingTheCardsThenBiddingShowsMyBidAtMySeat()
+    public void SeeingTheCardsThenBiddingShowsMyBidAtMySeat()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -275,7 +275,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D7_TheAuctionsHighestBidderSetsTheTrump()
+    public void TheAuctionsHighestBidderSetsTheTrump()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -296,7 +296,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D8_PlayingACardSendsItAndTheTurnGoesOn()
+    public void PlayingACardSendsItAndTheTurnGoesOn()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -318,7 +318,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D9_TheBotsCardsComeToTheScreenAndEachTrickGoesToItsWinnersSeat()
+    public void TheBotsCardsComeToTheScreenAndEachTrickGoesToItsWinnersSeat()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -343,7 +343,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D10_TheInGameScoreDuringTheRoundAndTheScoreBoardAfterIt()
+    public void TheInGameScoreDuringTheRoundAndTheScoreBoardAfterIt()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -368,7 +368,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D11_PlayedCardsAreForVipsOnlyAndTheOthersAreSentToTheVipShop()
+    public void PlayedCardsAreForVipsOnlyAndTheOthersAreSentToTheVipShop()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -383,7 +383,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D12_AWholeAuctionGameEndsInTheGameOverPopupThenTheTableIsSetForTheNextGame()
+    public void AWholeAuctionGameEndsInTheGameOverPopupThenTheTableIsSetForTheNextGame()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -414,7 +414,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D13_AGiftSentToAPlayerAtTheTableCostsItsPriceAndShowsAtTheirSeat()
+    public void AGiftSentToAPlayerAtTheTableCostsItsPriceAndShowsAtTheirSeat()
     {
         using (var server = new ServerProcess())
         using (var bob = new GameProcess(server).SignUp("Bob"))
@@ -433,7 +433,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D14_InvitingAnOnlinePlayerBringsThemToWatchMyTable()
+    public void InvitingAnOnlinePlayerBringsThemToWatchMyTable()
     {
         using (var server = new ServerProcess())
         using (var bob = new GameProcess(server).SignUp("Bob"))
@@ -453,7 +453,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D15_TheShopOpensFromTheTable()
+    public void TheShopOpensFromTheTable()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -467,7 +467,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D16_AfterADropAndAfterANewStartThePlayerIsBackInTheSeatWithTheHand()
+    public void AfterADropAndAfterANewStartThePlayerIsBackInTheSeatWithTheHand()
     {
         using (var server = new ServerProcess())
         {
@@ -495,7 +495,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D17_TheCountdownBeforeTheGameOffersToStandUp()
+    public void TheCountdownBeforeTheGameOffersToStandUp()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))
@@ -514,7 +514,7 @@ public class TableTests
     }
 
     [Fact]
-    public void D18_TheTurnClockRunsOutTheServerPlaysForMeAndTakesMeOffAfterTwoTurns()
+    public void TheTurnClockRunsOutTheServerPlaysForMeAndTakesMeOffAfterTwoTurns()
     {
         using (var server = new ServerProcess())
         using (var alice = new GameProcess(server).SignUp("Alice"))

@@ -1,6 +1,6 @@
 // The game server stand-in (not the real server): dropping a player's WebSocket session, as a server that loses
-// or ends the connection would (job A7: the client reconnects and logs in again). Used by Http.Sessions.cs.
-// And the device's push token (job A8: register_gcm, register_apns), kept on the player.
+// or ends the connection would (the client reconnects and logs in again). Used by Http.Sessions.cs.
+// And the device's push token (register_gcm, register_apns), kept on the player.
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
 

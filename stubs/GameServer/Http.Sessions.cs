@@ -1,5 +1,5 @@
 // The game server stand-in (not the real server): a control path, not one the game calls. GET drop?user=<user id
-// or nickname> closes that player's WebSocket session (job A7), e.g. curl http://127.0.0.1:7979/drop?user=Alice
+// or nickname> closes that player's WebSocket session, as a lost connection would, e.g. curl http://127.0.0.1:7979/drop?user=Alice
 using Newtonsoft.Json.Linq;
 
 namespace GameServer

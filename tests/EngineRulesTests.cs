@@ -74,7 +74,7 @@ public class EngineRulesTests
         }
     }
 
-    class H2SceneController : BaseSceneController { }
+    class TestSceneController : BaseSceneController { }
 
     [Fact]
     public void GoingToASceneReplacesTheSceneUnderCanvas()
@@ -83,7 +83,7 @@ public class EngineRulesTests
         var canvas = GameObject.Find("Canvas");
         bool ownCanvas = canvas == null;
         if (ownCanvas) canvas = new GameObject("Canvas");
-        var old = new GameObject("h2-old-scene") { tag = "Scene" };
+        var old = new GameObject("old-scene") { tag = "Scene" };
         old.transform.SetParent(canvas.transform, false);
         try
         {
@@ -118,24 +118,24 @@ public class EngineRulesTests
         Assert.Contains("Alice", invitation);
         Assert.Contains("500", invitation);
         Assert.Contains("Spades", invitation);
-        Assert.Equal("Localized text not found", lm.GetLocalizedValue("kNoSuchKeyH2"));
-        Assert.Equal("Localized text not found", lm.GetLocalizedValue("kNoSuchKeyH2", 1));
+        Assert.Equal("Localized text not found", lm.GetLocalizedValue("kNoSuchKey"));
+        Assert.Equal("Localized text not found", lm.GetLocalizedValue("kNoSuchKey", 1));
     }
 
-    class H2PlacedManager : Singleton<H2PlacedManager> { }
-    class H2LazyManager : Singleton<H2LazyManager> { }
+    class PlacedManager : Singleton<PlacedManager> { }
+    class LazyManager : Singleton<LazyManager> { }
 
     [Fact]
     public void SingletonIsTheOnePlacedInTheSceneOrOneMadeOnFirstUse()
     {
-        var placed = new GameObject("h2-placed").AddComponent<H2PlacedManager>();
-        Assert.Same(placed, H2PlacedManager.instance);
-        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(H2PlacedManager)));
+        var placed = new GameObject("placed").AddComponent<PlacedManager>();
+        Assert.Same(placed, PlacedManager.instance);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(PlacedManager)));
 
-        var lazy = H2LazyManager.instance;
+        var lazy = LazyManager.instance;
         Assert.NotNull(lazy);
-        Assert.Same(lazy, H2LazyManager.instance);
-        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(H2LazyManager)));
+        Assert.Same(lazy, LazyManager.instance);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(LazyManager)));
         Assert.StartsWith("(singleton)", lazy.gameObject.name);
         UnityEngine.Object.Destroy(placed.gameObject);
         UnityEngine.Object.Destroy(lazy.gameObject);

@@ -9,11 +9,11 @@ using UnityEngine;
 using Xunit;
 using static SPConstants;
 
-/// A table as the server sends it (quick_play, start_game, a round's table): I ("h2-me") sit at seat 0 with three
+/// A table as the server sends it (quick_play, start_game, a round's table): I ("me") sit at seat 0 with three
 /// cards (spades ace, hearts ten, clubs two), bots at seats 1 to 3.
-public static class H2Table
+public static class TableData
 {
-    public const string Me = "h2-me";
+    public const string Me = "me";
 
     static JObject Player(string id, int seat, bool bot, JArray hand)
     {
@@ -29,7 +29,7 @@ public static class H2Table
     {
         var hand = JArray.Parse("[{'type':4,'value':14},{'type':3,'value':10},{'type':1,'value':2}]");
         var seats = new JObject { ["0"] = Player(Me, 0, false, hand) };
-        for (int i = 1; i < 4; i++) seats[i.ToString()] = Player("h2-bot" + i, i, true, new JArray());
+        for (int i = 1; i < 4; i++) seats[i.ToString()] = Player("bot" + i, i, true, new JArray());
         return new JObject
         {
             ["id"] = 7, ["room_id"] = 2, ["bet"] = 500, ["max_bid"] = 0, ["pot"] = new JObject(), ["status"] = status,
@@ -41,8 +41,8 @@ public static class H2Table
     }
 }
 
-// I am signed in (in a data folder of the test's own) and connected (H2Server), as the menu's entry needs.
-public class GameManagerTests : System.IDisposable, IClassFixture<H2Server>
+// I am signed in (in a data folder of the test's own) and connected (SocketServer), as the menu's entry needs.
+public class GameManagerTests : System.IDisposable, IClassFixture<SocketServer>
 {
     readonly MProfile savedProfile = ProfileViewModel.instance.myProfile;
     readonly Credentials savedCredentials = UserManager.instance.Credentials;
@@ -51,8 +51,8 @@ public class GameManagerTests : System.IDisposable, IClassFixture<H2Server>
     public GameManagerTests()
     {
         System.Environment.SetEnvironmentVariable("SPADES_DATA_DIR", GameProcess.NewDataDir());
-        ProfileViewModel.instance.myProfile = new MProfile(JToken.Parse("{'id':'h2-me','name':'h2-me','coin':1000}"));
-        UserManager.instance.Credentials = new Credentials { LoginType = LoginType.Guest, Credential1 = H2Table.Me, Credential2 = "token" };
+        ProfileViewModel.instance.myProfile = new MProfile(JToken.Parse("{'id':'me','name':'me','coin':1000}"));
+        UserManager.instance.Credentials = new Credentials { LoginType = LoginType.Guest, Credential1 = TableData.Me, Credential2 = "token" };
     }
 
     public void Dispose()
@@ -76,7 +76,7 @@ public class GameManagerTests : System.IDisposable, IClassFixture<H2Server>
     {
         var pvm = ProfileViewModel.instance;
         pvm.myProfile.Level = 1;
-        var table = H2Table.Table("auction", "inplay");
+        var table = TableData.Table("auction", "inplay");
         bool ownCanvas = GameObject.Find("Canvas") == null;
         var canvas = ownCanvas ? new GameObject("Canvas") : null;
         NotificationCenter.instance.AddObserver(pvm, NotificationType.GameOver, pvm.GameEnded);   // as its WakeUp joins it
@@ -113,7 +113,7 @@ public class GameManagerTests : System.IDisposable, IClassFixture<H2Server>
     public void AWonTeamGameGivesMeMyCoinsAlsoWithAnEmptySeatBeforeMine()
     {
         var pvm = ProfileViewModel.instance;
-        var table = H2Table.Table("spades_team", "finished");
+        var table = TableData.Table("spades_team", "finished");
         var me = table["seats"]["0"];
         me["seat"] = 1;
         me["team"] = "b";

@@ -20,7 +20,7 @@ using WebSocketSharp.Server;
 using Xunit;
 using static SPConstants;
 
-public sealed class H2Server : IDisposable
+public sealed class SocketServer : IDisposable
 {
     /// What the server answers to a command, by its name (a reply message); none: no answer.
     public static readonly ConcurrentDictionary<string, string> Answers = new ConcurrentDictionary<string, string>();
@@ -46,7 +46,7 @@ public sealed class H2Server : IDisposable
     readonly string host, port;
     readonly bool ssl;
 
-    public H2Server()
+    public SocketServer()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -74,13 +74,13 @@ public sealed class H2Server : IDisposable
         if (ws.IsConnected)
         {
             ws.DisconnectFromSocket();
-            H2Frames.Until(() => !ws.IsConnected);
+            Frames.Until(() => !ws.IsConnected);
         }
         current = null;
         try
         {
             ws.ConnectToSocket();
-            H2Frames.Until(() => ws.IsConnected && current != null);
+            Frames.Until(() => ws.IsConnected && current != null);
         }
         catch
         {
@@ -96,8 +96,8 @@ public sealed class H2Server : IDisposable
     {
         var ws = WSAPI.instance;
         ws.DisconnectFromSocket();
-        try { H2Frames.Until(() => !ws.IsConnected, 5); } catch (TimeoutException) { }
-        H2Frames.Run(0.1f);
+        try { Frames.Until(() => !ws.IsConnected, 5); } catch (TimeoutException) { }
+        Frames.Run(0.1f);
         var lm = LaunchManager.instance;
         lm.host = host; lm.port = port; lm.sslEnabled = ssl;
         server.Stop();
@@ -106,7 +106,7 @@ public sealed class H2Server : IDisposable
 }
 
 /// The frame loop as the host runs it, for tests that wait on the network.
-public static class H2Frames
+public static class Frames
 {
     public static void Until(Func<bool> condition, int seconds = 10)
     {
@@ -143,22 +143,22 @@ public static class H2Frames
     }
 }
 
-public class ModelParsingTests : IClassFixture<H2Server>
+public class ModelParsingTests : IClassFixture<SocketServer>
 {
-    readonly H2Server server;
+    readonly SocketServer server;
 
-    public ModelParsingTests(H2Server server) { this.server = server; }
+    public ModelParsingTests(SocketServer server) { this.server = server; }
 
-    static JObject Sent(string name) { return H2Server.Received.LastOrDefault(c => c.Value<string>("name") == name); }
+    static JObject Sent(string name) { return SocketServer.Received.LastOrDefault(c => c.Value<string>("name") == name); }
 
     [Fact]
     public void ChatMessagesArriveAsEventsWithTheirSenderAndKind()
     {
-        var got = H2Frames.Await(() =>
+        var got = Frames.Await(() =>
         {
-            server.Push(@"{'name':'received_table_msg','data':{'id':'m1','msg_id':0,'from_id':'h2-p2','created_at':1700000000,
-                'body':'hello','type':'message','user_info':{'id':'h2-p2','name':'Bob'}}}".Replace('\'', '"'));
-            server.Push(@"{'name':'chat_msg_received','data':{'id':'m2','msg_id':3,'from_id':'h2-p3','to_id':'h2-me',
+            server.Push(@"{'name':'received_table_msg','data':{'id':'m1','msg_id':0,'from_id':'p2','created_at':1700000000,
+                'body':'hello','type':'message','user_info':{'id':'p2','name':'Bob'}}}".Replace('\'', '"'));
+            server.Push(@"{'name':'chat_msg_received','data':{'id':'m2','msg_id':3,'from_id':'p3','to_id':'me',
                 'created_at':1700000001,'type':'quick_message'}}".Replace('\'', '"'));
         }, NotificationType.TableMsgReceived, NotificationType.ChatMessageReceived);
 
@@ -169,40 +169,40 @@ public class ModelParsingTests : IClassFixture<H2Server>
         var quick = (MChatMsg)got[NotificationType.ChatMessageReceived];
         Assert.Equal(MessageType.QuickMessage, quick.type);
         Assert.Equal(3, quick.msgId);
-        Assert.Equal("h2-me", quick.toId);
+        Assert.Equal("me", quick.toId);
         Assert.Null(quick.profile);
     }
 
     [Fact]
     public void PurchaseRepliesGiveTheNewBalanceAndTellAnExistingPurchaseFromAFailure()
     {
-        H2Server.Answers["store_purchase"] = @"{'reply':'store_purchase','data':{'type':'item','product_id':'item_5','gem':10,'coin':900,
+        SocketServer.Answers["store_purchase"] = @"{'reply':'store_purchase','data':{'type':'item','product_id':'item_5','gem':10,'coin':900,
             'delta_gem':-5,'delta_coin':0,'content':[5,6]}}".Replace('\'', '"');
-        var bought = (MPurchaseData)H2Frames.Await(() => WSAPI.instance.StorePurchase("item_5", null), NotificationType.StorePurchase)[NotificationType.StorePurchase];
+        var bought = (MPurchaseData)Frames.Await(() => WSAPI.instance.StorePurchase("item_5", null), NotificationType.StorePurchase)[NotificationType.StorePurchase];
         Assert.Equal("item_5", Sent("store_purchase")["data"].Value<string>("product_id"));
         Assert.Equal(SectionType.Item, bought.Type);
         Assert.Equal(new[] { 5, 6 }, bought.Contents);
         Assert.Equal(10, bought.Gem);
         Assert.Equal(-5, bought.DeltaGem);
 
-        H2Server.Answers["iap_purchase"] = "{\"reply\":\"iap_purchase\",\"error\":\"existing_purchase\"}";
-        var existing = H2Frames.Await(() => WSAPI.instance.IAPurchase("c1", StoreType.Android, "coin_1", "receipt", null), NotificationType.IAPExistingPurchase);
+        SocketServer.Answers["iap_purchase"] = "{\"reply\":\"iap_purchase\",\"error\":\"existing_purchase\"}";
+        var existing = Frames.Await(() => WSAPI.instance.IAPurchase("c1", StoreType.Android, "coin_1", "receipt", null), NotificationType.IAPExistingPurchase);
         Assert.Equal("existing_purchase", existing[NotificationType.IAPExistingPurchase]);
-        H2Server.Answers["iap_purchase"] = "{\"reply\":\"iap_purchase\",\"error\":\"invalid_receipt\"}";
-        var failed = H2Frames.Await(() => WSAPI.instance.IAPurchase("c2", StoreType.Android, "coin_1", "receipt", null), NotificationType.IAPurchaseFailed);
+        SocketServer.Answers["iap_purchase"] = "{\"reply\":\"iap_purchase\",\"error\":\"invalid_receipt\"}";
+        var failed = Frames.Await(() => WSAPI.instance.IAPurchase("c2", StoreType.Android, "coin_1", "receipt", null), NotificationType.IAPurchaseFailed);
         Assert.Equal("invalid_receipt", failed[NotificationType.IAPurchaseFailed]);
     }
 
     [Fact]
     public void LoginRefusalsAreToldApartAndUnreadableOrMaintenanceMessagesAreDropped()
     {
-        var cred = new Credentials { LoginType = LoginType.Guest, Credential1 = "h2-guest", Credential2 = "token" };
-        H2Server.Answers["login"] = "{\"reply\":\"login\",\"error\":\"banned\",\"data\":{\"ends_at\":1900000000,\"timestamp\":1700000000}}";
-        var banned = (MLoginBanInfo)H2Frames.Await(() => WSAPI.instance.Login(cred), NotificationType.LoginBanned)[NotificationType.LoginBanned];
+        var cred = new Credentials { LoginType = LoginType.Guest, Credential1 = "guest", Credential2 = "token" };
+        SocketServer.Answers["login"] = "{\"reply\":\"login\",\"error\":\"banned\",\"data\":{\"ends_at\":1900000000,\"timestamp\":1700000000}}";
+        var banned = (MLoginBanInfo)Frames.Await(() => WSAPI.instance.Login(cred), NotificationType.LoginBanned)[NotificationType.LoginBanned];
         Assert.Equal(1900000000L, banned.EndsAt);
-        Assert.Equal("h2-guest", Sent("login")["data"].Value<string>("credential1"));
-        H2Server.Answers["login"] = "{\"reply\":\"login\",\"error\":\"not_found\"}";
-        Assert.Equal("not_found", H2Frames.Await(() => WSAPI.instance.Login(cred), NotificationType.LoginError)[NotificationType.LoginError]);
+        Assert.Equal("guest", Sent("login")["data"].Value<string>("credential1"));
+        SocketServer.Answers["login"] = "{\"reply\":\"login\",\"error\":\"not_found\"}";
+        Assert.Equal("not_found", Frames.Await(() => WSAPI.instance.Login(cred), NotificationType.LoginError)[NotificationType.LoginError]);
 
         // a message that is not JSON and one refused for maintenance are dropped; the socket goes on
         int lobbies = 0;
@@ -213,8 +213,8 @@ public class ModelParsingTests : IClassFixture<H2Server>
             server.Push("{not json");
             server.Push("{\"reply\":\"lobby\",\"error\":\"maintenance\"}");
             server.Push("{\"reply\":\"lobby\",\"data\":[]}");
-            H2Frames.Until(() => lobbies > 0);
-            H2Frames.Run(0.2f);
+            Frames.Until(() => lobbies > 0);
+            Frames.Run(0.2f);
             Assert.Equal(1, lobbies);
             Assert.True(WSAPI.instance.IsConnected);
         }
@@ -230,7 +230,7 @@ public class ModelParsingTests : IClassFixture<H2Server>
         string error = null;
         JObject config = null;
         HTTPAPI.instance.GetPort(null, s => config = s, e => error = e);   // this server has no config path
-        H2Frames.Until(() => error != null || config != null);
+        Frames.Until(() => error != null || config != null);
         Assert.Null(config);
         Assert.StartsWith("404", error);
     }

@@ -9,7 +9,7 @@ using Xunit;
 
 public class PanelTests : System.IDisposable
 {
-    readonly GameObject scene = new GameObject("h2-panel-scene");
+    readonly GameObject scene = new GameObject("panel-scene");
 
     public void Dispose()
     {
